@@ -1,0 +1,85 @@
+using Microsoft.VisualBasic;
+using Microsoft.VisualBasic.CompilerServices;
+
+namespace sp40_mlt_completo
+{
+    internal static class modTools
+    {
+        public static void ClearCollection(ref Collection whole)
+        {
+            while (whole.Count > 0) whole.Remove(1);
+        }
+
+        public static bool IsControlChar(ref short KeyAscii)
+        {
+            return 0 <= (int)KeyAscii & (int)KeyAscii <= 31;
+        }
+
+        public static bool IsDigit(ref short KeyAscii)
+        {
+            return 48 <= (int)KeyAscii & (int)KeyAscii <= 57;
+        }
+
+        public static bool IsAlpha(ref short KeyAscii)
+        {
+            return (65 <= (int)KeyAscii & (int)KeyAscii <= 90) | (97 <= (int)KeyAscii & (int)KeyAscii <= 122) | ((int)KeyAscii == 32);
+        }
+
+        public static bool IsKeyDelete(ref short KeyAscii)
+        {
+            return ((int)KeyAscii == 46) | ((int)KeyAscii == 8);
+        }
+
+        public static bool IsSeparatorPath(ref short KeyAscii)
+        {
+            return ((int)KeyAscii == 92) | ((int)KeyAscii == 47);
+        }
+
+        public static bool IsFileChar(ref short KeyAscii)
+        {
+            switch ((int)KeyAscii)
+            {
+                case 34:
+                case 42:
+                case 47:
+                case 58:
+                case 60:
+                case 62:
+                case 63:
+                case 92:
+                case 124:
+                    return false;
+                default:
+                    return true;
+            }
+        }
+
+        public static int CountSubstr(ref string src, ref string searched)
+        {
+            int result = 0;
+            if (Operators.CompareString(searched, "", false) != 0)
+            {
+                for (int num = Strings.InStr(src, searched, CompareMethod.Binary); num > 0; num = Strings.InStr(num + Strings.Len(searched), src, searched, CompareMethod.Binary))
+                    result++;
+            }
+            return result;
+        }
+
+        public static int ExtractNumberBack(ref string str_Renamed)
+        {
+            int result = 0;
+            int num = Strings.Len(str_Renamed);
+            int num2;
+            for (num2 = num; num2 > 0; num2--)
+            {
+                if (!Versioned.IsNumeric(Strings.Mid(str_Renamed, num2, 1)))
+                {
+                    break;
+                }
+            }
+            if (num2 < num)
+                result = Conversions.ToInteger(Strings.Mid(str_Renamed, num2 + 1));
+            return result;
+        }
+    }
+}
