@@ -161,5 +161,31 @@ namespace sp40_mlt_completo
         {
             OnSet(ref value);
         }
+
+        /// <summary>
+        /// Fills the list from params ("text=value;...") through LoadTable: column 0 is shown,
+        /// column 1 is stored.
+        /// </summary>
+        private void OnInitCtrl(ref Control ctrl, ref string @params)
+        {
+            m_ctrl = (ComboBox)ctrl;
+            string sepVal = "=";
+            string sepArg = ";";
+            modIniControls.LoadTable(ref m_table, ref @params, ref sepVal, ref sepArg);
+            m_ctrl.Items.Clear();
+            for (int i = 0; i <= Information.UBound(m_table, 1); i++)
+            {
+                m_ctrl.Items.Add(m_table[i, 0]);
+            }
+        }
+
+        /// <summary>
+        /// Selects the row whose stored value is value; none when no row has it.
+        /// </summary>
+        private void OnSet(ref string value)
+        {
+            int column = 1;
+            m_ctrl.SelectedIndex = IndexOf(ref value, ref column);
+        }
     }
 }

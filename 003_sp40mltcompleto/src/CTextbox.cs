@@ -73,7 +73,8 @@ namespace sp40_mlt_completo
 			E_NUMBER = 1,
 			E_ALPHA = 2,
 			E_FILECHARS = 4,
-			E_SEPATH = 8
+			E_SEPATH = 8,
+			FILTER_ALL = E_NUMBER | E_ALPHA | E_FILECHARS | E_SEPATH
 		}
 		
 		private TextBox _m_ctrl;

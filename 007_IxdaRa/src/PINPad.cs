@@ -662,6 +662,8 @@ namespace Ixdara
     public event TraceEventHandler TraceEvent;
   }
 
+  public delegate void TraceEventHandler(object sender, TraceEventArgs e);
+
   public class TraceEventArgs : EventArgs
   {
     readonly string text;

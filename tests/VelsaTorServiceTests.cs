@@ -1,0 +1,92 @@
+using System.IO.Pipes;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Xunit;
+
+namespace Tests
+{
+    public class VelsaTorServiceTests
+    {
+        private const int RadioPort = 9361;
+
+        private static ServiceProcess Start()
+        {
+            var service = new ServiceProcess("velsaTor.exe", ("BLUETOOTH_LOOPBACK_PORT", RadioPort.ToString()));
+            service.WaitForPort(8443);
+            service.WaitFor("Waiting for a Bluetooth client to connect");
+            service.WaitFor("Waiting for pipe client");
+            return service;
+        }
+
+        private static NamedPipeClientStream Pipe()
+        {
+            var pipe = new NamedPipeClientStream(".", "CommandPipe", PipeDirection.InOut);
+            pipe.Connect(10000);
+            return pipe;
+        }
+
+        private static string Read(System.IO.Stream stream, int count)
+        {
+            var buffer = new byte[count];
+            int read = 0;
+            while (read < count)
+            {
+                int n = stream.Read(buffer, read, count - read);
+                if (n <= 0) break;
+                read += n;
+            }
+            return Encoding.ASCII.GetString(buffer, 0, read);
+        }
+
+        private static void Write(System.IO.Stream stream, string text)
+        {
+            var bytes = Encoding.ASCII.GetBytes(text);
+            stream.Write(bytes, 0, bytes.Length);
+            stream.Flush();
+        }
+
+        [Fact]
+        public void V1_StartServesHttpsThePipeAndTheBluetoothListener()
+        {
+            using (var service = Start())
+            using (var http = ServiceProcess.Https())
+            {
+                var answer = http.GetAsync("Unknown/Action").Result;
+                Assert.Equal(HttpStatusCode.NotFound, answer.StatusCode);
+                Assert.Contains("No HTTP resource was found", answer.Content.ReadAsStringAsync().Result);
+                using (Pipe()) { }
+                using (new TcpClient("127.0.0.1", RadioPort)) { }
+            }
+        }
+
+        [Fact]
+        public void V18_PipeFrameReachesThePeerAndTheReplyComesBack()
+        {
+            using (var service = Start())
+            using (var peer = new TcpClient("127.0.0.1", RadioPort))
+            using (var pipe = Pipe())
+            {
+                var radio = peer.GetStream();
+                service.WaitFor("Bluetooth Client connected");
+                Write(pipe, "00100007GPSDATA");
+                string frame = Read(radio, 1);
+                while (frame == "\0") frame = Read(radio, 1);
+                Assert.Equal("00100007GPSDATA", frame + Read(radio, 14));
+                Write(radio, "00100009 12.3,4.5");
+                Assert.Equal("00100009 12.3,4.5", Read(pipe, 17));
+            }
+        }
+
+        [Fact]
+        public void V18_WithNoPeerThePipeGetsTheEmptyReplyAtOnce()
+        {
+            using (Start())
+            using (var pipe = Pipe())
+            {
+                Write(pipe, "00200003abc");
+                Assert.Equal("00200000", Read(pipe, 8));
+            }
+        }
+    }
+}
