@@ -14,6 +14,13 @@ build() {
     port=$(sed -n 's/.*key="Port" value="\([0-9]*\)".*/\1/p' 005_velsaTor/App.config)
     mkdir -p "$cert"
     [ -f "$cert/$port.cer" ] || (cd "$cert" && makecert -r -n CN=localhost -sv "$port.pvk" "$port.cer" >/dev/null)
+    # Mono's file registry gets the MachineGuid a Windows install has, from /etc/machine-id.
+    local reg=/etc/mono/registry/LocalMachine/software/microsoft/cryptography
+    if [ ! -f "$reg/values.xml" ]; then
+        mkdir -p "$reg"
+        printf '<values>\n<value name="MachineGuid"\ntype="string">%s</value>\n</values>\n' \
+            "$(sed 's/\(.\{8\}\)\(.\{4\}\)\(.\{4\}\)\(.\{4\}\)/\1-\2-\3-\4-/' /etc/machine-id)" > "$reg/values.xml"
+    fi
 }
 
 # Runs a program of bin/ under Mono, in Xvfb when there is no display.

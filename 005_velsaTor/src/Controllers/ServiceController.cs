@@ -897,6 +897,7 @@ namespace velsaTor.Controllers
                     {
                         stringBuilder.Append("{\"" + "MAC" + (temp + 1).ToString() + ":\" " + nic.GetPhysicalAddress().ToString() + "}");
                     }
+                    temp++;
                 }                
             }
 
@@ -907,7 +908,7 @@ namespace velsaTor.Controllers
         public IHttpActionResult getRequestInfo([FromBody] string input)
         {
             string output = string.Empty;
-            output = CryptoUtility.Encrypt(input, passPhrase);
+            output = Encrypt1(input, passPhrase);
             return Content(System.Net.HttpStatusCode.OK, output);
         }
 
@@ -916,7 +917,7 @@ namespace velsaTor.Controllers
         {
             string output = string.Empty;
 
-            output = CryptoUtility.Decrypt(input, passPhrase);
+            output = Decrypt1(input, passPhrase);
 
             return Content(System.Net.HttpStatusCode.OK, output);
         }
@@ -1000,7 +1001,7 @@ namespace velsaTor.Controllers
             var des = new TripleDESCryptoServiceProvider();
             try
             {
-                des.Key = System.Text.Encoding.UTF8.GetBytes(key);
+                des.Key = MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(key));
                 des.IV = System.Text.Encoding.UTF8.GetBytes(initVector);
                 des.Mode = CipherMode.CBC;
 
@@ -1022,7 +1023,7 @@ namespace velsaTor.Controllers
             var des = new TripleDESCryptoServiceProvider();
             try
             {
-                des.Key = System.Text.Encoding.UTF8.GetBytes(key);
+                des.Key = MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(key));
                 des.IV = System.Text.Encoding.UTF8.GetBytes(initVector);
                 des.Mode = CipherMode.CBC;
                 byte[] buffer = Convert.FromBase64String(encodedText);
@@ -1863,7 +1864,7 @@ namespace velsaTor.Controllers
                         retTag, length, response
                         ));
 
-                    responseDecrypt = CryptoUtility.Decrypt(response, passPhrase);
+                    responseDecrypt = Decrypt1(response, passPhrase);
 
                     System.Console.WriteLine("CLIENT : Data received from pipe, length: " + (responseDecrypt == null ? 0 : responseDecrypt.Length));
 
