@@ -3,6 +3,7 @@
 # HTTPS certificate of the service's port), then:
 #   bash run.sh test       runs the tests
 #   bash run.sh velsaTor   starts the velsaTor service
+#   bash run.sh cryptoexample   runs the SampleCryptoAPI wrapper example on keys made by openssl
 set -e
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
@@ -25,5 +26,10 @@ run() {
 case "$1" in
     test) build; dotnet test tests/Tests.csproj --no-build ;;
     velsaTor) build; run velsaTor.exe ;;
+    cryptoexample) build; keys=$(mktemp -d); trap 'rm -rf "$keys"' EXIT
+        openssl req -x509 -newkey rsa:2048 -nodes -subj /CN=example -days 1 -keyout "$keys/key.pem" -out "$keys/cert.pem" 2>/dev/null
+        openssl pkcs12 -export -inkey "$keys/key.pem" -in "$keys/cert.pem" -passout pass:example -out "$keys/id.p12"
+        openssl genpkey -algorithm RSA -out "$keys/customer.pem" 2>/dev/null
+        (cd bin && mono CryptoExample.exe "$keys" example) ;;
     *) echo "usage: bash run.sh test|velsaTor"; exit 2 ;;
 esac
