@@ -851,7 +851,7 @@ namespace ftrScanCom.UI
                 // code or ret value is treated as a match, and that makes the caller reject the
                 // finger as a duplicate.
                 int _ret = Interop.MorphoWrapper.VerifyWithUser(pProbeTemplate, probeSize, pGalleryTemplate,
-                    gallerySize, out ret);
+                    gallerySize, ref ret);
                 if (_ret == 100)
                 {
                     if (ret == 0)
