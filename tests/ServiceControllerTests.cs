@@ -1,0 +1,167 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The service started once, with a position and a WAV file for speech.</summary>
+    public sealed class VelsaTorFixture : IDisposable
+    {
+        public static readonly string Wav = Path.Combine(Path.GetTempPath(), "velsaTor-speech.wav");
+        public readonly ServiceProcess Service;
+        public readonly HttpClient Http = ServiceProcess.Https();
+
+        public VelsaTorFixture()
+        {
+            Service = new ServiceProcess("velsaTor.exe", ("BLUETOOTH_LOOPBACK_PORT", "9362"),
+                ("GEO_POSITION", "12.9716,77.5946,5"), ("SPEECH_OUTPUT_WAV", Wav));
+            Service.WaitForPort(8443);
+        }
+
+        public void Dispose()
+        {
+            Http.Dispose();
+            Service.Dispose();
+        }
+    }
+
+    public class ServiceControllerTests : IClassFixture<VelsaTorFixture>
+    {
+        private readonly HttpClient http;
+
+        public ServiceControllerTests(VelsaTorFixture fixture)
+        {
+            http = fixture.Http;
+        }
+
+        private string Get(string action)
+        {
+            var answer = http.GetAsync("Service/" + action).Result;
+            Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
+            return answer.Content.ReadAsStringAsync().Result;
+        }
+
+        private string Post(string action, string json)
+        {
+            var answer = http.PostAsync("Service/" + action, new StringContent(json, Encoding.UTF8, "application/json")).Result;
+            Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
+            return answer.Content.ReadAsStringAsync().Result;
+        }
+
+        private static string Json(string text)
+        {
+            return Newtonsoft.Json.JsonConvert.SerializeObject(text);
+        }
+
+        [Fact]
+        public void V2_GetAddAdds()
+        {
+            Assert.Equal("5", Get("GetAdd?a=2&b=3"));
+        }
+
+        [Fact]
+        public void V1_PreflightIsAnsweredFromTheControllersCorsPolicy()
+        {
+            var request = new HttpRequestMessage(HttpMethod.Options, "Service/SetData");
+            request.Headers.Add("Origin", "https://bank.example");
+            request.Headers.Add("Access-Control-Request-Method", "POST");
+            request.Headers.Add("Access-Control-Request-Headers", "content-type");
+            var answer = http.SendAsync(request).Result;
+            Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
+            Assert.Equal("*", string.Join(",", answer.Headers.GetValues("Access-Control-Allow-Origin")));
+            Assert.Contains("POST", string.Join(",", answer.Headers.GetValues("Access-Control-Allow-Methods")));
+        }
+
+        [Fact]
+        public void V3_KeyValueStore()
+        {
+            Assert.Equal(Json("0"), Post("SetData", "{\"Key\":\"branch\",\"Value\":\"BLR-042\"}"));
+            Assert.Equal(Json("BLR-042"), Post("GetData", Json("branch")));
+            Assert.Equal(Json("0"), Post("DeleteKeys", Json("branch")));
+            Assert.Equal(Json(""), Post("GetData", Json("branch")));
+            Assert.Equal(Json(""), Post("DeleteAllKeys", ""));
+        }
+
+        [Fact]
+        public void V3_DeleteKeysRefusesEmptyInputAndAMissingKey()
+        {
+            Assert.Equal(Json("1"), Post("DeleteKeys", Json("")));
+            Assert.Equal(Json("1"), Post("DeleteKeys", Json("never-stored")));
+        }
+
+        [Fact]
+        public void V4_ELogsArePendingUntilDeleted()
+        {
+            Assert.Equal(Json("0"), Post("eLog", "{\"Dir\":\"eLog\",\"FileName\":\"txn1.log\",\"FileData\":\"deposit 200\"}"));
+            string pending = Newtonsoft.Json.JsonConvert.DeserializeObject<string>(Get("GetPendingDataToPost"));
+            Assert.Contains("{\"fName\":\"txn1.log\",\"fContent\":\"deposit 200\"}", pending);
+            Assert.Equal(Json("0"), Post("DeleteElog", "{\"Dir\":\"eLog\",\"FileName\":\"txn1.log\"}"));
+            Assert.DoesNotContain("txn1.log", Get("GetPendingDataToPost"));
+        }
+
+        [Fact]
+        public void V5_MachineIdentity()
+        {
+            string machineId = File.ReadAllText("/etc/machine-id").Trim();
+            Assert.Equal(machineId, Get("GetUniqueDeviceID").Trim('"').Replace("-", "").ToLowerInvariant());
+            Assert.Equal(machineId, Get("GetMACAddress").Trim('"').Replace("-", ""));
+            string macs = Get("GetMACList");
+            Assert.Contains("MAC1", macs);
+            Assert.DoesNotContain("MAC1", macs.Substring(macs.IndexOf("MAC1") + 4));
+            Assert.Matches("^\"\\d+\\.\\d+\\.\\d+\\.\\d+\"$", Get("GetAppVersion"));
+        }
+
+        [Fact]
+        public void V6_FIStackIdIsStoredEncryptedAndReadBack()
+        {
+            Assert.Equal(Json("0"), Post("StoreFIStackID", Json("FI-STACK-7731")));
+            string stored = File.ReadAllText(Path.Combine(ServiceProcess.Bin, "Data", "fistackid"));
+            Assert.NotEmpty(stored);
+            Assert.DoesNotContain("FI-STACK", stored);
+            Assert.Equal(Json("FI-STACK-7731"), Get("GetFIStackID"));
+        }
+
+        [Fact]
+        public void V7_RequestInfoRoundTrips()
+        {
+            string cipher = Post("getRequestInfo", Json("account=120020120212000145"));
+            Assert.NotEqual(Json("account=120020120212000145"), cipher);
+            Assert.Equal(Json("account=120020120212000145"), Post("getRequestInfoDe", cipher));
+            string cipher1 = Post("getRequestInfo1", Json("otp=482913"));
+            Assert.Equal(Json("otp=482913"), Post("getRequestInfode1", cipher1));
+        }
+
+        [Fact]
+        public void V7_DecryptingTextThatIsNotCipherTextGivesNothing()
+        {
+            Assert.Equal("null", Post("getRequestInfoDe", Json("not base64 at all")));
+        }
+
+        [Fact]
+        public void V15_SpeakAndKioskVoiceReachTheSpeechEngine()
+        {
+            File.Delete(VelsaTorFixture.Wav);
+            Assert.Equal(Json("0"), Post("Speak", "{\"textToSpeak\":\"Please collect your receipt\",\"volume\":80,\"rate\":0}"));
+            WaitForWav();
+            File.Delete(VelsaTorFixture.Wav);
+            Assert.Equal(Json("0"), Post("PlayKioskVoice", "{\"textToSpeak\":\"Namaste\",\"lang\":\"hi\"}"));
+            WaitForWav();
+        }
+
+        private static void WaitForWav()
+        {
+            for (int i = 0; i < 100 && !(File.Exists(VelsaTorFixture.Wav) && new FileInfo(VelsaTorFixture.Wav).Length > 1000); i++)
+                System.Threading.Thread.Sleep(100);
+            Assert.True(new FileInfo(VelsaTorFixture.Wav).Length > 1000);
+        }
+
+        [Fact]
+        public void V16_GeoCoordinateFromTheLocationService()
+        {
+            Assert.Equal(Json("12.9716|77.5946|5"), Get("GetGeoCoordinate"));
+        }
+    }
+}
