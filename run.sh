@@ -3,6 +3,7 @@
 # HTTPS certificate of the service's port), then:
 #   bash run.sh test       runs the tests
 #   bash run.sh velsaTor   starts the velsaTor service
+#   bash run.sh vfservice  starts the PIN pad service (008) with the PIN pad stand-in on bin/COM3
 set -e
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
@@ -25,5 +26,7 @@ run() {
 case "$1" in
     test) build; dotnet test tests/Tests.csproj --no-build ;;
     velsaTor) build; run velsaTor.exe ;;
+    vfservice) build; python3 stubs/serial/pinpad.py bin/COM3 & trap "kill $!" EXIT
+        cd bin; LD_PRELOAD=$PWD/libptyshim.so mono VFServiceHost.exe ;;
     *) echo "usage: bash run.sh test|velsaTor"; exit 2 ;;
 esac

@@ -12,7 +12,7 @@ namespace Tests
 {
     /// <summary>
     /// One of the program's exes in bin/, started under Mono as the README's start command starts
-    /// it, and ended with the test.
+    /// it (a .py stand-in under python3), and ended with the test.
     /// </summary>
     public sealed class ServiceProcess : IDisposable
     {
@@ -21,7 +21,7 @@ namespace Tests
 
         public ServiceProcess(string exe, params (string name, string value)[] environment)
         {
-            var start = new ProcessStartInfo("mono", exe)
+            var start = new ProcessStartInfo(exe.Contains(".py") ? "python3" : "mono", exe)
             {
                 WorkingDirectory = Bin,
                 UseShellExecute = false,

@@ -94,13 +94,14 @@ namespace VFWCFService
         [System.ServiceModel.Web.WebInvoke(Method = "*", ResponseFormat = System.ServiceModel.Web.WebMessageFormat.Json, UriTemplate = "Disconnect")]
         public JSONMessage Disconnect()
         {
-            if (comPort != 0)
+            if (PINPad.ComPortNumber != "")
             {
                 if (COMPort != null && COMPort.Online)
                 {
                     COMPort.Close();
                 }
                 COMPort = null;
+                PINPad.ComPortNumber = "";
             }
             else
             {
@@ -511,7 +512,6 @@ namespace VFWCFService
                     jsonMsg.Status = "0";
                     return jsonMsg;
                 }
-                COMPort.Open();
                 COMPort.TimeoutPeriod = 120000;
                 evtLog.WriteEntry("Before Z2");
 
