@@ -4,6 +4,7 @@
 #   bash run.sh test       runs the tests
 #   bash run.sh velsaTor   starts the velsaTor service
 #   bash run.sh cryptoexample   runs the SampleCryptoAPI wrapper example on keys made by openssl
+#   bash run.sh vfservice  starts the PIN pad service (008) with the PIN pad stand-in on bin/COM3
 set -e
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
@@ -38,5 +39,7 @@ case "$1" in
         openssl pkcs12 -export -inkey "$keys/key.pem" -in "$keys/cert.pem" -passout pass:example -out "$keys/id.p12"
         openssl genpkey -algorithm RSA -out "$keys/customer.pem" 2>/dev/null
         (cd bin && mono CryptoExample.exe "$keys" example) ;;
-    *) echo "usage: bash run.sh test|velsaTor"; exit 2 ;;
+    vfservice) build; python3 stubs/serial/pinpad.py bin/COM3 & trap "kill $!" EXIT
+        cd bin; LD_PRELOAD=$PWD/libptyshim.so mono VFServiceHost.exe ;;
+    *) echo "usage: bash run.sh test|velsaTor|cryptoexample|vfservice"; exit 2 ;;
 esac
