@@ -3,6 +3,7 @@
 # HTTPS certificate of the service's port), then:
 #   bash run.sh test       runs the tests
 #   bash run.sh velsaTor   starts the velsaTor service
+#   bash run.sh fpenroll [fingers]   opens the fingerprint enrolment dialog (Morpho scanner)
 set -e
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
@@ -25,5 +26,6 @@ run() {
 case "$1" in
     test) build; dotnet test tests/Tests.csproj --no-build ;;
     velsaTor) build; run velsaTor.exe ;;
-    *) echo "usage: bash run.sh test|velsaTor"; exit 2 ;;
+    fpenroll) build; run FPEnrollExample.exe "${@:2}" ;;
+    *) echo "usage: bash run.sh test|velsaTor|fpenroll"; exit 2 ;;
 esac

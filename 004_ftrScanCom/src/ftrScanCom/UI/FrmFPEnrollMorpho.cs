@@ -822,6 +822,8 @@ namespace ftrScanCom.UI
             }
             catch (Exception ex)
             {
+                // A finger that could not be captured is skipped: OK then asks for the reason.
+                isSkipped = true;
                 iMessageBox.ShowError("Unable to capture fingerprint." + Environment.NewLine + ex.ToString(),
                    "IMFAST DE");
             }

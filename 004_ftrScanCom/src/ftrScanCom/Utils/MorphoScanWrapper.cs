@@ -202,10 +202,8 @@ namespace ftrScanCom.Utils
         internal void ConvertRawToWsq(string rawfile)
         {
             Device = "Morpho";
-            string codebaseWithPrefix = System.Reflection.Assembly.GetExecutingAssembly().CodeBase;
-            string dllDirName = System.IO.Path.GetDirectoryName(codebaseWithPrefix);
+            string dllDirName = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             string exePath = System.IO.Path.Combine(System.IO.Path.Combine(dllDirName, "ReferredDlls"), "cwsq.exe");
-            exePath = exePath.Substring(6, exePath.Length - 6);
             //exec cwsq.exe xxx.raw -raw_in 256,400,8,500  
 
             string x = string.Format("2.25 wsq \"{0}\" -raw_in {1},{2},8,500", rawfile, (int)(Enum.Parse(typeof(DeviceWidth), Device)), (int)(Enum.Parse(typeof(DeviceHeight), Device)));
