@@ -5,6 +5,7 @@
 #   bash run.sh velsaTor   starts the velsaTor service
 #   bash run.sh cryptoexample   runs the SampleCryptoAPI wrapper example on keys made by openssl
 #   bash run.sh vfservice  starts the PIN pad service (008) with the PIN pad stand-in on bin/COM3
+#   bash run.sh fpenroll [fingers]   opens the fingerprint enrolment dialog (Morpho scanner)
 set -e
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
@@ -41,5 +42,6 @@ case "$1" in
         (cd bin && mono CryptoExample.exe "$keys" example) ;;
     vfservice) build; python3 stubs/serial/pinpad.py bin/COM3 & trap "kill $!" EXIT
         cd bin; LD_PRELOAD=$PWD/libptyshim.so mono VFServiceHost.exe ;;
-    *) echo "usage: bash run.sh test|velsaTor|cryptoexample|vfservice"; exit 2 ;;
+    fpenroll) build; run FPEnrollExample.exe "${@:2}" ;;
+    *) echo "usage: bash run.sh test|velsaTor|cryptoexample|vfservice|fpenroll"; exit 2 ;;
 esac
