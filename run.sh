@@ -17,6 +17,10 @@ build() {
     port=$(sed -n 's/.*key="Port" value="\([0-9]*\)".*/\1/p' 005_velsaTor/App.config)
     mkdir -p "$cert"
     [ -f "$cert/$port.cer" ] || (cd "$cert" && makecert -r -n CN=localhost -sv "$port.pvk" "$port.cer" >/dev/null)
+    # The IFIS server's certificate beside the exe (its private key too, for checking answers).
+    [ -f bin/cert/ifis_server.crt ] || (mkdir -p bin/cert && openssl req -x509 -newkey rsa:2048 -nodes -subj /CN=ifis_server -days 365 -keyout bin/cert/ifis_server.key -out bin/cert/ifis_server.crt 2>/dev/null)
+    # FP_SCANNER (futronic, pb510, morpho, uru) is the fingerprint scanner stand-in plugged in.
+    (cd bin && sh ../stubs/scanners/plug.sh "$FP_SCANNER")
     # Mono's file registry gets the MachineGuid a Windows install has, from /etc/machine-id.
     local reg=/etc/mono/registry/LocalMachine/software/microsoft/cryptography
     if [ ! -f "$reg/values.xml" ]; then
@@ -33,7 +37,7 @@ run() {
 }
 
 case "$1" in
-    test) build; dotnet test tests/Tests.csproj --no-build ;;
+    test) build; xvfb-run -a dotnet test tests/Tests.csproj --no-build ;;
     velsaTor) build; run velsaTor.exe ;;
     cryptoexample) build; keys=$(mktemp -d); trap 'rm -rf "$keys"' EXIT
         openssl req -x509 -newkey rsa:2048 -nodes -subj /CN=example -days 1 -keyout "$keys/key.pem" -out "$keys/cert.pem" 2>/dev/null

@@ -71,20 +71,12 @@ static int next_finger(char *path, size_t size)
 int FPCaptureEnrolment(unsigned char *pArray, int *nSize, unsigned char *imgArray, int *imgSize)
 {
     char path[4096];
-    int bw = WIDTH / BLOCK, bh = HEIGHT / BLOCK, n = bw * bh;
-    float coherence[(WIDTH / BLOCK) * (HEIGHT / BLOCK)];
     *nSize = 0;
     *imgSize = 0;
     if (!next_finger(path, sizeof path)) return ERROR_TIMEOUT;
     if (load_pgm(path, imgArray, WIDTH, HEIGHT) != 0) return ERROR_BAD_IMAGE;
     *imgSize = WIDTH * HEIGHT;
-    int length = HEADER + n;
-    memcpy(pArray, "FMR\0 20\0", 8);
-    pArray[8] = length >> 24; pArray[9] = length >> 16; pArray[10] = length >> 8; pArray[11] = length;
-    pArray[12] = WIDTH >> 8; pArray[13] = WIDTH & 0xFF; pArray[14] = HEIGHT >> 8; pArray[15] = HEIGHT & 0xFF;
-    pArray[16] = bw; pArray[17] = bh;
-    orientation_field(imgArray, WIDTH, HEIGHT, pArray + HEADER, coherence);
-    *nSize = length;
+    *nSize = make_template(imgArray, WIDTH, HEIGHT, pArray);
     return SUCCESS;
 }
 

@@ -68,3 +68,47 @@ static inline int orientation_field(const unsigned char *img, int w, int h, unsi
         }
     return bw * bh;
 }
+
+/* The template of the image, as MorphoDLL.c describes it, into t (18 + blocks bytes); returns its
+ * length. */
+static inline int make_template(const unsigned char *img, int w, int h, unsigned char *t)
+{
+    int bw = w / BLOCK, bh = h / BLOCK, length = 18 + bw * bh;
+    float *coherence = malloc(bw * bh * sizeof(float));
+    memcpy(t, "FMR\0 20\0", 8);
+    t[8] = length >> 24; t[9] = length >> 16; t[10] = length >> 8; t[11] = length;
+    t[12] = w >> 8; t[13] = w & 0xFF; t[14] = h >> 8; t[15] = h & 0xFF;
+    t[16] = bw; t[17] = bh;
+    orientation_field(img, w, h, t + 18, coherence);
+    free(coherence);
+    return length;
+}
+
+/* The NFIQ quality of the image, 1 best to 5 worst, from how clearly it shows ridges: the share of
+ * the image with ridges and how coherent their orientation is there (*mean gets that). */
+static inline int nfiq(const unsigned char *img, int w, int h, float *mean)
+{
+    int n = (w / BLOCK) * (h / BLOCK), i, ridges = 0;
+    unsigned char *angle = malloc(n);
+    float *coherence = malloc(n * sizeof(float));
+    *mean = 0;
+    orientation_field(img, w, h, angle, coherence);
+    for (i = 0; i < n; i++)
+        if (angle[i] != 255) {
+            ridges++;
+            *mean += coherence[i];
+        }
+    *mean = ridges ? *mean / ridges : 0;
+    free(angle);
+    free(coherence);
+    if (ridges < n / 5) return 5;
+    return *mean >= 0.6f ? 1 : *mean >= 0.45f ? 2 : *mean >= 0.3f ? 3 : *mean >= 0.15f ? 4 : 5;
+}
+
+/* The finger on a scanner whose stand-in reads FINGER_IMAGE (environment): that binary PGM file,
+ * scaled into img (w x h). Returns 0, or -1 when no finger is on the scanner (unset, unreadable). */
+static inline int finger_image(unsigned char *img, int w, int h)
+{
+    const char *path = getenv("FINGER_IMAGE");
+    return path && *path ? load_pgm(path, img, w, h) : -1;
+}
