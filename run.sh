@@ -37,7 +37,7 @@ run() {
 }
 
 case "$1" in
-    test) build; xvfb-run -a dotnet test tests/Tests.csproj --no-build ;;
+    test) build; dotnet test tests/Tests.csproj --no-build ;;
     velsaTor) build; run velsaTor.exe ;;
     cryptoexample) build; keys=$(mktemp -d); trap 'rm -rf "$keys"' EXIT
         openssl req -x509 -newkey rsa:2048 -nodes -subj /CN=example -days 1 -keyout "$keys/key.pem" -out "$keys/cert.pem" 2>/dev/null

@@ -13,8 +13,9 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The service started with a finger on each scanner stand-in, a device file in which a test
-    /// plugs one scanner in, and the IFIS server's certificate made by openssl beside the exe.
+    /// The service started in an X server of its own (the scanner wrappers pump window messages)
+    /// with a finger on each scanner stand-in, a device file in which a test plugs one scanner in,
+    /// and the IFIS server's certificate made by openssl beside the exe.
     /// </summary>
     public sealed class PidFixture : IDisposable
     {
@@ -22,6 +23,7 @@ namespace Tests
         public static readonly string Devices = Path.Combine(Folder, "wmi-devices.txt");
         public static readonly string CertFolder = Path.Combine(ServiceProcess.Bin, "cert");
         public readonly ServiceProcess Service;
+        private readonly Process xvfb;
         public readonly HttpClient Http = ServiceProcess.Https();
 
         public PidFixture()
@@ -32,7 +34,9 @@ namespace Tests
             Openssl("req -x509 -newkey rsa:2048 -nodes -subj /CN=ifis_server -days 30 -keyout ifis_server.key -out ifis_server.crt", CertFolder, null);
             string finger = Path.Combine(Folder, "finger.pgm");
             File.WriteAllBytes(finger, FingerImage());
-            Service = new ServiceProcess("velsaTor.exe", ("BLUETOOTH_LOOPBACK_PORT", "9363"), ("WMI_DEVICES_FILE", Devices),
+            xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp") { UseShellExecute = false, RedirectStandardOutput = true });
+            string display = ":" + xvfb.StandardOutput.ReadLine();
+            Service = new ServiceProcess("velsaTor.exe", ("DISPLAY", display), ("BLUETOOTH_LOOPBACK_PORT", "9363"), ("WMI_DEVICES_FILE", Devices),
                 ("FINGER_IMAGE", finger), ("MORPHO_FINGER_IMAGES", finger));
             Service.WaitForPort(8443);
         }
@@ -66,6 +70,8 @@ namespace Tests
         {
             Http.Dispose();
             Service.Dispose();
+            xvfb.Kill();
+            xvfb.WaitForExit();
         }
     }
 
