@@ -24,7 +24,7 @@ run() {
 }
 
 case "$1" in
-    test) build; dotnet test tests/Tests.csproj --no-build ;;
+    test) build; xvfb-run -a dotnet test tests/Tests.csproj --no-build ;;
     velsaTor) build; run velsaTor.exe ;;
     fpenroll) build; run FPEnrollExample.exe "${@:2}" ;;
     *) echo "usage: bash run.sh test|velsaTor|fpenroll"; exit 2 ;;
