@@ -129,11 +129,6 @@ namespace Ixveren.iUILibrary.WindowsForms
             CheckButtons = new CheckButtonCollection(this);
         }
 
-        public iCheckSet(IContainer container) : this()
-        {
-            container.Add(this);
-        }
-
         public event EventHandler CheckedButtonChanged;
 
         public Collection<KryptonCheckButton> CheckButtons { get; }
