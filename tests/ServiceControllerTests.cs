@@ -16,9 +16,9 @@ namespace Tests
 
         public VelsaTorFixture()
         {
-            Service = new ServiceProcess("velsaTor.exe", ("BLUETOOTH_LOOPBACK_PORT", "9362"),
+            Service = new ServiceProcess("velsaTor.exe", ("BLUETOOTH_LOOPBACK_PORT", ServiceProcess.FreePort().ToString()),
                 ("GEO_POSITION", "12.9716,77.5946,5"), ("SPEECH_OUTPUT_WAV", Wav));
-            Service.WaitForPort(8443);
+            Service.WaitForPort(ServiceProcess.HttpsPort);
         }
 
         public void Dispose()

@@ -63,10 +63,24 @@ namespace Tests
             Assert.Contains(text, Output.ToString());
         }
 
+        /// <summary>A TCP port of this machine that nothing listens on now.</summary>
+        public static int FreePort()
+        {
+            var listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>The service's HTTPS port, from its configuration in bin/.</summary>
+        public static readonly int HttpsPort = int.Parse(System.Text.RegularExpressions.Regex.Match(
+            File.ReadAllText(Path.Combine(Bin, "velsaTor.exe.config")), "key=\"Port\" value=\"(\\d+)\"").Groups[1].Value);
+
         public static HttpClient Https()
         {
             var handler = new HttpClientHandler { ServerCertificateCustomValidationCallback = (m, c, ch, e) => true };
-            return new HttpClient(handler) { BaseAddress = new Uri("https://localhost:8443/"), Timeout = TimeSpan.FromSeconds(60) };
+            return new HttpClient(handler) { BaseAddress = new Uri("https://localhost:" + HttpsPort + "/"), Timeout = TimeSpan.FromSeconds(60) };
         }
 
         public void Dispose()

@@ -8,12 +8,12 @@ namespace Tests
 {
     public class VelsaTorServiceTests
     {
-        private const int RadioPort = 9361;
+        private static readonly int RadioPort = ServiceProcess.FreePort();
 
         private static ServiceProcess Start()
         {
             var service = new ServiceProcess("velsaTor.exe", ("BLUETOOTH_LOOPBACK_PORT", RadioPort.ToString()));
-            service.WaitForPort(8443);
+            service.WaitForPort(ServiceProcess.HttpsPort);
             service.WaitFor("Waiting for a Bluetooth client to connect");
             service.WaitFor("Waiting for pipe client");
             return service;
@@ -70,11 +70,40 @@ namespace Tests
                 var radio = peer.GetStream();
                 service.WaitFor("Bluetooth Client connected");
                 Write(pipe, "00100007GPSDATA");
-                string frame = Read(radio, 1);
-                while (frame == "\0") frame = Read(radio, 1);
-                Assert.Equal("00100007GPSDATA", frame + Read(radio, 14));
+                Assert.Equal("00100007GPSDATA", ReadFrame(radio));
                 Write(radio, "00100009 12.3,4.5");
                 Assert.Equal("00100009 12.3,4.5", Read(pipe, 17));
+            }
+        }
+
+        /// <summary>Reads one frame the bridge sent to the peer, past its zero-byte probes.</summary>
+        private static string ReadFrame(System.IO.Stream radio)
+        {
+            string first = Read(radio, 1);
+            while (first == "\0") first = Read(radio, 1);
+            string header = first + Read(radio, 7);
+            return header + Read(radio, int.Parse(header.Substring(3)));
+        }
+
+        [Fact]
+        public void V18_GeoDataAndFacePidGoThroughTheBridge()
+        {
+            using (var service = Start())
+            using (var http = ServiceProcess.Https())
+            using (var peer = new TcpClient("127.0.0.1", RadioPort))
+            {
+                var radio = peer.GetStream();
+                service.WaitFor("Bluetooth Client connected");
+                var geo = http.GetStringAsync("Service/GetBluetoothGeoData");
+                Assert.Equal("00100007GPSDATA", ReadFrame(radio));
+                Write(radio, "0010001512.9716,77.5946");
+                Assert.Equal("\"12.9716,77.5946\"", geo.Result);
+
+                string cipher = http.PostAsync("Service/getRequestInfo", new System.Net.Http.StringContent("\"<PidData/>\"", Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result.Trim('"');
+                var pid = http.PostAsync("Service/GetFacePidData", new System.Net.Http.StringContent("\"<PidOptions/>\"", Encoding.UTF8, "application/json"));
+                Assert.Equal("00200013<PidOptions/>", ReadFrame(radio));
+                Write(radio, "002" + cipher.Length.ToString("D5") + cipher);
+                Assert.Equal("\"<PidData/>\"", pid.Result.Content.ReadAsStringAsync().Result);
             }
         }
 
