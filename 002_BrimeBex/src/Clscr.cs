@@ -646,7 +646,7 @@ namespace BrimeBex
                     Console.WriteLine(TAG + TAG2 + "> 3 " + BitConverter.ToString(fHexAA));
                 }
 
-                byte fc = fHexAA[3];
+                byte fc = fHexAA[0];
 
                 tempOS.WriteByte(len);
                 tempOS.WriteByte(fc);
@@ -788,7 +788,7 @@ namespace BrimeBex
                     Console.WriteLine(TAG + TAG2 + "> 3 " + BitConverter.ToString(fHexAA));
                 }
 
-                byte fc = fHexAA[3];
+                byte fc = fHexAA[0];
 
                 tempOS.WriteByte(len);
                 tempOS.WriteByte(fc);
