@@ -25,5 +25,10 @@ run() {
 case "$1" in
     test) build; dotnet test tests/Tests.csproj --no-build ;;
     velsaTor) build; run velsaTor.exe ;;
+    # The Falcon terminal stand-in on BLUETOOTH_PEER_PORT, and the BrimeBex example against it.
+    brimebex) build; cd bin; export BLUETOOTH_PEER_PORT=${BLUETOOTH_PEER_PORT:-9370}
+        mono FalconTerminal.exe & trap "kill $!" EXIT
+        until (: </dev/tcp/127.0.0.1/$BLUETOOTH_PEER_PORT) 2>/dev/null; do sleep 0.2; done
+        mono BrimeBexExample.exe ;;
     *) echo "usage: bash run.sh test|velsaTor"; exit 2 ;;
 esac

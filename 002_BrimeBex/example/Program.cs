@@ -68,8 +68,9 @@ namespace BrimeBexExample
                 var bmp = FpsImageApi.bConvertRaw2bmp(raw, raw.Length, "finger.bmp");
                 Console.WriteLine("B5 raw image " + size + " bytes -> finger.bmp " + new FileInfo("finger.bmp").Length + " bytes");
 
+                // Mode changes (mode:result); the current mode, FPS, needs none.
                 Console.Write("B6 mode changes:");
-                foreach (int mode in new[] { 1, 2, 3, 4, 5, 6, 7, 8 }) Console.Write(" " + setup.iModeChange(mode));
+                for (int mode = 1; mode <= 8; mode++) Console.Write(" " + mode + ":" + setup.iModeChange(mode));
                 var sam = new SAM(setup);
                 Console.WriteLine(Environment.NewLine + "B6 SAM power up: " + Hex(sam.bPowerUpCommand(0)) + ", " + sam.iGetReturnCode());
                 var port = new BrimeBex.SerialPort(setup);

@@ -52,12 +52,17 @@ namespace FalconTerminal
             return Environment.GetEnvironmentVariable(name) ?? value;
         }
 
+        private static void Log(string line)
+        {
+            Console.WriteLine("terminal: " + line);
+        }
+
         private static void Main()
         {
             int port = int.Parse(Setting("BLUETOOTH_PEER_PORT", "9370"));
             var listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
-            Console.WriteLine("Falcon terminal listening on 127.0.0.1:" + port);
+            Log("listening on 127.0.0.1:" + port);
             while (true)
             {
                 using (var client = listener.AcceptTcpClient())
@@ -133,26 +138,26 @@ namespace FalconTerminal
             {
                 case 0xC8:
                     Next();
-                    Console.WriteLine("reset");
+                    Log("reset");
                     Switch(Printer);
                     return true;
                 case 0xC9:
                     var frame = Next(3);
                     if (Modes.Contains(frame[0]) && frame[2] == (0xC9 ^ frame[0] ^ 0x04))
                     {
-                        Console.WriteLine("mode " + frame[0].ToString("X2"));
+                        Log("mode " + frame[0].ToString("X2"));
                         Switch(frame[0]);
                     }
                     else Send(0x60);
                     return true;
                 case 0xCA:
                     Next();
-                    Console.WriteLine("firmware version");
+                    Log("firmware version");
                     Send(new byte[] { 0x8A, 0xCA }.Concat(Encoding.ASCII.GetBytes("FALCON V1.9")).Concat(new byte[] { 0x04 }).ToArray());
                     return true;
                 case 0xCD:
                     var query = Next(2);
-                    Console.WriteLine("query " + query[0].ToString("X2"));
+                    Log("query " + query[0].ToString("X2"));
                     if (query[0] == 0x99) Send(new byte[] { 0x8A, 0xCD, 0x99 }.Concat(Encoding.ASCII.GetBytes("FIMP00012345")).Concat(new byte[] { 0x04 }).ToArray());
                     // Identity: byte 4 says which readers are fitted (FPS, contact card, SAM).
                     if (query[0] == 0x95) Send(0x8A, 0xCD, 0x95, 0x00, 0x23, 0x04);
@@ -175,7 +180,7 @@ namespace FalconTerminal
             var out_ = new MemoryStream();
             if (mode == Printer)
             {
-                Console.WriteLine("magstripe swipe");
+                Log("magstripe swipe");
                 for (int t = 0; t < Tracks.Length; t++)
                 {
                     out_.WriteByte(0x8A);
@@ -186,7 +191,7 @@ namespace FalconTerminal
             }
             else if (mode == Fps)
             {
-                Console.WriteLine("fingerprint image");
+                Log("fingerprint image");
                 const int cols = 256, rows = 400;
                 out_.Write(new byte[] { 0x00, 0x0A, rows & 0xFF, rows >> 8, cols & 0xFF, cols >> 8, 0, 0, 0, 0, 0x2C, 0x08 }, 0, 12);
                 for (int y = 0; y < rows; y++)
@@ -230,7 +235,7 @@ namespace FalconTerminal
                 }
             }
             else status = 0x04;
-            Console.WriteLine("card block " + data.FirstOrDefault().ToString("X2") + " status " + status.ToString("X2"));
+            Log("card block " + data.FirstOrDefault().ToString("X2") + " status " + status.ToString("X2"));
             var frame = new byte[] { 0x24, (byte)pcb, (byte)(reply.Length + 1), status }.Concat(reply).ToList();
             frame.Add(frame.Aggregate((byte)0, (x, d) => (byte)(x ^ d)));
             Send(frame.ToArray());
@@ -261,7 +266,7 @@ namespace FalconTerminal
                 case 0x16: targetSelected = false; reply = new byte[] { 0x00 }; break;
                 default: reply = new byte[] { 0x27 }; break;
             }
-            Console.WriteLine("pn532 " + data[1].ToString("X2"));
+            Log("pn532 " + data[1].ToString("X2"));
             var body = new byte[] { 0xD5, (byte)(data[1] + 1) }.Concat(reply).ToArray();
             var frame = new byte[] { 0x00, 0x00, 0xFF, 0x00, 0xFF, 0x00, 0x00, 0x00, 0xFF, (byte)body.Length, (byte)-body.Length }
                 .Concat(body).Concat(new byte[] { (byte)-body.Sum(d => d), 0x00 }).ToArray();
