@@ -7,7 +7,7 @@
 //   (default falcon-print.bin in the working directory);
 // - contact card and SAM modes: blocks 42 PCB LEN data EDC answered 24 PCB LEN status data EDC;
 // - contactless mode: PN532 frames, answered with an ACK frame and then the response frame;
-// - FALCON_EVENT_MS (default 2500, 0 = never) after it entered printer or FPS mode with nothing
+// - FALCON_EVENT_MS (default 3500, 0 = never) after it entered printer or FPS mode with nothing
 //   sent since, it swipes a magstripe card (scrambled tracks) or sends a raw fingerprint image.
 // The card in the readers is a test card (applications 1PAY.SYS.DDF01 and 2PAY.SYS.DDF01);
 // FALCON_CARD=0 leaves the readers empty. Each frame handled is written as a line to stdout.
@@ -29,7 +29,7 @@ namespace FalconTerminal
         private static readonly byte[] Uid = { 0x04, 0xA2, 0x3C, 0x91 };
         private static readonly string PrintFile = Setting("FALCON_PRINT_FILE", "falcon-print.bin");
         private static readonly bool CardIn = Setting("FALCON_CARD", "1") != "0";
-        private static readonly int EventMs = int.Parse(Setting("FALCON_EVENT_MS", "2500"));
+        private static readonly int EventMs = int.Parse(Setting("FALCON_EVENT_MS", "3500"));
         private static readonly Random Random = new Random();
 
         private readonly Socket socket;
