@@ -41,5 +41,10 @@ case "$1" in
         (cd bin && mono CryptoExample.exe "$keys" example) ;;
     vfservice) build; python3 stubs/serial/pinpad.py bin/COM3 & trap "kill $!" EXIT
         cd bin; LD_PRELOAD=$PWD/libptyshim.so mono VFServiceHost.exe ;;
-    *) echo "usage: bash run.sh test|velsaTor|cryptoexample|vfservice"; exit 2 ;;
+    # The Falcon terminal stand-in on BLUETOOTH_PEER_PORT, and the BrimeBex example against it.
+    brimebex) build; cd bin; export BLUETOOTH_PEER_PORT=${BLUETOOTH_PEER_PORT:-9370}
+        mono FalconTerminal.exe & trap "kill $!" EXIT
+        until (: </dev/tcp/127.0.0.1/$BLUETOOTH_PEER_PORT) 2>/dev/null; do sleep 0.2; done
+        mono BrimeBexExample.exe ;;
+    *) echo "usage: bash run.sh test|velsaTor|cryptoexample|vfservice|brimebex"; exit 2 ;;
 esac
