@@ -3,6 +3,8 @@
 # HTTPS certificate of the service's port), then:
 #   bash run.sh test       runs the tests
 #   bash run.sh velsaTor   starts the velsaTor service
+#   bash run.sh cryptoexample   runs the SampleCryptoAPI wrapper example on keys made by openssl
+#   bash run.sh vfservice  starts the PIN pad service (008) with the PIN pad stand-in on bin/COM3
 #   bash run.sh fpenroll [fingers]   opens the fingerprint enrolment dialog (Morpho scanner)
 set -e
 cd "$(dirname "$0")"
@@ -15,6 +17,13 @@ build() {
     port=$(sed -n 's/.*key="Port" value="\([0-9]*\)".*/\1/p' 005_velsaTor/App.config)
     mkdir -p "$cert"
     [ -f "$cert/$port.cer" ] || (cd "$cert" && makecert -r -n CN=localhost -sv "$port.pvk" "$port.cer" >/dev/null)
+    # Mono's file registry gets the MachineGuid a Windows install has, from /etc/machine-id.
+    local reg=/etc/mono/registry/LocalMachine/software/microsoft/cryptography
+    if [ ! -f "$reg/values.xml" ]; then
+        mkdir -p "$reg"
+        printf '<values>\n<value name="MachineGuid"\ntype="string">%s</value>\n</values>\n' \
+            "$(sed 's/\(.\{8\}\)\(.\{4\}\)\(.\{4\}\)\(.\{4\}\)/\1-\2-\3-\4-/' /etc/machine-id)" > "$reg/values.xml"
+    fi
 }
 
 # Runs a program of bin/ under Mono, in Xvfb when there is no display.
@@ -24,8 +33,20 @@ run() {
 }
 
 case "$1" in
-    test) build; xvfb-run -a dotnet test tests/Tests.csproj --no-build ;;
+    test) build; [ -n "$DISPLAY" ] || x="xvfb-run -a"; $x dotnet test tests/Tests.csproj --no-build ;;
     velsaTor) build; run velsaTor.exe ;;
+    cryptoexample) build; keys=$(mktemp -d); trap 'rm -rf "$keys"' EXIT
+        openssl req -x509 -newkey rsa:2048 -nodes -subj /CN=example -days 1 -keyout "$keys/key.pem" -out "$keys/cert.pem" 2>/dev/null
+        openssl pkcs12 -export -inkey "$keys/key.pem" -in "$keys/cert.pem" -passout pass:example -out "$keys/id.p12"
+        openssl genpkey -algorithm RSA -out "$keys/customer.pem" 2>/dev/null
+        (cd bin && mono CryptoExample.exe "$keys" example) ;;
+    vfservice) build; python3 stubs/serial/pinpad.py bin/COM3 & trap "kill $!" EXIT
+        cd bin; LD_PRELOAD=$PWD/libptyshim.so mono VFServiceHost.exe ;;
+    # The Falcon terminal stand-in on BLUETOOTH_PEER_PORT, and the BrimeBex example against it.
+    brimebex) build; cd bin; export BLUETOOTH_PEER_PORT=${BLUETOOTH_PEER_PORT:-9370}
+        mono FalconTerminal.exe & trap "kill $!" EXIT
+        until (: </dev/tcp/127.0.0.1/$BLUETOOTH_PEER_PORT) 2>/dev/null; do sleep 0.2; done
+        mono BrimeBexExample.exe ;;
     fpenroll) build; run FPEnrollExample.exe "${@:2}" ;;
-    *) echo "usage: bash run.sh test|velsaTor|fpenroll"; exit 2 ;;
+    *) echo "usage: bash run.sh test|velsaTor|cryptoexample|vfservice|brimebex|fpenroll"; exit 2 ;;
 esac

@@ -12,7 +12,7 @@ namespace Tests
 {
     /// <summary>
     /// One of the program's exes in bin/, started under Mono as the README's start command starts
-    /// it, and ended with the test.
+    /// it (a .py stand-in under python3), and ended with the test.
     /// </summary>
     public sealed class ServiceProcess : IDisposable
     {
@@ -21,7 +21,7 @@ namespace Tests
 
         public ServiceProcess(string exe, params (string name, string value)[] environment)
         {
-            var start = new ProcessStartInfo("mono", exe)
+            var start = new ProcessStartInfo(exe.Contains(".py") ? "python3" : "mono", exe)
             {
                 WorkingDirectory = Bin,
                 UseShellExecute = false,
@@ -63,10 +63,24 @@ namespace Tests
             Assert.Contains(text, Output.ToString());
         }
 
+        /// <summary>A TCP port of this machine that nothing listens on now.</summary>
+        public static int FreePort()
+        {
+            var listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>The service's HTTPS port, from its configuration in bin/.</summary>
+        public static readonly int HttpsPort = int.Parse(System.Text.RegularExpressions.Regex.Match(
+            File.ReadAllText(Path.Combine(Bin, "velsaTor.exe.config")), "key=\"Port\" value=\"(\\d+)\"").Groups[1].Value);
+
         public static HttpClient Https()
         {
             var handler = new HttpClientHandler { ServerCertificateCustomValidationCallback = (m, c, ch, e) => true };
-            return new HttpClient(handler) { BaseAddress = new Uri("https://localhost:8443/"), Timeout = TimeSpan.FromSeconds(60) };
+            return new HttpClient(handler) { BaseAddress = new Uri("https://localhost:" + HttpsPort + "/"), Timeout = TimeSpan.FromSeconds(60) };
         }
 
         public void Dispose()
