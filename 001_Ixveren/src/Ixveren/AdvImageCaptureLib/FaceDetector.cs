@@ -29,11 +29,11 @@ namespace Ixveren.AdvImageCaptureLib
             // Paths are relative to the current working directory, so the HaarCascades folder must
             // be reachable from there. A missing file throws FileNotFoundException from the
             // HaarCascade constructor.
-            cascadeFace = new HaarCascade("HaarCascades\\face.xml");
-            cascadeLeftEye = new HaarCascade("HaarCascades\\lefteye.xml");
-            cascadeRightEye = new HaarCascade("HaarCascades\\righteye.xml");
-            cascadeNose = new HaarCascade("HaarCascades\\nose.xml");
-            cascadeMouth = new HaarCascade("HaarCascades\\mouth.xml");
+            cascadeFace = new HaarCascade("HaarCascades/face.xml");
+            cascadeLeftEye = new HaarCascade("HaarCascades/lefteye.xml");
+            cascadeRightEye = new HaarCascade("HaarCascades/righteye.xml");
+            cascadeNose = new HaarCascade("HaarCascades/nose.xml");
+            cascadeMouth = new HaarCascade("HaarCascades/mouth.xml");
         }
 
         public FacialFeatureInfo Face

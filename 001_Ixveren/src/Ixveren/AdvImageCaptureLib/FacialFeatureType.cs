@@ -1,0 +1,11 @@
+namespace Ixveren.AdvImageCaptureLib
+{
+    public enum FacialFeatureType
+    {
+        Face,
+        LeftEye,
+        RightEye,
+        Nose,
+        Mouth
+    }
+}
