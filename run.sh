@@ -3,6 +3,7 @@
 # HTTPS certificate of the service's port), then:
 #   bash run.sh test       runs the tests
 #   bash run.sh velsaTor   starts the velsaTor service
+#   bash run.sh photocapture   starts the photo capture example of 001
 set -e
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
@@ -10,10 +11,27 @@ export MONO_IOMAP=all
 build() {
     dotnet build velsaTor.slnx -nologo -v q
     make -s -C stubs/native
+    cascades
     local port cert=~/.config/.mono/httplistener
     port=$(sed -n 's/.*key="Port" value="\([0-9]*\)".*/\1/p' 005_velsaTor/App.config)
     mkdir -p "$cert"
     [ -f "$cert/$port.cer" ] || (cd "$cert" && makecert -r -n CN=localhost -sv "$port.pvk" "$port.cer" >/dev/null)
+}
+
+# 001's Haar cascades (bin/HaarCascades/) and a face photo (bin/mona.png), from Debian's
+# node-opencv package, unpacked from its .deb (its Node.js dependency clashes with other Node.js).
+cascades() {
+    [ -f bin/HaarCascades/mouth.xml ] && [ -f bin/mona.png ] && return
+    local tmp data f
+    tmp=$(mktemp -d)
+    (cd "$tmp" && { apt-get download node-opencv || { apt-get update && apt-get download node-opencv; }; } >/dev/null 2>&1)
+    dpkg-deb -x "$tmp"/node-opencv_*.deb "$tmp"
+    data=$(echo "$tmp"/usr/lib/*/nodejs/opencv/data)
+    mkdir -p bin/HaarCascades
+    cp "$data/haarcascade_frontalface_alt.xml" bin/HaarCascades/face.xml
+    for f in lefteye righteye nose mouth; do cp "$data/haarcascade_mcs_$f.xml" bin/HaarCascades/$f.xml; done
+    cp "$tmp/usr/share/doc/node-opencv/examples/files/mona.png" bin/
+    rm -rf "$tmp"
 }
 
 # Runs a program of bin/ under Mono, in Xvfb when there is no display.
@@ -23,7 +41,8 @@ run() {
 }
 
 case "$1" in
-    test) build; dotnet test tests/Tests.csproj --no-build ;;
+    test) build; [ -n "$DISPLAY" ] || x="xvfb-run -a"; $x dotnet test tests/Tests.csproj --no-build ;;
     velsaTor) build; run velsaTor.exe ;;
-    *) echo "usage: bash run.sh test|velsaTor"; exit 2 ;;
+    photocapture) build; run PhotoCaptureExample.exe ;;
+    *) echo "usage: bash run.sh test|velsaTor|photocapture"; exit 2 ;;
 esac
