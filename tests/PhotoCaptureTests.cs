@@ -3,14 +3,18 @@ using System.Drawing;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
+using ftrScanCom;
 using Ixveren.AdvImageCaptureLib;
 using Xunit;
+using ZXing;
+using ZXing.Common;
 
 namespace Tests
 {
     /// <summary>
     /// 001's photo capture and scoring on the face photo the build takes from node-opencv
-    /// (bin/mona.png) and on a picture made here; the camera's frames are the files of CAMERA_FRAMES.
+    /// (bin/mona.png) and on a picture made here, and ftrScanClass's QR code scan; the camera's
+    /// frames are the files of CAMERA_FRAMES.
     /// </summary>
     public class PhotoCaptureTests
     {
@@ -94,6 +98,20 @@ namespace Tests
                 Assert.False(info.Face.IsFound);
                 Assert.Equal(0, info.Score);
             }
+        }
+
+        [Fact]
+        public void V17_ScanQRCodeReadsTheQRCodeInTheCameraFrames()
+        {
+            string empty = Path.GetTempFileName(), code = Path.GetTempFileName();
+            using (var bmp = NoFace(640, 480)) bmp.Save(empty);
+            var writer = new BarcodeWriter { Format = BarcodeFormat.QR_CODE, Options = new EncodingOptions { Width = 300, Height = 300 } };
+            using (var qr = writer.Write("ACC 001234567890|IFSC TEST0000123")) qr.Save(code);
+            Environment.SetEnvironmentVariable("CAMERA_FRAMES", empty + ":" + code);
+
+            Assert.Equal("ACC 001234567890|IFSC TEST0000123", new ftrScanClass().ScanQRCode());
+            File.Delete(empty);
+            File.Delete(code);
         }
     }
 }
