@@ -3,6 +3,7 @@
 # HTTPS certificate of the service's port), then:
 #   bash run.sh test       runs the tests
 #   bash run.sh velsaTor   starts the velsaTor service
+#   bash run.sh cryptoexample   runs the SampleCryptoAPI wrapper example on keys made by openssl
 #   bash run.sh photocapture   starts the photo capture example of 001
 set -e
 cd "$(dirname "$0")"
@@ -16,6 +17,13 @@ build() {
     port=$(sed -n 's/.*key="Port" value="\([0-9]*\)".*/\1/p' 005_velsaTor/App.config)
     mkdir -p "$cert"
     [ -f "$cert/$port.cer" ] || (cd "$cert" && makecert -r -n CN=localhost -sv "$port.pvk" "$port.cer" >/dev/null)
+    # Mono's file registry gets the MachineGuid a Windows install has, from /etc/machine-id.
+    local reg=/etc/mono/registry/LocalMachine/software/microsoft/cryptography
+    if [ ! -f "$reg/values.xml" ]; then
+        mkdir -p "$reg"
+        printf '<values>\n<value name="MachineGuid"\ntype="string">%s</value>\n</values>\n' \
+            "$(sed 's/\(.\{8\}\)\(.\{4\}\)\(.\{4\}\)\(.\{4\}\)/\1-\2-\3-\4-/' /etc/machine-id)" > "$reg/values.xml"
+    fi
 }
 
 # 001's Haar cascades (bin/HaarCascades/) and a face photo (bin/mona.png), from Debian's
@@ -43,6 +51,11 @@ run() {
 case "$1" in
     test) build; [ -n "$DISPLAY" ] || x="xvfb-run -a"; $x dotnet test tests/Tests.csproj --no-build ;;
     velsaTor) build; run velsaTor.exe ;;
+    cryptoexample) build; keys=$(mktemp -d); trap 'rm -rf "$keys"' EXIT
+        openssl req -x509 -newkey rsa:2048 -nodes -subj /CN=example -days 1 -keyout "$keys/key.pem" -out "$keys/cert.pem" 2>/dev/null
+        openssl pkcs12 -export -inkey "$keys/key.pem" -in "$keys/cert.pem" -passout pass:example -out "$keys/id.p12"
+        openssl genpkey -algorithm RSA -out "$keys/customer.pem" 2>/dev/null
+        (cd bin && mono CryptoExample.exe "$keys" example) ;;
     photocapture) build; run PhotoCaptureExample.exe ;;
-    *) echo "usage: bash run.sh test|velsaTor|photocapture"; exit 2 ;;
+    *) echo "usage: bash run.sh test|velsaTor|cryptoexample|photocapture"; exit 2 ;;
 esac
