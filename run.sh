@@ -56,6 +56,6 @@ case "$1" in
         openssl pkcs12 -export -inkey "$keys/key.pem" -in "$keys/cert.pem" -passout pass:example -out "$keys/id.p12"
         openssl genpkey -algorithm RSA -out "$keys/customer.pem" 2>/dev/null
         (cd bin && mono CryptoExample.exe "$keys" example) ;;
-    photocapture) build; run PhotoCaptureExample.exe ;;
+    photocapture) build; CAMERA_FRAMES=${CAMERA_FRAMES:-$PWD/bin/mona.png} run PhotoCaptureExample.exe ;;
     *) echo "usage: bash run.sh test|velsaTor|cryptoexample|photocapture"; exit 2 ;;
 esac
