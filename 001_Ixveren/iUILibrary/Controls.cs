@@ -196,4 +196,51 @@ namespace Ixveren.iUILibrary.WindowsForms
             }
         }
     }
+
+    public class iTextBox : TextBox
+    {
+    }
+
+    public class iNumericUpDown : NumericUpDown
+    {
+    }
+
+    /// <summary>
+    /// A combo box; LimitToList allows only the entries of the list, AutoComplete completes the
+    /// typed text from them.
+    /// </summary>
+    public class iComboBox : ComboBox, ISupportInitialize
+    {
+        private bool autoComplete;
+        private bool limitToList;
+
+        public bool AutoComplete
+        {
+            get { return autoComplete; }
+            set
+            {
+                autoComplete = value;
+                AutoCompleteMode = value ? AutoCompleteMode.SuggestAppend : AutoCompleteMode.None;
+                AutoCompleteSource = value ? AutoCompleteSource.ListItems : AutoCompleteSource.None;
+            }
+        }
+
+        public bool LimitToList
+        {
+            get { return limitToList; }
+            set
+            {
+                limitToList = value;
+                DropDownStyle = value ? ComboBoxStyle.DropDownList : ComboBoxStyle.DropDown;
+            }
+        }
+
+        public void BeginInit()
+        {
+        }
+
+        public void EndInit()
+        {
+        }
+    }
 }

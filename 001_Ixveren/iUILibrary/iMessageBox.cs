@@ -14,5 +14,10 @@ namespace Ixveren.iUILibrary.WindowsForms
         {
             return MessageBox.Show(text, caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
+
+        public static DialogResult ShowQuestion(string text, string caption)
+        {
+            return MessageBox.Show(text, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+        }
     }
 }
