@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Alletor.Crystal.Controls;
 using Ixveren.iUILibrary.WindowsForms;
 using ComponentFactory.Krypton.Toolkit;
@@ -32,8 +33,9 @@ namespace Ixveren.AdvImageCaptureLib
             get
             {
                 // The folder only exists after the first AddImage, so callers must handle null.
+                // Sorted by name as Windows lists them; Mono lists files in directory order.
                 if (Directory.Exists( this.imgLocation ))
-                    return Directory.GetFiles( this.imgLocation, "*.jpg" );
+                    return Directory.GetFiles( this.imgLocation, "*.jpg" ).OrderBy( f => f, StringComparer.OrdinalIgnoreCase ).ToArray();
                 else
                     return null;
             }
