@@ -35,6 +35,7 @@ namespace Tests
 
         public void Dispose()
         {
+            Pump();   // the grid's thumbnail thread ends before the control removes its folders
             form.Dispose();
             File.Delete(frame);
         }
@@ -68,9 +69,10 @@ namespace Tests
         }
 
         /// <summary>
-        /// Picks the type, pages and ID and clicks Capture Document, then clicks the camera picture
-        /// once a page; each page's frames are read when its capture starts, so the next page is
-        /// put in the frame file before the click that starts it.
+        /// Picks the type, pages and ID and clicks Capture Document, then takes each page
+        /// (CaptureDocument, as a click on the camera picture does); a page's frames are read when
+        /// its capture starts, so the next page goes into the frame file before the one before it
+        /// is taken.
         /// </summary>
         private void Capture(DocumentTypeInfo type, string id, params int[] pageGreys)
         {
