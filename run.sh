@@ -6,6 +6,7 @@
 #   bash run.sh cryptoexample   runs the SampleCryptoAPI wrapper example on keys made by openssl
 #   bash run.sh vfservice  starts the PIN pad service (008) with the PIN pad stand-in on bin/COM3
 #   bash run.sh photocapture   starts the photo capture example of 001
+#   bash run.sh fpenroll [fingers]   opens the fingerprint enrolment dialog (Morpho scanner)
 set -e
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
@@ -60,5 +61,6 @@ case "$1" in
     vfservice) build; python3 stubs/serial/pinpad.py bin/COM3 & trap "kill $!" EXIT
         cd bin; LD_PRELOAD=$PWD/libptyshim.so mono VFServiceHost.exe ;;
     photocapture) build; CAMERA_FRAMES=${CAMERA_FRAMES:-$PWD/bin/mona.png} run PhotoCaptureExample.exe ;;
-    *) echo "usage: bash run.sh test|velsaTor|cryptoexample|vfservice|photocapture"; exit 2 ;;
+    fpenroll) build; run FPEnrollExample.exe "${@:2}" ;;
+    *) echo "usage: bash run.sh test|velsaTor|cryptoexample|vfservice|photocapture|fpenroll"; exit 2 ;;
 esac
