@@ -5,6 +5,7 @@
 #   bash run.sh velsaTor   starts the velsaTor service
 #   bash run.sh cryptoexample   runs the SampleCryptoAPI wrapper example on keys made by openssl
 #   bash run.sh vfservice  starts the PIN pad service (008) with the PIN pad stand-in on bin/COM3
+#   bash run.sh photocapture   starts the photo capture example of 001
 #   bash run.sh fpenroll [fingers]   opens the fingerprint enrolment dialog (Morpho scanner)
 set -e
 cd "$(dirname "$0")"
@@ -13,6 +14,7 @@ export MONO_IOMAP=all
 build() {
     dotnet build velsaTor.slnx -nologo -v q
     make -s -C stubs/native
+    cascades
     local port cert=~/.config/.mono/httplistener
     port=$(sed -n 's/.*key="Port" value="\([0-9]*\)".*/\1/p' 005_velsaTor/App.config)
     mkdir -p "$cert"
@@ -30,6 +32,22 @@ build() {
     fi
 }
 
+# 001's Haar cascades (bin/HaarCascades/) and a face photo (bin/mona.png), from Debian's
+# node-opencv package, unpacked from its .deb (its Node.js dependency clashes with other Node.js).
+cascades() {
+    [ -f bin/HaarCascades/mouth.xml ] && [ -f bin/mona.png ] && return
+    local tmp data f
+    tmp=$(mktemp -d)
+    (cd "$tmp" && { apt-get download node-opencv || { apt-get update && apt-get download node-opencv; }; } >/dev/null 2>&1)
+    dpkg-deb -x "$tmp"/node-opencv_*.deb "$tmp"
+    data=$(echo "$tmp"/usr/lib/*/nodejs/opencv/data)
+    mkdir -p bin/HaarCascades
+    cp "$data/haarcascade_frontalface_alt.xml" bin/HaarCascades/face.xml
+    for f in lefteye righteye nose mouth; do cp "$data/haarcascade_mcs_$f.xml" bin/HaarCascades/$f.xml; done
+    cp "$tmp/usr/share/doc/node-opencv/examples/files/mona.png" bin/
+    rm -rf "$tmp"
+}
+
 # Runs a program of bin/ under Mono, in Xvfb when there is no display.
 run() {
     cd bin
@@ -37,7 +55,7 @@ run() {
 }
 
 case "$1" in
-    test) build; dotnet test tests/Tests.csproj --no-build ;;
+    test) build; [ -n "$DISPLAY" ] || x="xvfb-run -a"; $x dotnet test tests/Tests.csproj --no-build ;;
     velsaTor) build; run velsaTor.exe ;;
     cryptoexample) build; keys=$(mktemp -d); trap 'rm -rf "$keys"' EXIT
         openssl req -x509 -newkey rsa:2048 -nodes -subj /CN=example -days 1 -keyout "$keys/key.pem" -out "$keys/cert.pem" 2>/dev/null
@@ -46,6 +64,12 @@ case "$1" in
         (cd bin && mono CryptoExample.exe "$keys" example) ;;
     vfservice) build; python3 stubs/serial/pinpad.py bin/COM3 & trap "kill $!" EXIT
         cd bin; LD_PRELOAD=$PWD/libptyshim.so mono VFServiceHost.exe ;;
+    # The Falcon terminal stand-in on BLUETOOTH_PEER_PORT, and the BrimeBex example against it.
+    brimebex) build; cd bin; export BLUETOOTH_PEER_PORT=${BLUETOOTH_PEER_PORT:-9370}
+        mono FalconTerminal.exe & trap "kill $!" EXIT
+        until (: </dev/tcp/127.0.0.1/$BLUETOOTH_PEER_PORT) 2>/dev/null; do sleep 0.2; done
+        mono BrimeBexExample.exe ;;
+    photocapture) build; CAMERA_FRAMES=${CAMERA_FRAMES:-$PWD/bin/mona.png} run PhotoCaptureExample.exe ;;
     fpenroll) build; run FPEnrollExample.exe "${@:2}" ;;
-    *) echo "usage: bash run.sh test|velsaTor|cryptoexample|vfservice|fpenroll"; exit 2 ;;
+    *) echo "usage: bash run.sh test|velsaTor|cryptoexample|vfservice|brimebex|photocapture|fpenroll"; exit 2 ;;
 esac
