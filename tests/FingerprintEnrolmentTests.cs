@@ -130,7 +130,7 @@ namespace Tests
         /// A finger as a 256 x 400 PGM image: ridges 9 pixels apart in rings around the core, or
         /// noise, inside an ellipse on white.
         /// </summary>
-        private static string FingerImage(string name, int coreX, int coreY, bool noise = false)
+        internal static string FingerImage(string name, int coreX, int coreY, bool noise = false)
         {
             Directory.CreateDirectory(Images);
             byte[] header = System.Text.Encoding.ASCII.GetBytes("P5 256 400 255\n"), pixels = new byte[256 * 400];

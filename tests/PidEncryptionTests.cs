@@ -13,42 +13,25 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The service started in an X server of its own (the scanner wrappers pump window messages)
-    /// with a finger on each scanner stand-in, a device file in which a test plugs one scanner in,
-    /// and the IFIS server's certificate made by openssl beside the exe.
+    /// The service started with a finger on each scanner stand-in, a device file in which a test
+    /// plugs one scanner in, and the IFIS server's certificate made by openssl beside the exe.
     /// </summary>
     public sealed class PidFixture : IDisposable
     {
-        public static readonly string Folder = Path.Combine(Path.GetTempPath(), "velsaTor-pid");
-        public static readonly string Devices = Path.Combine(Folder, "wmi-devices.txt");
+        public static readonly string Devices = Path.Combine(Path.GetTempPath(), "velsaTor-pid-devices.txt");
         public static readonly string CertFolder = Path.Combine(ServiceProcess.Bin, "cert");
         public readonly ServiceProcess Service;
-        private readonly Process xvfb;
         public readonly HttpClient Http = ServiceProcess.Https();
 
         public PidFixture()
         {
-            Directory.CreateDirectory(Folder);
             Directory.CreateDirectory(CertFolder);
             File.WriteAllText(Devices, "");
             Openssl("req -x509 -newkey rsa:2048 -nodes -subj /CN=ifis_server -days 30 -keyout ifis_server.key -out ifis_server.crt", CertFolder, null);
-            string finger = Path.Combine(Folder, "finger.pgm");
-            File.WriteAllBytes(finger, FingerImage());
-            xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp") { UseShellExecute = false, RedirectStandardOutput = true });
-            string display = ":" + xvfb.StandardOutput.ReadLine();
-            Service = new ServiceProcess("velsaTor.exe", ("DISPLAY", display), ("BLUETOOTH_LOOPBACK_PORT", "9363"), ("WMI_DEVICES_FILE", Devices),
+            string finger = FingerprintEnrolmentTests.FingerImage("pid", 128, 200);
+            Service = new ServiceProcess("velsaTor.exe", ("BLUETOOTH_LOOPBACK_PORT", ServiceProcess.FreePort().ToString()), ("WMI_DEVICES_FILE", Devices),
                 ("FINGER_IMAGE", finger), ("MORPHO_FINGER_IMAGES", finger));
-            Service.WaitForPort(8443);
-        }
-
-        /// <summary>A finger of 400 x 600 pixels: ridges 9 pixels apart in rings around the core.</summary>
-        private static byte[] FingerImage()
-        {
-            byte[] header = Encoding.ASCII.GetBytes("P5 400 600 255\n"), pixels = new byte[400 * 600];
-            for (int y = 0; y < 600; y++)
-                for (int x = 0; x < 400; x++)
-                    pixels[y * 400 + x] = (byte)(128 + 100 * Math.Cos(2 * Math.PI * Math.Sqrt((x - 200) * (x - 200) + 0.64 * (y - 300) * (y - 300)) / 9));
-            return header.Concat(pixels).ToArray();
+            Service.WaitForPort(ServiceProcess.HttpsPort);
         }
 
         public static byte[] Openssl(string arguments, string folder, byte[] input)
@@ -70,8 +53,6 @@ namespace Tests
         {
             Http.Dispose();
             Service.Dispose();
-            xvfb.Kill();
-            xvfb.WaitForExit();
         }
     }
 
