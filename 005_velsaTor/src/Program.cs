@@ -420,7 +420,9 @@ namespace velsaTor
 
         /// <summary>
         /// The timeout covers all reads together, not each read. Fewer than count bytes are
-        /// returned only when the stream ends.
+        /// returned only when the stream ends. The awaits do not come back on the caller's
+        /// context: the main thread blocks on them, and the tray icon may have given it a UI
+        /// context that nothing pumps.
         /// </summary>
         public static async Task<int> ReadExactAsync(Stream stream, byte[] buffer, int offset, int count, int timeoutMs)
         {
@@ -430,7 +432,7 @@ namespace velsaTor
             {
                 while (totalRead < count)
                 {
-                    int read = await stream.ReadAsync(buffer, offset + totalRead, count - totalRead, cts.Token);
+                    int read = await stream.ReadAsync(buffer, offset + totalRead, count - totalRead, cts.Token).ConfigureAwait(false);
                     if (read == 0) break; // EOF
                     totalRead += read;
                 }
@@ -447,7 +449,7 @@ namespace velsaTor
         static async Task<byte[]> ReceiveTLVFromBluetooth(Stream stream)
         {
             byte[] header = new byte[8];
-            int headerBytesRead = await ReadExactAsync(stream, header, 0, 8, 50000);
+            int headerBytesRead = await ReadExactAsync(stream, header, 0, 8, 50000).ConfigureAwait(false);
             if (headerBytesRead < 8) throw new IOException("Failed to read header");
 
             byte[] tag = new byte[3];
@@ -463,7 +465,7 @@ namespace velsaTor
 
             while (bytesRead < length)
             {
-                int read = await ReadExactAsync(stream, value, bytesRead, length - bytesRead, 10000);
+                int read = await ReadExactAsync(stream, value, bytesRead, length - bytesRead, 10000).ConfigureAwait(false);
                 // A result of zero means the stream ended before the declared length.
                 if (read <= 0) throw new IOException("Bluetooth stream ended unexpectedly");
                 bytesRead += read;
