@@ -5,6 +5,7 @@
 #   bash run.sh velsaTor   starts the velsaTor service
 #   bash run.sh cryptoexample   runs the SampleCryptoAPI wrapper example on keys made by openssl
 #   bash run.sh vfservice  starts the PIN pad service (008) with the PIN pad stand-in on bin/COM3
+#   bash run.sh devices    starts the payment device stand-ins (kiosk COM5, Kaifa COM6, PAX COM7)
 set -e
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
@@ -33,7 +34,7 @@ run() {
 
 case "$1" in
     test) build; dotnet test tests/Tests.csproj --no-build ;;
-    velsaTor) build; run velsaTor.exe ;;
+    velsaTor) build; LD_PRELOAD=$PWD/bin/libptyshim.so run velsaTor.exe ;;
     cryptoexample) build; keys=$(mktemp -d); trap 'rm -rf "$keys"' EXIT
         openssl req -x509 -newkey rsa:2048 -nodes -subj /CN=example -days 1 -keyout "$keys/key.pem" -out "$keys/cert.pem" 2>/dev/null
         openssl pkcs12 -export -inkey "$keys/key.pem" -in "$keys/cert.pem" -passout pass:example -out "$keys/id.p12"
@@ -41,5 +42,6 @@ case "$1" in
         (cd bin && mono CryptoExample.exe "$keys" example) ;;
     vfservice) build; python3 stubs/serial/pinpad.py bin/COM3 & trap "kill $!" EXIT
         cd bin; LD_PRELOAD=$PWD/libptyshim.so mono VFServiceHost.exe ;;
-    *) echo "usage: bash run.sh test|velsaTor|cryptoexample|vfservice"; exit 2 ;;
+    devices) mkdir -p bin; make -s -C stubs/native; cd bin; exec python3 ../stubs/serial/devices.py kiosk=COM5 kaifa=COM6 pax=COM7 ;;
+    *) echo "usage: bash run.sh test|velsaTor|cryptoexample|vfservice|devices"; exit 2 ;;
 esac

@@ -1,0 +1,236 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The service started once, with the pseudo-terminal shim and its own WMI device file.</summary>
+    public sealed class PaymentServiceFixture : IDisposable
+    {
+        public static readonly string DevicesFile = Path.Combine(Path.GetTempPath(), "velsaTor-payment-devices.txt");
+        public readonly ServiceProcess Service;
+        public readonly HttpClient Http = ServiceProcess.Https();
+
+        public PaymentServiceFixture()
+        {
+            File.Delete(DevicesFile);
+            Service = new ServiceProcess("velsaTor.exe", ("BLUETOOTH_LOOPBACK_PORT", "9364"), ("WMI_DEVICES_FILE", DevicesFile),
+                ("LD_PRELOAD", Path.Combine(ServiceProcess.Bin, "libptyshim.so")));
+            Service.WaitForPort(8443);
+        }
+
+        public void Dispose()
+        {
+            Http.Dispose();
+            Service.Dispose();
+        }
+    }
+
+    /// <summary>Jobs V10 and V11 over HTTPS, with the payment device stand-ins (kiosk COM5, Kaifa COM6, PAX COM7).</summary>
+    public class PaymentDeviceTests : IClassFixture<PaymentServiceFixture>, IDisposable
+    {
+        private const string Track2 = "6070930000000018=29122200000000000000", Track1 = "B6070930000000018^DEVI/ANU^29122200000000000000";
+        private const string Tmk = "0123456789ABCDEFFEDCBA9876543210", Tpk = "F1E2D3C4B5A697880011223344556677";
+        private readonly HttpClient http;
+
+        public PaymentDeviceTests(PaymentServiceFixture fixture)
+        {
+            http = fixture.Http;
+        }
+
+        public void Dispose()
+        {
+            File.Delete(PaymentServiceFixture.DevicesFile); // the stand-ins are killed before they can withdraw
+        }
+
+        private static ServiceProcess Devices(string devices, params (string name, string value)[] environment)
+        {
+            var stand = new ServiceProcess(Path.Combine("..", "stubs", "serial", "devices.py") + " " + devices,
+                environment.Concat(new[] { ("WMI_DEVICES_FILE", PaymentServiceFixture.DevicesFile), ("CARD_TRACK1", Track1), ("CARD_TRACK2", Track2), ("PIN", "4321"), ("OTP", "908172") }).ToArray());
+            stand.WaitFor(devices.Split(' ').Last().Split('=')[0] + " on");
+            return stand;
+        }
+
+        private static ServiceProcess All(params (string name, string value)[] environment)
+        {
+            return Devices("kiosk=COM5 kaifa=COM6 pax=COM7", environment);
+        }
+
+        private string Get(string action)
+        {
+            var answer = http.GetAsync("Service/" + action).Result;
+            Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
+            return answer.Content.ReadAsStringAsync().Result;
+        }
+
+        private string Post(string action, string json)
+        {
+            var answer = http.PostAsync("Service/" + action, new StringContent(json, Encoding.UTF8, "application/json")).Result;
+            Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
+            return answer.Content.ReadAsStringAsync().Result;
+        }
+
+        private static string Json(object value)
+        {
+            return Newtonsoft.Json.JsonConvert.SerializeObject(value);
+        }
+
+        private static byte[] Hex(string hex)
+        {
+            return Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(2 * i, 2), 16)).ToArray();
+        }
+
+        private static byte[] Tdes(string key, byte[] data, bool encrypt)
+        {
+            using (var des = TripleDES.Create())
+            {
+                des.Key = Hex(key);
+                des.Mode = CipherMode.ECB;
+                des.Padding = PaddingMode.None;
+                using (var transform = encrypt ? des.CreateEncryptor() : des.CreateDecryptor())
+                    return transform.TransformFinalBlock(data, 0, data.Length);
+            }
+        }
+
+        private static string Kcv(string key)
+        {
+            return BitConverter.ToString(Tdes(key, new byte[8], true), 0, 3).Replace("-", "");
+        }
+
+        /// <summary>The clear ISO 9564 format 0 block under the block's PAN field for the test card.</summary>
+        private static string ClearBlock(string pinBlockJson)
+        {
+            byte[] block = Tdes(Tpk, Hex(Newtonsoft.Json.JsonConvert.DeserializeObject<string>(pinBlockJson)), false);
+            byte[] pan = Hex("0000" + Track2.Substring(3, 12));
+            return BitConverter.ToString(block.Select((b, i) => (byte)(b ^ pan[i])).ToArray()).Replace("-", "");
+        }
+
+        private string InjectTpk()
+        {
+            return Post("InjectTpkTdk", "{\"swipeDeviceType\":\"2\",\"tpk\":\"" + Tpk + "\",\"tdk\":\"" + Tmk + "\"}");
+        }
+
+        [Fact]
+        public void V10_GetSwipeCardDataReadsTheCardOnTheKiosk()
+        {
+            using (All())
+                Assert.Equal(Json("0" + Track1 + "|" + Track2), Get("GetSwipeCardData"));
+        }
+
+        [Fact]
+        public void V10_GetSwipeCardDataEMVReadsTheChipForTheAmount()
+        {
+            using (All())
+            {
+                string emv = Post("GetSwipeCardDataEMV", Json("1500.00"));
+                Assert.StartsWith("\"05A08607093000000001857", emv);
+                Assert.Contains("9F0206000000150000", emv);
+            }
+        }
+
+        [Fact]
+        public void V10_CompleteEMVTransactionHandsTheHostsAnswerToTheCard()
+        {
+            using (var devices = All())
+            {
+                Assert.StartsWith("\"09F270140", Post("CompleteEMVTransaction", "{\"swipeDeviceType\":\"1\",\"otherParams\":\"8A023030\"}"));
+                devices.WaitFor("kiosk <- 32 good");
+            }
+        }
+
+        [Fact]
+        public void V11_GetPinBlockDataIsTheIso0BlockUnderTheTpk()
+        {
+            using (All())
+            {
+                Assert.Equal("true", InjectTpk());
+                Assert.Equal("044321FFFFFFFFFF", ClearBlock(Post("GetPinBlockData", "{\"swipeDeviceType\":\"2\",\"track2Data\":\"" + Track2 + "\"}")));
+            }
+        }
+
+        [Fact]
+        public void V11_GetOtpBlockDataIsTheOtpsBlockUnderTheTpk()
+        {
+            using (All())
+            {
+                Assert.Equal("true", InjectTpk());
+                Assert.Equal("06908172FFFFFFFF", ClearBlock(Post("GetOtpBlockData", "{\"swipeDeviceType\":\"2\",\"track2Data\":\"" + Track2 + "\",\"otpLength\":\"6\"}")));
+            }
+        }
+
+        [Fact]
+        public void V11_InjectTpkTdkLoadsBothKeys()
+        {
+            using (var devices = All())
+            {
+                Assert.Equal("true", InjectTpk());
+                devices.WaitFor("kaifa <- B601 good -> " + Kcv(Tpk));
+                devices.WaitFor("kaifa <- B601 good -> " + Kcv(Tmk));
+            }
+        }
+
+        [Fact]
+        public void V11_InjectTmkLoadsTheTmkFromItsTr31Block()
+        {
+            using (var devices = All())
+            {
+                Assert.Equal("true", Post("InjectTmk", "{\"swipeDeviceType\":\"2\",\"tmk\":\"" + Tmk + "\"}"));
+                devices.WaitFor("kaifa <- B605 good -> " + Kcv(Tmk));
+            }
+        }
+
+        [Fact]
+        public void V11_InjectDtmkLoadsTheKey()
+        {
+            using (var devices = All())
+            {
+                Assert.Equal("true", Post("InjectDtmk", "{\"swipeDeviceType\":\"2\",\"tmk\":\"" + Tpk + "\"}"));
+                devices.WaitFor("kaifa <- B604 good -> " + Kcv(Tpk));
+            }
+        }
+
+        [Fact]
+        public void V11_GetPaxDeviceIDReadsTheSerialNumber()
+        {
+            using (All(("PAX_SERIAL", "1850777001")))
+                Assert.Equal(Json("1850777001"), Get("GetPaxDeviceID"));
+        }
+
+        [Fact]
+        public void V11_RuPayTestAndIsPinpadDeviceConnectedFindThePinPadByItsUsbIds()
+        {
+            using (Devices("kaifa=COM6"))
+            {
+                Assert.Equal(Json("2"), Get("RuPayTest"));
+                Assert.Equal("true", Get("IsPinpadDeviceConnected"));
+            }
+        }
+
+        [Fact]
+        public void V11_NoDeviceAttached()
+        {
+            Assert.Equal(Json("0"), Get("RuPayTest"));
+            Assert.Equal("false", Get("IsPinpadDeviceConnected"));
+            Assert.Equal(Json(""), Get("GetSwipeCardData"));
+            Assert.Equal(Json(""), Post("GetPinBlockData", "{\"swipeDeviceType\":\"2\",\"track2Data\":\"" + Track2 + "\"}"));
+            Assert.Equal("false", Post("InjectTmk", "{\"swipeDeviceType\":\"2\",\"tmk\":\"" + Tmk + "\"}"));
+            Assert.Equal(Json("0"), Get("GetPaxDeviceID"));
+        }
+
+        [Fact]
+        public void V11_AFrameTheDeviceFindsABadCrcInIsRefused()
+        {
+            using (All(("DEVICE_NOISE", "1")))
+            {
+                Assert.Equal(Json("1CRC error"), Get("GetSwipeCardData"));
+                Assert.Equal(Json(""), Post("GetPinBlockData", "{\"swipeDeviceType\":\"2\",\"track2Data\":\"" + Track2 + "\"}"));
+                Assert.Equal("false", Post("InjectTmk", "{\"swipeDeviceType\":\"2\",\"tmk\":\"" + Tmk + "\"}"));
+            }
+        }
+    }
+}
