@@ -143,7 +143,10 @@ def serve(kind, link, port):
         good = crc(body) == frame[-2:] and not NOISE
         if kind == 'kaifa':
             cmd, data = int.from_bytes(body[:2], 'big'), body[4:]
-            result, out = kaifa_answer(cmd, data) if good else (1, b'')
+            try:
+                result, out = kaifa_answer(cmd, data) if good else (1, b'')
+            except (ValueError, IndexError):  # a block or key it cannot read
+                result, out = 2, b''
             reply = result.to_bytes(2, 'big') + len(out).to_bytes(2, 'big') + out
             os.write(port, bytes([STX]) + reply + crc(reply))
         else:
