@@ -121,12 +121,7 @@ def kaifa_answer(cmd, data):
     return 2, b''
 
 
-def serve(kind, link, port):
-    vid, pid, name = USB[kind]
-    usb = 'USB\\VID_%s&PID_%s\\STANDIN-%s' % (vid, pid, os.path.basename(link))
-    announce('Win32_PnPEntity|DeviceID=%s|Description=%s' % (usb, name),
-             'Win32_SerialPort|DeviceID=%s|PNPDeviceID=%s|Description=%s' % (os.path.basename(link), usb, name))
-    print(kind, 'on', link)
+def serve(kind, port):
     buf = b''
     while True:
         buf += os.read(port, 4096)
@@ -155,7 +150,7 @@ def serve(kind, link, port):
                            else (1, b'unknown command')) if good else (1, b'CRC error')
             reply = bytes([status]) + len(out).to_bytes(4 if kind == 'kiosk' else 2, 'big') + out
             os.write(port, bytes([STX]) + reply + crc(reply) + bytes([ETX]))
-        print(kind, '<- %02X' % cmd, 'good' if good else 'bad CRC', '->', out.hex().upper() if kind == 'kaifa' else out.decode())
+        sys.stdout.write('%s <- %02X %s -> %s\n' % (kind, cmd, 'good' if good else 'bad CRC', out.hex().upper() if kind == 'kaifa' else out.decode()))
 
 
 def announce(*lines):
@@ -172,7 +167,13 @@ def announce(*lines):
 
 
 for kind, link in (arg.split('=') for arg in sys.argv[1:]):
-    threading.Thread(target=serve, args=(kind, link, open_link(link)), daemon=True).start()
+    port = open_link(link)
+    vid, pid, name = USB[kind]
+    usb = 'USB\\VID_%s&PID_%s\\STANDIN-%s' % (vid, pid, os.path.basename(link))
+    announce('Win32_PnPEntity|DeviceID=%s|Description=%s' % (usb, name),
+             'Win32_SerialPort|DeviceID=%s|PNPDeviceID=%s|Description=%s' % (os.path.basename(link), usb, name))
+    print(kind, 'on', link)
+    threading.Thread(target=serve, args=(kind, port), daemon=True).start()
 signal.signal(signal.SIGINT, lambda *_: sys.exit())
 while True:
     signal.pause()
