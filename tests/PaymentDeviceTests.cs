@@ -52,7 +52,15 @@ namespace Tests
         {
             var stand = new ServiceProcess(Path.Combine("..", "stubs", "serial", "devices.py") + " " + devices,
                 environment.Concat(new[] { ("WMI_DEVICES_FILE", PaymentServiceFixture.DevicesFile), ("CARD_TRACK1", Track1), ("CARD_TRACK2", Track2), ("PIN", "4321"), ("OTP", "908172") }).ToArray());
-            stand.WaitFor(devices.Split(' ').Last().Split('=')[0] + " on");
+            try
+            {
+                stand.WaitFor(devices.Split(' ').Last().Split('=')[0] + " on");
+            }
+            catch
+            {
+                stand.Dispose();
+                throw;
+            }
             return stand;
         }
 
