@@ -7,6 +7,7 @@
 #   bash run.sh vfservice  starts the PIN pad service (008) with the PIN pad stand-in on bin/COM3
 #   bash run.sh photocapture   starts the photo capture example of 001
 #   bash run.sh fpenroll [fingers]   opens the fingerprint enrolment dialog (Morpho scanner)
+#   bash run.sh devices    starts the payment device stand-ins (kiosk COM5, Kaifa COM6, PAX COM7)
 set -e
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
@@ -52,7 +53,7 @@ run() {
 
 case "$1" in
     test) build; [ -n "$DISPLAY" ] || x="xvfb-run -a"; $x dotnet test tests/Tests.csproj --no-build ;;
-    velsaTor) build; run velsaTor.exe ;;
+    velsaTor) build; LD_PRELOAD=$PWD/bin/libptyshim.so run velsaTor.exe ;;
     cryptoexample) build; keys=$(mktemp -d); trap 'rm -rf "$keys"' EXIT
         openssl req -x509 -newkey rsa:2048 -nodes -subj /CN=example -days 1 -keyout "$keys/key.pem" -out "$keys/cert.pem" 2>/dev/null
         openssl pkcs12 -export -inkey "$keys/key.pem" -in "$keys/cert.pem" -passout pass:example -out "$keys/id.p12"
@@ -67,5 +68,6 @@ case "$1" in
         mono BrimeBexExample.exe ;;
     photocapture) build; CAMERA_FRAMES=${CAMERA_FRAMES:-$PWD/bin/mona.png} run PhotoCaptureExample.exe ;;
     fpenroll) build; run FPEnrollExample.exe "${@:2}" ;;
-    *) echo "usage: bash run.sh test|velsaTor|cryptoexample|vfservice|brimebex|photocapture|fpenroll"; exit 2 ;;
+    devices) mkdir -p bin; make -s -C stubs/native; cd bin; exec python3 ../stubs/serial/devices.py kiosk=COM5 kaifa=COM6 pax=COM7 ;;
+    *) echo "usage: bash run.sh test|velsaTor|cryptoexample|vfservice|brimebex|photocapture|fpenroll|devices"; exit 2 ;;
 esac
