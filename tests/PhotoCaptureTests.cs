@@ -3,7 +3,6 @@ using System.Drawing;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
-using ftrScanCom;
 using Ixveren.AdvImageCaptureLib;
 using Xunit;
 using ZXing;
@@ -13,7 +12,7 @@ namespace Tests
 {
     /// <summary>
     /// 001's photo capture and scoring on the face photo the build takes from node-opencv
-    /// (bin/mona.png) and on a picture made here, and ftrScanClass's QR code scan; the camera's
+    /// (bin/mona.png) and on a picture made here, and the service's QR code scan; the camera's
     /// frames are the files of CAMERA_FRAMES.
     /// </summary>
     public class PhotoCaptureTests
@@ -101,15 +100,20 @@ namespace Tests
         }
 
         [Fact]
-        public void V17_ScanQRCodeReadsTheQRCodeInTheCameraFrames()
+        public void V17_GetScanQrCodeDataReturnsTheQRCodeInTheCameraFrames()
         {
             string empty = Path.GetTempFileName(), code = Path.GetTempFileName();
             using (var bmp = NoFace(640, 480)) bmp.Save(empty);
             var writer = new BarcodeWriter { Format = BarcodeFormat.QR_CODE, Options = new EncodingOptions { Width = 300, Height = 300 } };
             using (var qr = writer.Write("ACC 001234567890|IFSC TEST0000123")) qr.Save(code);
-            Environment.SetEnvironmentVariable("CAMERA_FRAMES", empty + ":" + code);
 
-            Assert.Equal("ACC 001234567890|IFSC TEST0000123", new ftrScanClass().ScanQRCode());
+            using (var service = new ServiceProcess("velsaTor.exe", ("BLUETOOTH_LOOPBACK_PORT", ServiceProcess.FreePort().ToString()),
+                ("CAMERA_FRAMES", empty + ":" + code)))
+            using (var http = ServiceProcess.Https())
+            {
+                service.WaitForPort(ServiceProcess.HttpsPort);
+                Assert.Equal("\"ACC 001234567890|IFSC TEST0000123\"", http.GetStringAsync("Service/GetScanQrCodeData").Result);
+            }
             File.Delete(empty);
             File.Delete(code);
         }
