@@ -50,8 +50,10 @@ namespace Tests
         {
             string noFace = Path.GetTempFileName();
             using (var bmp = NoFace(640, 480)) bmp.Save(noFace);
-            using (var form = new Form { ClientSize = new Size(640, 480) })
+            using (var form = new Form { ClientSize = new Size(640, 480), StartPosition = FormStartPosition.Manual, Location = Point.Empty })
             {
+                // The pointer away from the control, else the crop box follows it.
+                Cursor.Position = new Point(form.Width + 100, form.Height + 100);
                 // The crop box over the face of the photo as the camera frames it (640x480).
                 var camera = new PhotoCaptureControl { CropRectangle = new Rectangle(256, 59, 100, 120) };
                 int captured = 0;
