@@ -21,7 +21,7 @@ namespace Tests
             File.Delete(DevicesFile);
             Service = new ServiceProcess("velsaTor.exe", ("BLUETOOTH_LOOPBACK_PORT", "9364"), ("WMI_DEVICES_FILE", DevicesFile),
                 ("LD_PRELOAD", Path.Combine(ServiceProcess.Bin, "libptyshim.so")));
-            Service.WaitForPort(8443);
+            Service.WaitForPort(ServiceProcess.HttpsPort);
         }
 
         public void Dispose()
