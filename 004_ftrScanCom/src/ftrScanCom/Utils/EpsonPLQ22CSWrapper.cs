@@ -45,10 +45,10 @@ namespace ftrScanCom.Utils
         [DllImport(EPSON_PRINTER_DLL)]
         internal static extern int PrtSetFont(int font);
 
-        [DllImport(EPSON_PRINTER_DLL, EntryPoint = "PrtSetFont")]
+        [DllImport(EPSON_PRINTER_DLL)]
         internal static extern int PrtSetCPI(int cpi);
 
-        [DllImport(EPSON_PRINTER_DLL, EntryPoint = "PrtSetFont")]
+        [DllImport(EPSON_PRINTER_DLL)]
         internal static extern int PrtSetLPI(int lpi);
 
         [DllImport(EPSON_PRINTER_DLL)]
