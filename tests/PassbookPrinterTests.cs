@@ -82,7 +82,7 @@ namespace Tests
             // Font, then 12 CPI and 6 LPI as their own commands; the page starts 2 lines down, 4 are printed.
             Assert.Equal("\"3,3,7\"|^k\u0001^M^3\u001e\r\n\r\n\r\n\r\n\r\n\r\n01/12 CASH 500\r\n02/12 NEFT 1200\r\n03/12 ATM 300\r\n",
                 Epson("PrintPassbook", Rows + "\"font\":1,\"cpi\":12,\"lpi\":6,\"linesPrinted\":4,\"maxLinesPassbookCanPrint\":60,\"firstPageVerticalStartIndex\":2,\"bank\":\"NORBENO\"}"));
-            Assert.Equal("\"3,3,3\"|^k\u0000^P^3\u0016\r\n01/12 CASH 500\r\n02/12 NEFT 1200\r\n03/12 ATM 300\r\n",
+            Assert.Equal("\"3,3,3\"|^k\u0000^P^3\u001601/12 CASH 500\r\n02/12 NEFT 1200\r\n03/12 ATM 300\r\n",
                 Epson("PrintPassbook", Rows + "\"cpi\":10,\"lpi\":8,\"maxLinesPassbookCanPrint\":60,\"bank\":\"ELRANIX\"}"));
             Assert.Equal("true|\f", Epson("EjectPassBook"));
         }
