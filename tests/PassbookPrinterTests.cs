@@ -18,9 +18,9 @@ namespace Tests
 
         protected PassbookFixture(string printers)
         {
-            service = new ServiceProcess("velsaTor.exe", ("BLUETOOTH_LOOPBACK_PORT", "9362"), ("PLQ20_SPOOL", Epson),
+            service = new ServiceProcess("velsaTor.exe", ("BLUETOOTH_LOOPBACK_PORT", ServiceProcess.FreePort().ToString()), ("PLQ20_SPOOL", Epson),
                 ("SP40_SPOOL", Sp40), ("PLQ20_STATE", printers), ("SP40_STATE", printers));
-            service.WaitForPort(8443);
+            service.WaitForPort(ServiceProcess.HttpsPort);
         }
 
         public string Call(string action, string json = null)
