@@ -23,6 +23,9 @@ build() {
         printf '<values>\n<value name="MachineGuid"\ntype="string">%s</value>\n</values>\n' \
             "$(sed 's/\(.\{8\}\)\(.\{4\}\)\(.\{4\}\)\(.\{4\}\)/\1-\2-\3-\4-/' /etc/machine-id)" > "$reg/values.xml"
     fi
+    # The Everycom receipt printer's stand-in: CUPS's PDF printer (cups-pdf, into ~/PDF), the default.
+    lpstat -r | grep -q "is running" || cupsd
+    lpstat -v Everycom >/dev/null 2>&1 || { lpadmin -p Everycom -E -v cups-pdf:/ -m lsb/usr/cups-pdf/CUPS-PDF_opt.ppd && lpadmin -d Everycom; } 2>/dev/null
 }
 
 # Runs a program of bin/ under Mono, in Xvfb when there is no display.
@@ -33,7 +36,7 @@ run() {
 
 case "$1" in
     test) build; dotnet test tests/Tests.csproj --no-build ;;
-    velsaTor) build; run velsaTor.exe ;;
+    velsaTor) build; LD_PRELOAD=$PWD/bin/libptyshim.so run velsaTor.exe ;;
     cryptoexample) build; keys=$(mktemp -d); trap 'rm -rf "$keys"' EXIT
         openssl req -x509 -newkey rsa:2048 -nodes -subj /CN=example -days 1 -keyout "$keys/key.pem" -out "$keys/cert.pem" 2>/dev/null
         openssl pkcs12 -export -inkey "$keys/key.pem" -in "$keys/cert.pem" -passout pass:example -out "$keys/id.p12"
