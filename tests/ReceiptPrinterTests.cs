@@ -16,7 +16,7 @@ namespace Tests
     /// </summary>
     public sealed class ReceiptPrinterFixture : IDisposable
     {
-        public const string FalconPort = "9373";
+        public static readonly string FalconPort = ServiceProcess.FreePort().ToString();
         public static readonly string Folder = Path.Combine(Path.GetTempPath(), "velsaTor-printers");
         public readonly ServiceProcess[] Printers;
         public readonly ServiceProcess Service;
@@ -29,8 +29,8 @@ namespace Tests
             var wmi = ("WMI_DEVICES_FILE", Path.Combine(Folder, "wmi-devices.txt"));
             Printers = new[] { Printer("COM5", "0416:5011", wmi), Printer("COM6", "0483:5720", wmi) };
             Service = new ServiceProcess("velsaTor.exe", wmi, ("LD_PRELOAD", Path.Combine(ServiceProcess.Bin, "libptyshim.so")),
-                ("BLUETOOTH_LOOPBACK_PORT", "9363"), ("BLUETOOTH_PEER_PORT", FalconPort));
-            Service.WaitForPort(8443);
+                ("BLUETOOTH_LOOPBACK_PORT", ServiceProcess.FreePort().ToString()), ("BLUETOOTH_PEER_PORT", FalconPort));
+            Service.WaitForPort(ServiceProcess.HttpsPort);
         }
 
         private static ServiceProcess Printer(string port, string usbId, (string, string) wmi)
