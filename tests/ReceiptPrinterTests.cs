@@ -157,7 +157,7 @@ namespace Tests
             long before = Length(Printed("COM5"));
             Assert.Equal("0", Call("PrintLogoAndReceiptInPOSPrinter", Receipt("1", "TYPE 1 RECEIPT")));
             var got = Received(Printed("COM5"), before, Encoding.ASCII.GetBytes("TYPE 1 RECEIPT"));
-            Assert.True(IndexOf(got, EscImage) < IndexOf(got, Encoding.ASCII.GetBytes("TYPE 1 RECEIPT")));
+            Assert.InRange(IndexOf(got, EscImage), 0, IndexOf(got, Encoding.ASCII.GetBytes("TYPE 1 RECEIPT")));
         }
 
         [Fact]

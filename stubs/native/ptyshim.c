@@ -7,6 +7,7 @@
 #include <errno.h>
 #include <stdarg.h>
 #include <sys/ioctl.h>
+#include <termios.h>
 
 static int lines = TIOCM_DTR | TIOCM_RTS | TIOCM_CTS | TIOCM_DSR | TIOCM_CD;
 
@@ -27,4 +28,14 @@ int ioctl(int fd, unsigned long request, ...)
     case TIOCMBIC: lines &= ~*arg; return 0;
     }
     return r;
+}
+
+/* Discarding output (SerialPort.DiscardOutBuffer) finds nothing on a real port that was closed
+   before, since closing drained it; on a pseudo-terminal it would drop what the peer has not read
+   yet, so it is left out. */
+int tcflush(int fd, int queue)
+{
+    static int (*real)(int, int);
+    if (!real) real = (int (*)(int, int))dlsym(RTLD_NEXT, "tcflush");
+    return queue == TCOFLUSH ? 0 : real(fd, queue);
 }
