@@ -5,7 +5,7 @@ It announces itself to the WMI stand-in as a Win32_SerialPort with the USB id (V
 the device file WMI_DEVICES_FILE (default wmi-devices.txt beside the link), takes its line out
 again when it ends, and appends every byte it is sent to the file given (what was printed).
 """
-import atexit, os, sys
+import atexit, fcntl, os, sys
 from ptypeer import open_link
 
 link, usb_id, printed = sys.argv[1:4]
@@ -16,14 +16,17 @@ devices = os.environ.get('WMI_DEVICES_FILE') or os.path.join(os.path.dirname(lin
 
 
 def withdraw():
-    with open(devices) as f:
+    with open(devices, 'r+') as f:
+        fcntl.flock(f, fcntl.LOCK_EX)
         lines = [l for l in f if l != announce]
-    with open(devices, 'w') as f:
+        f.seek(0)
+        f.truncate()
         f.writelines(lines)
 
 
 port = open_link(link)
 with open(devices, 'a') as f:
+    fcntl.flock(f, fcntl.LOCK_EX)
     f.write(announce)
 atexit.register(withdraw)
 print('receipt printer', usb_id, 'on', link)
