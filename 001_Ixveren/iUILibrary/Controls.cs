@@ -129,11 +129,6 @@ namespace Ixveren.iUILibrary.WindowsForms
             CheckButtons = new CheckButtonCollection(this);
         }
 
-        public iCheckSet(IContainer container) : this()
-        {
-            container.Add(this);
-        }
-
         public event EventHandler CheckedButtonChanged;
 
         public Collection<KryptonCheckButton> CheckButtons { get; }
@@ -194,6 +189,53 @@ namespace Ixveren.iUILibrary.WindowsForms
                 base.InsertItem(index, item);
                 item.CheckedChanged += owner.Button_CheckedChanged;
             }
+        }
+    }
+
+    public class iTextBox : TextBox
+    {
+    }
+
+    public class iNumericUpDown : NumericUpDown
+    {
+    }
+
+    /// <summary>
+    /// A combo box; LimitToList allows only the entries of the list, AutoComplete completes the
+    /// typed text from them.
+    /// </summary>
+    public class iComboBox : ComboBox, ISupportInitialize
+    {
+        private bool autoComplete;
+        private bool limitToList;
+
+        public bool AutoComplete
+        {
+            get { return autoComplete; }
+            set
+            {
+                autoComplete = value;
+                AutoCompleteMode = value ? AutoCompleteMode.SuggestAppend : AutoCompleteMode.None;
+                AutoCompleteSource = value ? AutoCompleteSource.ListItems : AutoCompleteSource.None;
+            }
+        }
+
+        public bool LimitToList
+        {
+            get { return limitToList; }
+            set
+            {
+                limitToList = value;
+                DropDownStyle = value ? ComboBoxStyle.DropDownList : ComboBoxStyle.DropDown;
+            }
+        }
+
+        public void BeginInit()
+        {
+        }
+
+        public void EndInit()
+        {
         }
     }
 }
