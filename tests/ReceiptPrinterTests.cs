@@ -170,7 +170,7 @@ namespace Tests
             for (int i = 0; i < 100; i++, Thread.Sleep(200))
                 if (Directory.Exists(pdfs) && Directory.GetFiles(pdfs, "*.pdf").Where(f => File.GetLastWriteTime(f) >= start).Any(f => PdfText(f).Contains(text)))
                     return;
-            Assert.True(false, "no PDF printed with " + text);
+            Assert.Fail("no PDF printed with " + text);
         }
 
         private static string PdfText(string pdf)
