@@ -7,6 +7,7 @@
 #   bash run.sh vfservice  starts the PIN pad service (008) with the PIN pad stand-in on bin/COM3
 #   bash run.sh photocapture   starts the photo capture example of 001
 #   bash run.sh fpenroll [fingers]   opens the fingerprint enrolment dialog (Morpho scanner)
+#   bash run.sh devices    starts the payment device stand-ins (kiosk COM5, Kaifa COM6, PAX COM7)
 set -e
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
@@ -19,6 +20,10 @@ build() {
     port=$(sed -n 's/.*key="Port" value="\([0-9]*\)".*/\1/p' 005_velsaTor/App.config)
     mkdir -p "$cert"
     [ -f "$cert/$port.cer" ] || (cd "$cert" && makecert -r -n CN=localhost -sv "$port.pvk" "$port.cer" >/dev/null)
+    # The IFIS server's certificate beside the exe (its private key too, for checking answers).
+    [ -f bin/cert/ifis_server.crt ] || (mkdir -p bin/cert && openssl req -x509 -newkey rsa:2048 -nodes -subj /CN=ifis_server -days 365 -keyout bin/cert/ifis_server.key -out bin/cert/ifis_server.crt 2>/dev/null)
+    # FP_SCANNER (futronic, pb510, morpho, uru) is the fingerprint scanner stand-in plugged in.
+    (cd bin && sh ../stubs/scanners/plug.sh "$FP_SCANNER")
     # Mono's file registry gets the MachineGuid a Windows install has, from /etc/machine-id.
     local reg=/etc/mono/registry/LocalMachine/software/microsoft/cryptography
     if [ ! -f "$reg/values.xml" ]; then
@@ -70,5 +75,6 @@ case "$1" in
         mono BrimeBexExample.exe ;;
     photocapture) build; CAMERA_FRAMES=${CAMERA_FRAMES:-$PWD/bin/mona.png} run PhotoCaptureExample.exe ;;
     fpenroll) build; run FPEnrollExample.exe "${@:2}" ;;
-    *) echo "usage: bash run.sh test|velsaTor|cryptoexample|vfservice|brimebex|photocapture|fpenroll"; exit 2 ;;
+    devices) mkdir -p bin; make -s -C stubs/native; cd bin; exec python3 ../stubs/serial/devices.py kiosk=COM5 kaifa=COM6 pax=COM7 ;;
+    *) echo "usage: bash run.sh test|velsaTor|cryptoexample|vfservice|brimebex|photocapture|fpenroll|devices"; exit 2 ;;
 esac

@@ -12,7 +12,7 @@ namespace Tests
 {
     /// <summary>
     /// The service with two serial receipt printer stand-ins announced to the WMI stand-in: type 1
-    /// (USB 0416:5011) on COM5 and type 4 (USB 0483:5720) on COM6.
+    /// (USB 0416:5011) on COM8 and type 4 (USB 0483:5720) on COM9.
     /// </summary>
     public sealed class ReceiptPrinterFixture : IDisposable
     {
@@ -27,7 +27,7 @@ namespace Tests
             if (Directory.Exists(Folder)) Directory.Delete(Folder, true);
             Directory.CreateDirectory(Folder);
             var wmi = ("WMI_DEVICES_FILE", Path.Combine(Folder, "wmi-devices.txt"));
-            Printers = new[] { Printer("COM5", "0416:5011", wmi), Printer("COM6", "0483:5720", wmi) };
+            Printers = new[] { Printer("COM8", "0416:5011", wmi), Printer("COM9", "0483:5720", wmi) };
             Service = new ServiceProcess("velsaTor.exe", wmi, ("LD_PRELOAD", Path.Combine(ServiceProcess.Bin, "libptyshim.so")),
                 ("BLUETOOTH_LOOPBACK_PORT", ServiceProcess.FreePort().ToString()), ("BLUETOOTH_PEER_PORT", FalconPort));
             Service.WaitForPort(ServiceProcess.HttpsPort);
@@ -114,16 +114,16 @@ namespace Tests
         [Fact]
         public void V14_GetPOSPrinterComPortByDeviceFindsThePortOfTheType()
         {
-            Assert.Equal("COM6", Call("GetPOSPrinterComPortByDevice", "\"4\""));
-            Assert.Equal("COM5", Call("GetPOSPrinterComPortByDevice", "\"1\""));
+            Assert.Equal("COM9", Call("GetPOSPrinterComPortByDevice", "\"4\""));
+            Assert.Equal("COM8", Call("GetPOSPrinterComPortByDevice", "\"1\""));
         }
 
         [Fact]
         public void V14_PrintImageInDapperprinterPrintsTheLogo()
         {
-            long before = Length(Printed("COM5"));
+            long before = Length(Printed("COM8"));
             Assert.Equal("0", Call("PrintImageInDapperprinter", "\"1\""));
-            var got = Received(Printed("COM5"), before, new byte[] { 0x1B, 0x33, 30 });
+            var got = Received(Printed("COM8"), before, new byte[] { 0x1B, 0x33, 30 });
             Assert.Equal(new byte[] { 0x1B, (byte)'@', 0x1B, 0x33, 24 }.Concat(EscImage), got.Take(10));
             Assert.Contains(got.Skip(10).Take(380 * 3), b => b != 0);
         }
@@ -134,19 +134,19 @@ namespace Tests
             // The logo with every pixel black: each dot of the printed image is set.
             var black = File.ReadAllBytes(Path.Combine(ServiceProcess.Bin, "image_384x76.bmp"));
             for (int i = 54; i < black.Length; i++) black[i] = 0;
-            long before = Length(Printed("COM5"));
+            long before = Length(Printed("COM8"));
             Assert.Equal("0", Call("PrintInputImageInPOSPrinter", Receipt("1", Convert.ToBase64String(black))));
             Assert.Equal(black, File.ReadAllBytes(Path.Combine(ServiceProcess.Bin, "InputImage.bmp")));
-            var got = Received(Printed("COM5"), before, new byte[] { 0x1B, 0x33, 30 });
+            var got = Received(Printed("COM8"), before, new byte[] { 0x1B, 0x33, 30 });
             Assert.All(got.Skip(10).Take(380 * 3), b => Assert.Equal(0xFF, b));
         }
 
         [Fact]
         public void V14_PrintLogoAndReceiptType4PrintsTheRasterLogoThenTheText()
         {
-            long before = Length(Printed("COM6"));
+            long before = Length(Printed("COM9"));
             Assert.Equal("0", Call("PrintLogoAndReceiptInPOSPrinter", Receipt("4", "TYPE 4 RECEIPT")));
-            var got = Received(Printed("COM6"), before, Encoding.ASCII.GetBytes("TYPE 4 RECEIPT"));
+            var got = Received(Printed("COM9"), before, Encoding.ASCII.GetBytes("TYPE 4 RECEIPT"));
             Assert.Equal(GsRaster, got.Take(GsRaster.Length));
             Assert.Equal(GsRaster.Length + 48 * 76, IndexOf(got, Encoding.ASCII.GetBytes("TYPE 4 RECEIPT")));
         }
@@ -154,9 +154,9 @@ namespace Tests
         [Fact]
         public void V14_PrintLogoAndReceiptOtherTypePrintsTheEscImageLogoThenTheText()
         {
-            long before = Length(Printed("COM5"));
+            long before = Length(Printed("COM8"));
             Assert.Equal("0", Call("PrintLogoAndReceiptInPOSPrinter", Receipt("1", "TYPE 1 RECEIPT")));
-            var got = Received(Printed("COM5"), before, Encoding.ASCII.GetBytes("TYPE 1 RECEIPT"));
+            var got = Received(Printed("COM8"), before, Encoding.ASCII.GetBytes("TYPE 1 RECEIPT"));
             Assert.InRange(IndexOf(got, EscImage), 0, IndexOf(got, Encoding.ASCII.GetBytes("TYPE 1 RECEIPT")));
         }
 
