@@ -31,6 +31,9 @@ build() {
         printf '<values>\n<value name="MachineGuid"\ntype="string">%s</value>\n</values>\n' \
             "$(sed 's/\(.\{8\}\)\(.\{4\}\)\(.\{4\}\)\(.\{4\}\)/\1-\2-\3-\4-/' /etc/machine-id)" > "$reg/values.xml"
     fi
+    # The Everycom receipt printer's stand-in: CUPS's PDF printer (cups-pdf, into ~/PDF), the default.
+    lpstat -r | grep -q "is running" || cupsd
+    lpstat -v Everycom >/dev/null 2>&1 || { lpadmin -p Everycom -E -v cups-pdf:/ -m lsb/usr/cups-pdf/CUPS-PDF_opt.ppd && lpadmin -d Everycom; } 2>/dev/null
 }
 
 # 001's Haar cascades (bin/HaarCascades/) and a face photo (bin/mona.png), from Debian's
