@@ -25,9 +25,7 @@ namespace Tests
 
         public string Call(string action, string json = null)
         {
-            var answer = json == null ? Http.GetAsync("Service/" + action).Result
-                : Http.PostAsync("Service/" + action, new StringContent(json, Encoding.UTF8, "application/json")).Result;
-            return answer.Content.ReadAsStringAsync().Result;
+            return Http.CallService(action, json);
         }
 
         /// <summary>What the printer was sent since the last call, with ESC shown as '^'.</summary>

@@ -62,10 +62,7 @@ namespace Tests
 
         private string Call(string action, string json = null)
         {
-            var answer = json == null ? http.GetAsync("Service/" + action).Result
-                : http.PostAsync("Service/" + action, new StringContent(json, Encoding.UTF8, "application/json")).Result;
-            Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
-            return Newtonsoft.Json.JsonConvert.DeserializeObject<string>(answer.Content.ReadAsStringAsync().Result);
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<string>(http.CallService(action, json));
         }
 
         private static string Receipt(string type, string text)

@@ -39,16 +39,12 @@ namespace Tests
 
         private string Get(string action)
         {
-            var answer = http.GetAsync("Service/" + action).Result;
-            Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
-            return answer.Content.ReadAsStringAsync().Result;
+            return http.CallService(action);
         }
 
         private string Post(string action, string json)
         {
-            var answer = http.PostAsync("Service/" + action, new StringContent(json, Encoding.UTF8, "application/json")).Result;
-            Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
-            return answer.Content.ReadAsStringAsync().Result;
+            return http.CallService(action, json);
         }
 
         private static string Json(string text)

@@ -89,4 +89,19 @@ namespace Tests
             process.WaitForExit();
         }
     }
+
+    public static class ServiceCalls
+    {
+        /// <summary>
+        /// Calls the service's /Service/action: a GET without json, else a POST of the json. The
+        /// answer must be 200 OK; its body is returned.
+        /// </summary>
+        public static string CallService(this HttpClient http, string action, string json = null)
+        {
+            var answer = json == null ? http.GetAsync("Service/" + action).Result
+                : http.PostAsync("Service/" + action, new StringContent(json, System.Text.Encoding.UTF8, "application/json")).Result;
+            Assert.Equal(System.Net.HttpStatusCode.OK, answer.StatusCode);
+            return answer.Content.ReadAsStringAsync().Result;
+        }
+    }
 }
