@@ -170,7 +170,7 @@ namespace Tests
         }
 
         [Fact]
-        public void B6_TheDeviceLicenceRefusesModeChangesSamAndSerialPorts()
+        public void B6_TheDeviceLicenceRefusesModeChangesSamAndSerialPortsAndTheBaudChangeFails()
         {
             using (var falcon = new Falcon())
             {
@@ -186,6 +186,11 @@ namespace Tests
                 Thread.Sleep(500);
                 string output = falcon.Terminal.Output.ToString();
                 Assert.DoesNotContain("mode", output.Substring(output.LastIndexOf("reset")));
+                // The baud change has no licence check: it resets the terminal (printer mode needs no
+                // mode change), sends its own reset and reads ten bytes, which never equal "80".
+                Assert.Equal(BaudChange.BC_FAILURE, new BaudChange(falcon.Setup).iResetPeripheral9600());
+                output = falcon.Terminal.Output.ToString();
+                Assert.Equal(2, output.Substring(output.LastIndexOf("mode 92")).Split(new[] { "reset" }, StringSplitOptions.None).Length - 1);
             }
         }
     }

@@ -105,10 +105,12 @@ namespace BrimeBex
                 throw new Exception("Invalid Socket/Socket Not Initialized");
             }
             gSetup = setup;
+            mstream = setup.getGlobalStream();
             gSetup.setIOstBaudChChanged(false);
         }
         private void InitializeBaudStreams()
         {
+            mstream = gSetup.getGlobalStream();
             gSetup.setIOstBaudChChanged(false);
             if (BaudChange.help)
             {
