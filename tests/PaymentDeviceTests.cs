@@ -69,16 +69,6 @@ namespace Tests
             return Devices("kiosk=COM5 kaifa=COM6 pax=COM7", environment);
         }
 
-        private string Get(string action)
-        {
-            return http.CallService(action);
-        }
-
-        private string Post(string action, string json)
-        {
-            return http.CallService(action, json);
-        }
-
         private static string Json(object value)
         {
             return Newtonsoft.Json.JsonConvert.SerializeObject(value);
@@ -116,14 +106,14 @@ namespace Tests
 
         private string InjectTpk()
         {
-            return Post("InjectTpkTdk", "{\"swipeDeviceType\":\"2\",\"tpk\":\"" + Tpk + "\",\"tdk\":\"" + Tmk + "\"}");
+            return http.CallService("InjectTpkTdk", "{\"swipeDeviceType\":\"2\",\"tpk\":\"" + Tpk + "\",\"tdk\":\"" + Tmk + "\"}");
         }
 
         [Fact]
         public void V10_GetSwipeCardDataReadsTheCardOnTheKiosk()
         {
             using (All())
-                Assert.Equal(Json("0" + Track1 + "|" + Track2), Get("GetSwipeCardData"));
+                Assert.Equal(Json("0" + Track1 + "|" + Track2), http.CallService("GetSwipeCardData"));
         }
 
         [Fact]
@@ -131,7 +121,7 @@ namespace Tests
         {
             using (All())
             {
-                string emv = Post("GetSwipeCardDataEMV", Json("1500.00"));
+                string emv = http.CallService("GetSwipeCardDataEMV", Json("1500.00"));
                 Assert.StartsWith("\"05A08607093000000001857", emv);
                 Assert.Contains("9F0206000000150000", emv);
             }
@@ -142,7 +132,7 @@ namespace Tests
         {
             using (var devices = All())
             {
-                Assert.StartsWith("\"09F270140", Post("CompleteEMVTransaction", "{\"swipeDeviceType\":\"1\",\"otherParams\":\"8A023030\"}"));
+                Assert.StartsWith("\"09F270140", http.CallService("CompleteEMVTransaction", "{\"swipeDeviceType\":\"1\",\"otherParams\":\"8A023030\"}"));
                 devices.WaitFor("kiosk <- 32 good");
             }
         }
@@ -153,7 +143,7 @@ namespace Tests
             using (All())
             {
                 Assert.Equal("true", InjectTpk());
-                Assert.Equal("044321FFFFFFFFFF", ClearBlock(Post("GetPinBlockData", "{\"swipeDeviceType\":\"2\",\"track2Data\":\"" + Track2 + "\"}")));
+                Assert.Equal("044321FFFFFFFFFF", ClearBlock(http.CallService("GetPinBlockData", "{\"swipeDeviceType\":\"2\",\"track2Data\":\"" + Track2 + "\"}")));
             }
         }
 
@@ -163,7 +153,7 @@ namespace Tests
             using (All())
             {
                 Assert.Equal("true", InjectTpk());
-                Assert.Equal("06908172FFFFFFFF", ClearBlock(Post("GetOtpBlockData", "{\"swipeDeviceType\":\"2\",\"track2Data\":\"" + Track2 + "\",\"otpLength\":\"6\"}")));
+                Assert.Equal("06908172FFFFFFFF", ClearBlock(http.CallService("GetOtpBlockData", "{\"swipeDeviceType\":\"2\",\"track2Data\":\"" + Track2 + "\",\"otpLength\":\"6\"}")));
             }
         }
 
@@ -183,7 +173,7 @@ namespace Tests
         {
             using (var devices = All())
             {
-                Assert.Equal("true", Post("InjectTmk", "{\"swipeDeviceType\":\"2\",\"tmk\":\"" + Tmk + "\"}"));
+                Assert.Equal("true", http.CallService("InjectTmk", "{\"swipeDeviceType\":\"2\",\"tmk\":\"" + Tmk + "\"}"));
                 devices.WaitFor("kaifa <- B605 good -> " + Kcv(Tmk));
             }
         }
@@ -193,7 +183,7 @@ namespace Tests
         {
             using (var devices = All())
             {
-                Assert.Equal("true", Post("InjectDtmk", "{\"swipeDeviceType\":\"2\",\"tmk\":\"" + Tpk + "\"}"));
+                Assert.Equal("true", http.CallService("InjectDtmk", "{\"swipeDeviceType\":\"2\",\"tmk\":\"" + Tpk + "\"}"));
                 devices.WaitFor("kaifa <- B604 good -> " + Kcv(Tpk));
             }
         }
@@ -202,7 +192,7 @@ namespace Tests
         public void V11_GetPaxDeviceIDReadsTheSerialNumber()
         {
             using (All(("PAX_SERIAL", "1850777001")))
-                Assert.Equal(Json("1850777001"), Get("GetPaxDeviceID"));
+                Assert.Equal(Json("1850777001"), http.CallService("GetPaxDeviceID"));
         }
 
         [Fact]
@@ -210,20 +200,20 @@ namespace Tests
         {
             using (Devices("kaifa=COM6"))
             {
-                Assert.Equal(Json("2"), Get("RuPayTest"));
-                Assert.Equal("true", Get("IsPinpadDeviceConnected"));
+                Assert.Equal(Json("2"), http.CallService("RuPayTest"));
+                Assert.Equal("true", http.CallService("IsPinpadDeviceConnected"));
             }
         }
 
         [Fact]
         public void V11_NoDeviceAttached()
         {
-            Assert.Equal(Json("0"), Get("RuPayTest"));
-            Assert.Equal("false", Get("IsPinpadDeviceConnected"));
-            Assert.Equal(Json(""), Get("GetSwipeCardData"));
-            Assert.Equal(Json(""), Post("GetPinBlockData", "{\"swipeDeviceType\":\"2\",\"track2Data\":\"" + Track2 + "\"}"));
-            Assert.Equal("false", Post("InjectTmk", "{\"swipeDeviceType\":\"2\",\"tmk\":\"" + Tmk + "\"}"));
-            Assert.Equal(Json("0"), Get("GetPaxDeviceID"));
+            Assert.Equal(Json("0"), http.CallService("RuPayTest"));
+            Assert.Equal("false", http.CallService("IsPinpadDeviceConnected"));
+            Assert.Equal(Json(""), http.CallService("GetSwipeCardData"));
+            Assert.Equal(Json(""), http.CallService("GetPinBlockData", "{\"swipeDeviceType\":\"2\",\"track2Data\":\"" + Track2 + "\"}"));
+            Assert.Equal("false", http.CallService("InjectTmk", "{\"swipeDeviceType\":\"2\",\"tmk\":\"" + Tmk + "\"}"));
+            Assert.Equal(Json("0"), http.CallService("GetPaxDeviceID"));
         }
 
         [Fact]
@@ -231,9 +221,9 @@ namespace Tests
         {
             using (All(("DEVICE_NOISE", "1")))
             {
-                Assert.Equal(Json("1CRC error"), Get("GetSwipeCardData"));
-                Assert.Equal(Json(""), Post("GetPinBlockData", "{\"swipeDeviceType\":\"2\",\"track2Data\":\"" + Track2 + "\"}"));
-                Assert.Equal("false", Post("InjectTmk", "{\"swipeDeviceType\":\"2\",\"tmk\":\"" + Tmk + "\"}"));
+                Assert.Equal(Json("1CRC error"), http.CallService("GetSwipeCardData"));
+                Assert.Equal(Json(""), http.CallService("GetPinBlockData", "{\"swipeDeviceType\":\"2\",\"track2Data\":\"" + Track2 + "\"}"));
+                Assert.Equal("false", http.CallService("InjectTmk", "{\"swipeDeviceType\":\"2\",\"tmk\":\"" + Tmk + "\"}"));
             }
         }
     }

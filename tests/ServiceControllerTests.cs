@@ -37,16 +37,6 @@ namespace Tests
             http = fixture.Http;
         }
 
-        private string Get(string action)
-        {
-            return http.CallService(action);
-        }
-
-        private string Post(string action, string json)
-        {
-            return http.CallService(action, json);
-        }
-
         private static string Json(string text)
         {
             return Newtonsoft.Json.JsonConvert.SerializeObject(text);
@@ -55,7 +45,7 @@ namespace Tests
         [Fact]
         public void V2_GetAddAdds()
         {
-            Assert.Equal("5", Get("GetAdd?a=2&b=3"));
+            Assert.Equal("5", http.CallService("GetAdd?a=2&b=3"));
         }
 
         [Fact]
@@ -74,76 +64,76 @@ namespace Tests
         [Fact]
         public void V3_KeyValueStore()
         {
-            Assert.Equal(Json("0"), Post("SetData", "{\"Key\":\"branch\",\"Value\":\"BLR-042\"}"));
-            Assert.Equal(Json("BLR-042"), Post("GetData", Json("branch")));
-            Assert.Equal(Json("0"), Post("DeleteKeys", Json("branch")));
-            Assert.Equal(Json(""), Post("GetData", Json("branch")));
-            Assert.Equal(Json(""), Post("DeleteAllKeys", ""));
+            Assert.Equal(Json("0"), http.CallService("SetData", "{\"Key\":\"branch\",\"Value\":\"BLR-042\"}"));
+            Assert.Equal(Json("BLR-042"), http.CallService("GetData", Json("branch")));
+            Assert.Equal(Json("0"), http.CallService("DeleteKeys", Json("branch")));
+            Assert.Equal(Json(""), http.CallService("GetData", Json("branch")));
+            Assert.Equal(Json(""), http.CallService("DeleteAllKeys", ""));
         }
 
         [Fact]
         public void V3_DeleteKeysRefusesEmptyInputAndAMissingKey()
         {
-            Assert.Equal(Json("1"), Post("DeleteKeys", Json("")));
-            Assert.Equal(Json("1"), Post("DeleteKeys", Json("never-stored")));
+            Assert.Equal(Json("1"), http.CallService("DeleteKeys", Json("")));
+            Assert.Equal(Json("1"), http.CallService("DeleteKeys", Json("never-stored")));
         }
 
         [Fact]
         public void V4_ELogsArePendingUntilDeleted()
         {
-            Assert.Equal(Json("0"), Post("eLog", "{\"Dir\":\"eLog\",\"FileName\":\"txn1.log\",\"FileData\":\"deposit 200\"}"));
-            string pending = Newtonsoft.Json.JsonConvert.DeserializeObject<string>(Get("GetPendingDataToPost"));
+            Assert.Equal(Json("0"), http.CallService("eLog", "{\"Dir\":\"eLog\",\"FileName\":\"txn1.log\",\"FileData\":\"deposit 200\"}"));
+            string pending = Newtonsoft.Json.JsonConvert.DeserializeObject<string>(http.CallService("GetPendingDataToPost"));
             Assert.Contains("{\"fName\":\"txn1.log\",\"fContent\":\"deposit 200\"}", pending);
-            Assert.Equal(Json("0"), Post("DeleteElog", "{\"Dir\":\"eLog\",\"FileName\":\"txn1.log\"}"));
-            Assert.DoesNotContain("txn1.log", Get("GetPendingDataToPost"));
+            Assert.Equal(Json("0"), http.CallService("DeleteElog", "{\"Dir\":\"eLog\",\"FileName\":\"txn1.log\"}"));
+            Assert.DoesNotContain("txn1.log", http.CallService("GetPendingDataToPost"));
         }
 
         [Fact]
         public void V5_MachineIdentity()
         {
             string machineId = File.ReadAllText("/etc/machine-id").Trim();
-            Assert.Equal(machineId, Get("GetUniqueDeviceID").Trim('"').Replace("-", "").ToLowerInvariant());
-            Assert.Equal(machineId, Get("GetMACAddress").Trim('"').Replace("-", ""));
-            string macs = Get("GetMACList");
+            Assert.Equal(machineId, http.CallService("GetUniqueDeviceID").Trim('"').Replace("-", "").ToLowerInvariant());
+            Assert.Equal(machineId, http.CallService("GetMACAddress").Trim('"').Replace("-", ""));
+            string macs = http.CallService("GetMACList");
             Assert.Contains("MAC1", macs);
             Assert.DoesNotContain("MAC1", macs.Substring(macs.IndexOf("MAC1") + 4));
-            Assert.Matches("^\"\\d+\\.\\d+\\.\\d+\\.\\d+\"$", Get("GetAppVersion"));
+            Assert.Matches("^\"\\d+\\.\\d+\\.\\d+\\.\\d+\"$", http.CallService("GetAppVersion"));
         }
 
         [Fact]
         public void V6_FIStackIdIsStoredEncryptedAndReadBack()
         {
-            Assert.Equal(Json("0"), Post("StoreFIStackID", Json("FI-STACK-7731")));
+            Assert.Equal(Json("0"), http.CallService("StoreFIStackID", Json("FI-STACK-7731")));
             string stored = File.ReadAllText(Path.Combine(ServiceProcess.Bin, "Data", "fistackid"));
             Assert.NotEmpty(stored);
             Assert.DoesNotContain("FI-STACK", stored);
-            Assert.Equal(Json("FI-STACK-7731"), Get("GetFIStackID"));
+            Assert.Equal(Json("FI-STACK-7731"), http.CallService("GetFIStackID"));
         }
 
         [Fact]
         public void V7_RequestInfoRoundTrips()
         {
-            string cipher = Post("getRequestInfo", Json("account=120020120212000145"));
+            string cipher = http.CallService("getRequestInfo", Json("account=120020120212000145"));
             Assert.NotEqual(Json("account=120020120212000145"), cipher);
-            Assert.Equal(Json("account=120020120212000145"), Post("getRequestInfoDe", cipher));
-            string cipher1 = Post("getRequestInfo1", Json("otp=482913"));
-            Assert.Equal(Json("otp=482913"), Post("getRequestInfode1", cipher1));
+            Assert.Equal(Json("account=120020120212000145"), http.CallService("getRequestInfoDe", cipher));
+            string cipher1 = http.CallService("getRequestInfo1", Json("otp=482913"));
+            Assert.Equal(Json("otp=482913"), http.CallService("getRequestInfode1", cipher1));
         }
 
         [Fact]
         public void V7_DecryptingTextThatIsNotCipherTextGivesNothing()
         {
-            Assert.Equal("null", Post("getRequestInfoDe", Json("not base64 at all")));
+            Assert.Equal("null", http.CallService("getRequestInfoDe", Json("not base64 at all")));
         }
 
         [Fact]
         public void V15_SpeakAndKioskVoiceReachTheSpeechEngine()
         {
             File.Delete(VelsaTorFixture.Wav);
-            Assert.Equal(Json("0"), Post("Speak", "{\"textToSpeak\":\"Please collect your receipt\",\"volume\":80,\"rate\":0}"));
+            Assert.Equal(Json("0"), http.CallService("Speak", "{\"textToSpeak\":\"Please collect your receipt\",\"volume\":80,\"rate\":0}"));
             WaitForWav();
             File.Delete(VelsaTorFixture.Wav);
-            Assert.Equal(Json("0"), Post("PlayKioskVoice", "{\"textToSpeak\":\"Namaste\",\"lang\":\"hi\"}"));
+            Assert.Equal(Json("0"), http.CallService("PlayKioskVoice", "{\"textToSpeak\":\"Namaste\",\"lang\":\"hi\"}"));
             WaitForWav();
         }
 
@@ -157,7 +147,7 @@ namespace Tests
         [Fact]
         public void V16_GeoCoordinateFromTheLocationService()
         {
-            Assert.Equal(Json("12.9716|77.5946|5"), Get("GetGeoCoordinate"));
+            Assert.Equal(Json("12.9716|77.5946|5"), http.CallService("GetGeoCoordinate"));
         }
     }
 }
