@@ -68,7 +68,9 @@ namespace Tests
             Assert.Equal(Json("BLR-042"), http.CallService("GetData", Json("branch")));
             Assert.Equal(Json("0"), http.CallService("DeleteKeys", Json("branch")));
             Assert.Equal(Json(""), http.CallService("GetData", Json("branch")));
-            Assert.Equal(Json(""), http.CallService("DeleteAllKeys", ""));
+            Assert.Equal(Json("0"), http.CallService("SetData", "{\"Key\":\"teller\",\"Value\":\"T-7\"}"));
+            Assert.Equal(Json("0"), http.CallService("DeleteAllKeys", ""));
+            Assert.Equal(Json(""), http.CallService("GetData", Json("teller")));
         }
 
         [Fact]
@@ -91,13 +93,15 @@ namespace Tests
         [Fact]
         public void V5_MachineIdentity()
         {
-            string machineId = File.ReadAllText("/etc/machine-id").Trim();
-            Assert.Equal(machineId, http.CallService("GetUniqueDeviceID").Trim('"').Replace("-", "").ToLowerInvariant());
+            string machineId = File.ReadAllText("/etc/machine-id").Trim(), uuid;
+            try { uuid = File.ReadAllText("/sys/class/dmi/id/product_uuid").Trim(); }
+            catch (Exception) { uuid = Guid.ParseExact(machineId, "N").ToString(); }
+            Assert.Equal(uuid.ToUpperInvariant(), http.CallService("GetUniqueDeviceID").Trim('"'));
             Assert.Equal(machineId, http.CallService("GetMACAddress").Trim('"').Replace("-", ""));
             string macs = http.CallService("GetMACList");
             Assert.Contains("MAC1", macs);
             Assert.DoesNotContain("MAC1", macs.Substring(macs.IndexOf("MAC1") + 4));
-            Assert.Matches("^\"\\d+\\.\\d+\\.\\d+\\.\\d+\"$", http.CallService("GetAppVersion"));
+            Assert.Equal(Json("1.0.0.0"), http.CallService("GetAppVersion"));
         }
 
         [Fact]

@@ -99,9 +99,9 @@ namespace ftrScanCom
             if (deviceType != kind)
                 return null;
             foreach (string port in SerialPortHelper.GetActivePorts())
-                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT PNPDeviceID FROM Win32_SerialPort WHERE DeviceID = \"" + port + "\""))
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT DeviceID, PNPDeviceID FROM Win32_SerialPort"))
                     foreach (ManagementBaseObject device in searcher.Get())
-                        if (Convert.ToString(device["PNPDeviceID"]).ToUpperInvariant().Contains(PaymentDevices[int.Parse(kind)]))
+                        if (Convert.ToString(device["DeviceID"]) == port && Convert.ToString(device["PNPDeviceID"]).ToUpperInvariant().Contains(PaymentDevices[int.Parse(kind)]))
                             return port;
             return null;
         }

@@ -465,7 +465,28 @@ namespace velsaTor.Controllers
         [HttpPost]
         public IHttpActionResult DeleteAllKeys()
         {
-            String status = string.Empty;
+            String status = "1";
+            // Putting in Application Directory
+            var executaingPath = Path.GetDirectoryName(Application.ExecutablePath);
+            var dataFolder = Path.Combine(executaingPath, "Data");
+
+            try
+            {
+                if (Directory.Exists(dataFolder))
+                {
+                    foreach (string str in Directory.GetFiles(dataFolder))
+                    {
+                        File.SetAttributes(str, FileAttributes.Normal);
+                        File.Delete(str);
+                    }
+                }
+                status = "0";
+            }
+            catch
+            {
+
+            }
+
             return Content(System.Net.HttpStatusCode.OK, status);
         }
 
