@@ -106,8 +106,8 @@ namespace Tests
         [Fact]
         public void V13_TvsSp40StopsAtItsPageBreakAtLineThirty()
         {
-            // The library writes the row on which it reaches line 30 before it stops.
-            Assert.Equal("\"2,3,1\"|" + new StringBuilder().Insert(0, "\r\n", 28) + "01/12 CASH 500\r\n02/12 NEFT 1200\r\n03/12 ATM 300\r\n\f",
+            // The library stops at line 30; the third row is left for the next page.
+            Assert.Equal("\"2,3,1\"|" + new StringBuilder().Insert(0, "\r\n", 28) + "01/12 CASH 500\r\n02/12 NEFT 1200\r\n\f",
                 Sp40("TVSSP40_PrintPassbook", Rows + "\"linesPrinted\":28}"));
         }
     }

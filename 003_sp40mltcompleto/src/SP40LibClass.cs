@@ -107,6 +107,10 @@ namespace sp40_mlt_completo
                         string[] rows = printData.Split("_".ToCharArray());
                         foreach (string row in rows)
                         {
+                            if (num >= 30)
+                            {
+                                break;
+                            }
                             string s = (row + "\r\n");
                             pNumberOfBytesWritten2 = Strings.Len(s);
                             pNumberOfBytesWritten = Strings.Len(s);
@@ -119,10 +123,6 @@ namespace sp40_mlt_completo
                               -1);
                             pNumberOfBytesWritten = bytesWritten;
                             Module1.Sleep(100);
-                            if (num >= 30)
-                            {
-                                break;
-                            }
                             num = checked(num + 1);
                         }
 
