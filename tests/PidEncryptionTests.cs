@@ -22,15 +22,15 @@ namespace Tests
         public static readonly string CertFolder = Path.Combine(ServiceProcess.Bin, "cert");
         public readonly ServiceProcess Service;
         public readonly HttpClient Http = ServiceProcess.Https();
+        public readonly string Finger = FingerprintEnrolmentTests.FingerImage("pid", 128, 200);
 
         public PidFixture()
         {
             Directory.CreateDirectory(CertFolder);
             File.WriteAllText(Devices, "");
             Openssl("req -x509 -newkey rsa:2048 -nodes -subj /CN=ifis_server -days 30 -keyout ifis_server.key -out ifis_server.crt", CertFolder, null);
-            string finger = FingerprintEnrolmentTests.FingerImage("pid", 128, 200);
             Service = new ServiceProcess("velsaTor.exe", ("BLUETOOTH_LOOPBACK_PORT", ServiceProcess.FreePort().ToString()), ("WMI_DEVICES_FILE", Devices),
-                ("FINGER_IMAGE", finger), ("MORPHO_FINGER_IMAGES", finger));
+                ("FINGER_IMAGE", Finger), ("MORPHO_FINGER_IMAGES", Finger));
             Service.WaitForPort(ServiceProcess.HttpsPort);
         }
 
@@ -59,10 +59,12 @@ namespace Tests
     public class PidEncryptionTests : IClassFixture<PidFixture>
     {
         private readonly HttpClient http;
+        private readonly string finger;
 
         public PidEncryptionTests(PidFixture fixture)
         {
             http = fixture.Http;
+            finger = fixture.Finger;
         }
 
         /// <summary>Plugs the scanner in as Windows lists a USB device (VID/PID), or none.</summary>
@@ -123,11 +125,22 @@ namespace Tests
             Assert.Equal(Expiry(), (string)answer["ci"]);
         }
 
-        [Fact]
-        public void V8_WithNoScannerPluggedInOnlyTheCertificateIsAnswered()
+        [Theory]
+        [InlineData(null)]
+        [InlineData("VID_1E25&PID_2140")] // PB510 with no finger on it
+        [InlineData("VID_05BA&PID_000B")] // DigitalPersona U.are.U with no finger on it
+        public void V8_WithNoScannerOrNoFingerOnItOnlyTheCertificateIsAnswered(string vidPid)
         {
-            Plug(null);
-            Assert.Equal("{\"ci\":\"" + Expiry() + "\",\"skey\":\"\",\"hmac\":\"\",\"pid\":\"\"}", Call(http.GetAsync("Service/CaptureFingerPrintIFIS").Result));
+            Plug(vidPid);
+            File.Move(finger, finger + ".away");
+            try
+            {
+                Assert.Equal("{\"ci\":\"" + Expiry() + "\",\"skey\":\"\",\"hmac\":\"\",\"pid\":\"\"}", Call(http.GetAsync("Service/CaptureFingerPrintIFIS").Result));
+            }
+            finally
+            {
+                File.Move(finger + ".away", finger);
+            }
         }
 
         [Fact]

@@ -201,8 +201,7 @@ namespace ftrScanCom.Utils
 
 
                     // Only a quality value of 1 or 2 refreshes the feature, image, serial number
-                    // and error code. Any other value leaves the values from the previous capture
-                    // in place, yet the method still returns true.
+                    // and error code and ends the retries with true.
                     if ((result > 0) && (result < 3))
                     {
                         NFeature = Marshal.PtrToStringAnsi(Feature());
@@ -212,6 +211,9 @@ namespace ftrScanCom.Utils
                         NGetBMPImage = Marshal.PtrToStringAnsi(GetBMPImageData());
                         SerialNum = Marshal.PtrToStringAnsi(SerialNumber());
                         NErrorcode = ErrorCode();
+                        res = true;
+                        AnsiTemplate = new byte[1];
+                        break;
                     }
 
 
@@ -224,10 +226,6 @@ namespace ftrScanCom.Utils
                     // exception type. The stack text stays in the message.
                     throw new Exception(ex.ToString());
                 }
-
-                res = true;
-                AnsiTemplate = new byte[1];
-                break;
             }
             return res;
         }

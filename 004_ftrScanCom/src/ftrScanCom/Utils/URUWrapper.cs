@@ -38,14 +38,12 @@ namespace ftrScanCom.Utils
         {
         }
         /// <summary>
-        /// Returns true after the first pass whenever retries is zero or more. It returns false
-        /// only when retries is negative.
+        /// Returns true once a capture gives a template, false when every try fails.
         /// </summary>
         internal bool Enroll(int retries)
         {
             for (int century = 0; century <= retries; century++)
             {
-                century++;
                 OnCaptureStatusMessage("PUT FINGER FOR CAPTURING");
                 Thread.Sleep(2000);//give ui thread time to refresh in case of able to call again
 
@@ -95,7 +93,8 @@ namespace ftrScanCom.Utils
                 // AnsiTemplate is set to a single zero byte on every pass.
                 AnsiTemplate = new Byte[1] { 0x00 };
 
-                return true;
+                if (tempBuffer != null)
+                    return true;
             }
             return false;
         }
