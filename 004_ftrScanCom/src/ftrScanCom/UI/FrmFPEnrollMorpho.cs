@@ -934,10 +934,7 @@ namespace ftrScanCom.UI
             Control[] liabl = Controls.Find("lbl" + fingerIndexName, true);
             FingerIndex index = (FingerIndex)Enum.Parse(typeof(FingerIndex), fingerIndexName);
 
-            // The path from an earlier call is kept while that file exists. A new path is built
-            // only when it does not.
-            if (!File.Exists(nfiqFile))
-                nfiqFile = GetFilePath(".nfiq", index);
+            nfiqFile = GetFilePath(".nfiq", index);
             int nfiq = 0;
             if (File.Exists(nfiqFile))
             {
