@@ -95,7 +95,7 @@ namespace Tests
                 Assert.Equal(SmartCard.SC_INSERTED_AND_POWERED, card.iSCGetCardStatus());
                 var answer = card.bSendReceiveApduCommand(Select("1PAY.SYS.DDF01"));
                 Assert.Equal("1PAY.SYS.DDF01", Encoding.ASCII.GetString(answer, 4, 14));
-                Assert.Equal(new byte[] { 0x90, 0x00 }, answer.Skip(18).Take(2));
+                Assert.Equal(new byte[] { 0x90, 0x00 }, answer.Skip(18));
                 Assert.Equal(SmartCard.SC_SUCCESS, card.iSCPowerDown());
                 Assert.Equal(SmartCard.SC_INSERTED_BUT_NOT_POWERED, card.iSCGetCardStatus());
             }

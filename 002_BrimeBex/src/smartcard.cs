@@ -1207,10 +1207,9 @@ namespace BrimeBex
                 }
                 else
                 {
-                    // The result is rlen bytes long, but only rlen - 5 bytes are copied: the 3
-                    // header bytes, the status byte and the EDC are dropped. The last 5 bytes stay
-                    // zero. For rlen 8, data bytes 4..6 are copied and the array is 8 long.
-                    byte[] No_SC_Prot_Resp = new byte[rlen];
+                    // The result is rlen - 5 bytes long: the 3 header bytes, the status byte and
+                    // the EDC are dropped. For rlen 8, data bytes 4..6 are copied.
+                    byte[] No_SC_Prot_Resp = new byte[rlen - 5];
                     if (resp[3] == GBP_SUCCESS)
                     {
                         Array.Copy(resp, 4, No_SC_Prot_Resp, 0, rlen - 5 );
