@@ -136,6 +136,18 @@ namespace Tests
         }
 
         [Fact]
+        public void B4_ContactlessAfterTheContactCardSwitchesTheTerminalsMode()
+        {
+            using (var falcon = new Falcon())
+            {
+                Assert.Equal(SmartCard.SC_SUCCESS, new SmartCard(falcon.Setup).iSelectSCReader(SmartCard.READERTYPE.SMART_CARD_PRIMARY));
+                var clscr = new Clscr(falcon.Setup);
+                Assert.Equal(Clscr.CLSCR_SUCCESS, clscr.iInitialize());
+                Assert.Equal(new byte[] { 0x01, 0x20, 0x09, 0x01 }, clscr.bGetATQ().Take(4));
+            }
+        }
+
+        [Fact]
         public void B4_NoCardInTheFieldAndTheExchangeStatusItAnswers()
         {
             using (var falcon = new Falcon("0"))

@@ -41,15 +41,6 @@ namespace BrimeBexExample
                 mag.vReadMagCardData(10000);
                 Console.WriteLine("B2 magstripe: " + mag.iGetReturnCode() + ", track 1 " + mag.sGetTrack1Data() + ", track 2 " + mag.sGetTrack2Data());
 
-                // Contactless first: Clscr takes the terminal's mode 3 (contact card) for its own
-                // and would not switch it.
-                var clscr = new Clscr(setup);
-                Console.WriteLine("B4 contactless init: " + clscr.iInitialize());
-                Console.WriteLine("B4 ATQ: " + Hex(clscr.bGetATQ()));
-                Console.WriteLine("B4 APDU select: " + Hex(clscr.bSendRecvAPDU(SelectApdu("2PAY.SYS.DDF01"))));
-                Console.WriteLine("B4 APDU get challenge: " + Hex(clscr.bSendRecvAPDU_Scosta(new byte[] { 0x00, 0x84, 0x00, 0x00, 0x08 })));
-                Console.WriteLine("B4 power down: " + clscr.iPowerdown());
-
                 var card = new SmartCard(setup);
                 Console.WriteLine("B3 select: " + card.iSelectSCReader(SmartCard.READERTYPE.SMART_CARD_PRIMARY));
                 var powerUp = card.bSCPowerUp();
@@ -57,6 +48,13 @@ namespace BrimeBexExample
                 Console.WriteLine("B3 status: " + card.iSCGetCardStatus());
                 Console.WriteLine("B3 APDU select: " + Hex(card.bSendReceiveApduCommand(SelectApdu("1PAY.SYS.DDF01"))));
                 Console.WriteLine("B3 power down: " + card.iSCPowerDown() + ", status " + card.iSCGetCardStatus());
+
+                var clscr = new Clscr(setup);
+                Console.WriteLine("B4 contactless init: " + clscr.iInitialize());
+                Console.WriteLine("B4 ATQ: " + Hex(clscr.bGetATQ()));
+                Console.WriteLine("B4 APDU select: " + Hex(clscr.bSendRecvAPDU(SelectApdu("2PAY.SYS.DDF01"))));
+                Console.WriteLine("B4 APDU get challenge: " + Hex(clscr.bSendRecvAPDU_Scosta(new byte[] { 0x00, 0x84, 0x00, 0x00, 0x08 })));
+                Console.WriteLine("B4 power down: " + clscr.iPowerdown());
 
                 // The scanner answers the probe in FPS mode and sends the raw image of the finger.
                 Console.WriteLine("B5 FPS probe: " + setup.iIsDeviceConnected() + ", mode " + setup.iGetCurrentMode());

@@ -130,13 +130,13 @@ namespace BrimeBex
         }
 
         /// <summary>
-        /// If Setup already reports mode 3, the mode-switch command is not sent. The mode is
+        /// If Setup already reports mode 7, the mode-switch command is not sent. The mode is
         /// recorded in Setup only when the reader acknowledges the command.
         /// </summary>
         private int iInitializeCLSCR()
         {
             byte[] command = new byte[] { 0x8A, 0xC9, 0x98, (byte)4, 0x55 };
-            if (gSetup.iGetCurrentMode() == 3)
+            if (gSetup.iGetCurrentMode() == 7)
             {
                 return CLSCR_SUCCESS;
             }
@@ -148,7 +148,7 @@ namespace BrimeBex
             returnCode = Getdata1();
             if (returnCode == CLSCR_SUCCESS)
             {
-                gSetup.iSetCurrentMode(Setup.Modes.PRIMARY_SMARTCARD_MODE);
+                gSetup.iSetCurrentMode(Setup.Modes.CLSCR_MODE);
             }
             return returnCode;
         }
