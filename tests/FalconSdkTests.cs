@@ -182,7 +182,7 @@ namespace Tests
         }
 
         [Fact]
-        public void B6_TheDeviceLicenceRefusesModeChangesSamAndSerialPortsAndTheBaudChangeFails()
+        public void B6_TheDeviceLicenceRefusesModeChangesSamAndSerialPortsAndTheBaudChangeCompletes()
         {
             using (var falcon = new Falcon())
             {
@@ -199,10 +199,12 @@ namespace Tests
                 string output = falcon.Terminal.Output.ToString();
                 Assert.DoesNotContain("mode", output.Substring(output.LastIndexOf("reset")));
                 // The baud change has no licence check: it resets the terminal (printer mode needs no
-                // mode change), sends its own reset and reads ten bytes, which never equal "80".
-                Assert.Equal(BaudChange.BC_FAILURE, new BaudChange(falcon.Setup).iResetPeripheral9600());
-                output = falcon.Terminal.Output.ToString();
-                Assert.Equal(2, output.Substring(output.LastIndexOf("mode 92")).Split(new[] { "reset" }, StringSplitOptions.None).Length - 1);
+                // mode change) and sends its own reset, answered 80. The switch to 115200 reads the
+                // identity and resets; the readers' modes are refused, so their baud changes are not sent.
+                var baud = new BaudChange(falcon.Setup);
+                Assert.Equal(BaudChange.BC_SUCCESS, baud.iResetPeripheral9600());
+                Assert.Equal(BaudChange.BC_SUCCESS, baud.iSwitchPeripheral1152());
+                Assert.Contains("Identity Command Resp  23 \nSending Reset Command\nReset Command Success\n", baud.getLogSwitchPeriphral());
             }
         }
     }

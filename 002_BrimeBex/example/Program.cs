@@ -73,7 +73,8 @@ namespace BrimeBexExample
                 Console.WriteLine(Environment.NewLine + "B6 SAM power up: " + Hex(sam.bPowerUpCommand(0)) + ", " + sam.iGetReturnCode());
                 var port = new BrimeBex.SerialPort(setup);
                 Console.WriteLine("B6 terminal serial port read: " + Hex(port.bReadBinaryData(1000, 16)) + ", " + port.iGetReturnCode());
-                Console.WriteLine("B6 baud change: " + new BaudChange(setup).iResetPeripheral9600());
+                var baud = new BaudChange(setup);
+                Console.WriteLine("B6 baud change: reset to 9600 " + baud.iResetPeripheral9600() + ", to 115200 " + baud.iSwitchPeripheral1152());
             }
         }
 

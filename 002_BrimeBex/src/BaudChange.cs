@@ -119,7 +119,7 @@ namespace BrimeBex
         }
 
         /// <summary>
-        /// Writes the command, drains pending input, then reads exactly resLen bytes in a blocking
+        /// Drains pending input, writes the command, then reads exactly resLen bytes in a blocking
         /// loop. Returns null when resLen is 0 or when any exception is caught, so callers must
         /// check for null.
         /// </summary>
@@ -131,8 +131,8 @@ namespace BrimeBex
             byte[] @by = null;
             try
             {
-                mstream.Write(data, 0, data.Length);
                 vFlushStream();
+                mstream.Write(data, 0, data.Length);
                 if (resLen > 0)
                 {
                     // ReadByte returns -1 at end of stream, and the cast stores it as 0xFF instead
@@ -210,9 +210,8 @@ namespace BrimeBex
                     Console.WriteLine(TAG + tag + "Identity command " + BitConverter.ToString(identityCmd2));
                 }
                 Thread.Sleep(50);
-                // With a read length of 0 this returns null, so indexing @by below throws a
-                // NullReferenceException, which the IOException catch does not handle.
-                @by = this.sendrecv("IdentityCommand", identityCmd2, 0);
+                // The reply is 8A CD 95, two bytes and 04.
+                @by = this.sendrecv("IdentityCommand", identityCmd2, 6);
                 if (BaudChange.help)
                 {
                     Console.WriteLine("response of", "identity command" + BitConverter.ToString(@by));
@@ -271,9 +270,8 @@ namespace BrimeBex
                 }
                 if (mode == 0)
                 {
-                    // Reads 10 bytes, so the hex string has ten dash-separated pairs and can equal
-                    // "80" only if the reply were a single byte.
-                    var esc = BitConverter.ToString(sendrecv("iResetPeripheral9600", RESETBaudChange, 0x0a));
+                    // The reply is the single byte 80.
+                    var esc = BitConverter.ToString(sendrecv("iResetPeripheral9600", RESETBaudChange, 1));
                     if (BaudChange.help)
                     {
                         Console.WriteLine(TAG + tag + "BAUD Change 9600 OVER..........! " + esc);
@@ -381,9 +379,7 @@ namespace BrimeBex
                     Console.WriteLine(TAG + tag + ": " + ++count + " : Send Reset Command ");
                 }
                 sLogSwitchPeriphral += "Sending Reset Command\n";
-                // A read length of 0 makes sendrecv return null, so this index throws and the
-                // outer catch returns -1.
-                if (sendrecv("iSwitchPeripheral1152", RESETBaudChange, 0)[0x00] == 0x80)
+                if (sendrecv("iSwitchPeripheral1152", RESETBaudChange, 1)[0x00] == 0x80)
                 {
                     sLogSwitchPeriphral += "Reset Command Success\n";
                     if (BaudChange.help)
