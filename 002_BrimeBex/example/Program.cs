@@ -64,7 +64,7 @@ namespace BrimeBexExample
                 Array.Resize(ref raw, size);
                 Read(stream, raw, 12);
                 var bmp = FpsImageApi.bConvertRaw2bmp(raw, raw.Length, "finger.bmp");
-                Console.WriteLine("B5 raw image " + size + " bytes -> finger.bmp " + new FileInfo("finger.bmp").Length + " bytes");
+                Console.WriteLine("B5 raw image " + size + " bytes -> finger.bmp " + new FileInfo("finger.bmp").Length + " bytes, returned " + (bmp == null ? "null" : bmp.Length + " bytes"));
 
                 // Mode changes (mode:result); the current mode, FPS, needs none.
                 Console.Write("B6 mode changes:");
