@@ -95,7 +95,7 @@ namespace Tests
                 Assert.Equal(SmartCard.SC_INSERTED_AND_POWERED, card.iSCGetCardStatus());
                 var answer = card.bSendReceiveApduCommand(Select("1PAY.SYS.DDF01"));
                 Assert.Equal("1PAY.SYS.DDF01", Encoding.ASCII.GetString(answer, 4, 14));
-                Assert.Equal(new byte[] { 0x90, 0x00 }, answer.Skip(18).Take(2));
+                Assert.Equal(new byte[] { 0x90, 0x00 }, answer.Skip(18));
                 Assert.Equal(SmartCard.SC_SUCCESS, card.iSCPowerDown());
                 Assert.Equal(SmartCard.SC_INSERTED_BUT_NOT_POWERED, card.iSCGetCardStatus());
             }
@@ -136,6 +136,18 @@ namespace Tests
         }
 
         [Fact]
+        public void B4_ContactlessAfterTheContactCardSwitchesTheTerminalsMode()
+        {
+            using (var falcon = new Falcon())
+            {
+                Assert.Equal(SmartCard.SC_SUCCESS, new SmartCard(falcon.Setup).iSelectSCReader(SmartCard.READERTYPE.SMART_CARD_PRIMARY));
+                var clscr = new Clscr(falcon.Setup);
+                Assert.Equal(Clscr.CLSCR_SUCCESS, clscr.iInitialize());
+                Assert.Equal(new byte[] { 0x01, 0x20, 0x09, 0x01 }, clscr.bGetATQ().Take(4));
+            }
+        }
+
+        [Fact]
         public void B4_NoCardInTheFieldAndTheExchangeStatusItAnswers()
         {
             using (var falcon = new Falcon("0"))
@@ -170,7 +182,7 @@ namespace Tests
         }
 
         [Fact]
-        public void B6_TheDeviceLicenceRefusesModeChangesSamAndSerialPortsAndTheBaudChangeFails()
+        public void B6_TheDeviceLicenceRefusesModeChangesSamAndSerialPortsAndTheBaudChangeCompletes()
         {
             using (var falcon = new Falcon())
             {
@@ -187,10 +199,12 @@ namespace Tests
                 string output = falcon.Terminal.Output.ToString();
                 Assert.DoesNotContain("mode", output.Substring(output.LastIndexOf("reset")));
                 // The baud change has no licence check: it resets the terminal (printer mode needs no
-                // mode change), sends its own reset and reads ten bytes, which never equal "80".
-                Assert.Equal(BaudChange.BC_FAILURE, new BaudChange(falcon.Setup).iResetPeripheral9600());
-                output = falcon.Terminal.Output.ToString();
-                Assert.Equal(2, output.Substring(output.LastIndexOf("mode 92")).Split(new[] { "reset" }, StringSplitOptions.None).Length - 1);
+                // mode change) and sends its own reset, answered 80. The switch to 115200 reads the
+                // identity and resets; the readers' modes are refused, so their baud changes are not sent.
+                var baud = new BaudChange(falcon.Setup);
+                Assert.Equal(BaudChange.BC_SUCCESS, baud.iResetPeripheral9600());
+                Assert.Equal(BaudChange.BC_SUCCESS, baud.iSwitchPeripheral1152());
+                Assert.Contains("Identity Command Resp  23 \nSending Reset Command\nReset Command Success\n", baud.getLogSwitchPeriphral());
             }
         }
     }

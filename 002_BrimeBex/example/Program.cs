@@ -41,15 +41,6 @@ namespace BrimeBexExample
                 mag.vReadMagCardData(10000);
                 Console.WriteLine("B2 magstripe: " + mag.iGetReturnCode() + ", track 1 " + mag.sGetTrack1Data() + ", track 2 " + mag.sGetTrack2Data());
 
-                // Contactless first: Clscr takes the terminal's mode 3 (contact card) for its own
-                // and would not switch it.
-                var clscr = new Clscr(setup);
-                Console.WriteLine("B4 contactless init: " + clscr.iInitialize());
-                Console.WriteLine("B4 ATQ: " + Hex(clscr.bGetATQ()));
-                Console.WriteLine("B4 APDU select: " + Hex(clscr.bSendRecvAPDU(SelectApdu("2PAY.SYS.DDF01"))));
-                Console.WriteLine("B4 APDU get challenge: " + Hex(clscr.bSendRecvAPDU_Scosta(new byte[] { 0x00, 0x84, 0x00, 0x00, 0x08 })));
-                Console.WriteLine("B4 power down: " + clscr.iPowerdown());
-
                 var card = new SmartCard(setup);
                 Console.WriteLine("B3 select: " + card.iSelectSCReader(SmartCard.READERTYPE.SMART_CARD_PRIMARY));
                 var powerUp = card.bSCPowerUp();
@@ -57,6 +48,13 @@ namespace BrimeBexExample
                 Console.WriteLine("B3 status: " + card.iSCGetCardStatus());
                 Console.WriteLine("B3 APDU select: " + Hex(card.bSendReceiveApduCommand(SelectApdu("1PAY.SYS.DDF01"))));
                 Console.WriteLine("B3 power down: " + card.iSCPowerDown() + ", status " + card.iSCGetCardStatus());
+
+                var clscr = new Clscr(setup);
+                Console.WriteLine("B4 contactless init: " + clscr.iInitialize());
+                Console.WriteLine("B4 ATQ: " + Hex(clscr.bGetATQ()));
+                Console.WriteLine("B4 APDU select: " + Hex(clscr.bSendRecvAPDU(SelectApdu("2PAY.SYS.DDF01"))));
+                Console.WriteLine("B4 APDU get challenge: " + Hex(clscr.bSendRecvAPDU_Scosta(new byte[] { 0x00, 0x84, 0x00, 0x00, 0x08 })));
+                Console.WriteLine("B4 power down: " + clscr.iPowerdown());
 
                 // The scanner answers the probe in FPS mode and sends the raw image of the finger.
                 Console.WriteLine("B5 FPS probe: " + setup.iIsDeviceConnected() + ", mode " + setup.iGetCurrentMode());
@@ -66,7 +64,7 @@ namespace BrimeBexExample
                 Array.Resize(ref raw, size);
                 Read(stream, raw, 12);
                 var bmp = FpsImageApi.bConvertRaw2bmp(raw, raw.Length, "finger.bmp");
-                Console.WriteLine("B5 raw image " + size + " bytes -> finger.bmp " + new FileInfo("finger.bmp").Length + " bytes");
+                Console.WriteLine("B5 raw image " + size + " bytes -> finger.bmp " + new FileInfo("finger.bmp").Length + " bytes, returned " + (bmp == null ? "null" : bmp.Length + " bytes"));
 
                 // Mode changes (mode:result); the current mode, FPS, needs none.
                 Console.Write("B6 mode changes:");
@@ -75,7 +73,8 @@ namespace BrimeBexExample
                 Console.WriteLine(Environment.NewLine + "B6 SAM power up: " + Hex(sam.bPowerUpCommand(0)) + ", " + sam.iGetReturnCode());
                 var port = new BrimeBex.SerialPort(setup);
                 Console.WriteLine("B6 terminal serial port read: " + Hex(port.bReadBinaryData(1000, 16)) + ", " + port.iGetReturnCode());
-                Console.WriteLine("B6 baud change: " + new BaudChange(setup).iResetPeripheral9600());
+                var baud = new BaudChange(setup);
+                Console.WriteLine("B6 baud change: reset to 9600 " + baud.iResetPeripheral9600() + ", to 115200 " + baud.iSwitchPeripheral1152());
             }
         }
 
