@@ -98,11 +98,11 @@ namespace ftrScanCom
         {
             if (deviceType != kind)
                 return null;
-            foreach (string port in SerialPortHelper.GetActivePorts())
-                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT DeviceID, PNPDeviceID FROM Win32_SerialPort"))
-                    foreach (ManagementBaseObject device in searcher.Get())
-                        if (Convert.ToString(device["DeviceID"]) == port && Convert.ToString(device["PNPDeviceID"]).ToUpperInvariant().Contains(PaymentDevices[int.Parse(kind)]))
-                            return port;
+            string[] ports = SerialPortHelper.GetActivePorts();
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT DeviceID, PNPDeviceID FROM Win32_SerialPort"))
+                foreach (ManagementBaseObject device in searcher.Get())
+                    if (Array.IndexOf(ports, Convert.ToString(device["DeviceID"])) >= 0 && Convert.ToString(device["PNPDeviceID"]).ToUpperInvariant().Contains(PaymentDevices[int.Parse(kind)]))
+                        return Convert.ToString(device["DeviceID"]);
             return null;
         }
     }
