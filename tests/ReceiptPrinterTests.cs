@@ -160,7 +160,8 @@ namespace Tests
         [Fact]
         public void V14_PrintLogoAndReceiptType5PrintsOnTheEverycomPrinter()
         {
-            string text = "EVERYCOM " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            // Digits only: the PDF's font sets "ff" as a ligature, which pdftotext gives back as one character.
+            string text = "EVERYCOM " + new Random().Next(100000000).ToString("D8");
             var start = DateTime.Now.AddSeconds(-1);
             Assert.Equal("0", Call("PrintLogoAndReceiptInPOSPrinter", Receipt("5", "Receipt\n" + text)));
             string pdfs = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
