@@ -204,6 +204,8 @@ namespace Tests
                 var baud = new BaudChange(falcon.Setup);
                 Assert.Equal(BaudChange.BC_SUCCESS, baud.iResetPeripheral9600());
                 Assert.Equal(BaudChange.BC_SUCCESS, baud.iSwitchPeripheral1152());
+                Assert.Equal(BaudChange.BC_SUCCESS, baud.iSwitchBT1152());
+                Assert.Contains("BT Baud Change 3rd 0080 cmd Ack RECEIVED", baud.getLogSwitchBT());
                 Assert.Contains("Identity Command Resp  23 \nSending Reset Command\nReset Command Success\n", baud.getLogSwitchPeriphral());
             }
         }

@@ -74,7 +74,7 @@ namespace BrimeBexExample
                 var port = new BrimeBex.SerialPort(setup);
                 Console.WriteLine("B6 terminal serial port read: " + Hex(port.bReadBinaryData(1000, 16)) + ", " + port.iGetReturnCode());
                 var baud = new BaudChange(setup);
-                Console.WriteLine("B6 baud change: reset to 9600 " + baud.iResetPeripheral9600() + ", to 115200 " + baud.iSwitchPeripheral1152());
+                Console.WriteLine("B6 baud change: reset to 9600 " + baud.iResetPeripheral9600() + ", to 115200 " + baud.iSwitchPeripheral1152() + ", Bluetooth to 115200 " + baud.iSwitchBT1152());
             }
         }
 

@@ -724,9 +724,7 @@ namespace BrimeBex
                 }
                 sLogSwitchBT = "Bluetooth BAUD Change\n";
                 sLogSwitchBT += "Sending BT Baud Change 8-aa cmd\n";
-                // Read length 0 means btchResp is always null here, so this method returns -1
-                // after the first step.
-                var btchResp = sendrecv("iSwitchBT1152", BTBaudChange1, 0);
+                var btchResp = sendrecv("iSwitchBT1152", BTBaudChange1, 2);
                 if ((btchResp == null))
                 {
                     sLogSwitchBT += "BT Baud Change 8-aa cmd Failed\n";
@@ -736,7 +734,7 @@ namespace BrimeBex
                     }
                     return -1;
                 }
-                if (BitConverter.ToString(btchResp).Equals("AAAA"))
+                if (BitConverter.ToString(btchResp).Equals("AA-AA"))
                 {
                     sLogSwitchBT += "BT Baud Change 8-aa cmd SUCCESS\n";
                     if (BaudChange.help)
@@ -748,8 +746,8 @@ namespace BrimeBex
                         Console.WriteLine(TAG + tag + ": " + ++count + " : Bluetooth BAUD Change");
                     }
                     sLogSwitchBT += "Sending BT Baud Change 2nd 0105 cmd\n";
-                    var btchResp1 = sendrecv("iSwitchBT1152", BTBaudChange2, 0);
-                    if (((BitConverter.ToString(btchResp1)).Equals("0100")))
+                    var btchResp1 = sendrecv("iSwitchBT1152", BTBaudChange2, 2);
+                    if (((BitConverter.ToString(btchResp1)).Equals("01-00")))
                     {
                         sLogSwitchBT += "BT Baud Change 2nd 0105 cmd Ack RECEIVED 0x01 0x00\n";
                         if (BaudChange.help)
@@ -762,8 +760,8 @@ namespace BrimeBex
                         Console.WriteLine(TAG + tag + ": " + ++count + " : Bluetooth BAUD Change");
                     }
                     sLogSwitchBT += "Sending BT Baud Change 3rd 0080 cmd\n";
-                    var btchResp2 = sendrecv("iSwitchBT1152", BTBaudChange3, BC_SUCCESS);
-                    if (((BitConverter.ToString(btchResp2)).Equals("0000")))
+                    var btchResp2 = sendrecv("iSwitchBT1152", BTBaudChange3, 2);
+                    if (((BitConverter.ToString(btchResp2)).Equals("00-00")))
                     {
                         sLogSwitchBT += "BT Baud Change 3rd 0080 cmd Ack RECEIVED 0x00 0x00\n";
                         if (BaudChange.help)

@@ -7,6 +7,9 @@
 //   (default falcon-print.bin in the working directory);
 // - contact card and SAM modes: blocks 42 PCB LEN data EDC answered 24 PCB LEN status data EDC;
 // - contactless mode: PN532 frames, answered with an ACK frame and then the response frame;
+// - in any mode, eight AA bytes open the Bluetooth module's command mode (answered AA AA); each
+//   two-byte command is answered with its first byte and 00, and 00 80 closes it. AA bytes are held
+//   back from the printer until a byte that is not AA (or a pause) shows they are not that opening;
 // - FALCON_EVENT_MS (default 3500, 0 = never) after it entered printer or FPS mode with nothing
 //   sent since, it swipes a magstripe card (scrambled tracks) or sends a raw fingerprint image.
 // The card in the readers is a test card (applications 1PAY.SYS.DDF01 and 2PAY.SYS.DDF01);
@@ -37,7 +40,8 @@ namespace FalconTerminal
         private byte mode = Printer;
         private int pushed = -1, last = -1;
         private DateTime? due;
-        private bool powered, targetSelected;
+        private bool powered, targetSelected, module;
+        private int escapes;
         private FileStream print;
 
         private Terminal(TcpClient client)
@@ -104,6 +108,7 @@ namespace FalconTerminal
             {
                 if (pushed < 0 && !socket.Poll(100000, SelectMode.SelectRead))
                 {
+                    Held();
                     print?.Flush();
                     if (due <= DateTime.Now) Event();
                     continue;
@@ -116,20 +121,48 @@ namespace FalconTerminal
 
         private void Frame(int b)
         {
+            if (module)
+            {
+                var command = new[] { (byte)b, (byte)Next() };
+                Log("bluetooth module " + BitConverter.ToString(command));
+                module = command[1] != 0x80;
+                Send(command[0], 0x00);
+                return;
+            }
+            if (b == 0xAA)
+            {
+                if (++escapes < 8) return;
+                escapes = 0;
+                module = true;
+                due = null;
+                Log("bluetooth module command mode");
+                Send(0xAA, 0xAA);
+                return;
+            }
+            Held();
             if (b == 0x8A)
             {
                 int command = Next();
                 if (Control(command)) return;
                 pushed = command;
             }
-            if (mode == Printer)
-            {
-                if (print == null) print = new FileStream(PrintFile, FileMode.Append);
-                print.WriteByte((byte)b);
-                due = null;
-            }
+            if (mode == Printer) Print(b);
             else if (b == 0x42 && (mode == ContactCard || mode == SecondCard || mode == Sam)) Block();
             else if (b == 0xFF && last == 0x00 && mode == Contactless) Pn532();
+        }
+
+        private void Print(int b)
+        {
+            if (print == null) print = new FileStream(PrintFile, FileMode.Append);
+            print.WriteByte((byte)b);
+            due = null;
+        }
+
+        /// <summary>Prints the AA bytes held back while they could still open the module's command mode.</summary>
+        private void Held()
+        {
+            for (; escapes > 0; escapes--)
+                if (mode == Printer) Print(0xAA);
         }
 
         private bool Control(int command)
