@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -8,6 +9,7 @@ using System.Threading;
 using System.Windows.Forms;
 using ftrScanCom;
 using ftrScanCom.UI;
+using Ixveren.IMFast.CMS.Entities.Dictionaries;
 using Ixveren.IMFast.CMS.Entities.FingerPrint;
 using Xunit;
 
@@ -111,6 +113,40 @@ namespace Tests
                 }
             });
             Assert.Null(ftrScanClass.ReasonForMissingFp);
+        }
+
+        [Fact]
+        public void ReopeningAReferenceTicksItsFingersAndShowsTheScoreFromItsFiles()
+        {
+            // SetItemImages reads the batch folder's reference folder: one .wsq and .nfiq a finger.
+            // Under MONO_IOMAP some calls turn the form's "c:\\test1" into "c:/test1" and some do
+            // not: the link makes both one folder.
+            string batch = "c:/test1/B" + Guid.NewGuid().ToString("N"), folder = Path.Combine(batch, "R7");
+            Directory.CreateDirectory(folder);
+            if (!Directory.Exists("c:\\test1"))
+                Process.Start("ln", "-s c:/test1 'c:\\test1'").WaitForExit();
+            File.WriteAllText(Path.Combine(folder, "R7_4_RI.wsq"), "");
+            File.WriteAllText(Path.Combine(folder, "R7_4_RI.nfiq"), "2");
+            try
+            {
+                OnUiThread(() =>
+                {
+                    using (FrmFPEnrollMorpho form = new FrmFPEnrollMorpho { ReferenceNumber = "R7", BatchNumber = Path.GetFileName(batch), Device = "Morpho" })
+                    {
+                        form.FingerPrints = new FingerPrints { FingerIndex.LEFT_MIDDLE };
+                        form.SetItemImages();
+                        Assert.NotNull(Control<CheckBox>(form, "chkBtnLeftMiddle").Image);
+                        Assert.NotNull(Control<CheckBox>(form, "chkBtnRightIndex").Image);
+                        Assert.Null(Control<CheckBox>(form, "chkBtnLeftIndex").Image);
+                        Assert.Equal("Index :  2", Control<Label>(form, "lblRightIndex").Text);
+                        Assert.Equal("Index : ", Control<Label>(form, "lblLeftIndex").Text);
+                    }
+                });
+            }
+            finally
+            {
+                Directory.Delete(batch, true);
+            }
         }
 
         /// <summary>Puts these images on the scanner, one a capture.</summary>

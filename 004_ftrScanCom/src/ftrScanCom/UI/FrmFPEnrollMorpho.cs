@@ -5,6 +5,7 @@ using System.IO;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.Runtime.InteropServices;
 
 using ComponentFactory.Krypton.Toolkit;
@@ -492,7 +493,7 @@ namespace ftrScanCom.UI
         {
             foreach (FingerIndex _item in fingerPrints)
             {
-                Control[] ctls = Controls.Find("chkBtn" + _item.ToString(), true);
+                Control[] ctls = Controls.Find("chkBtn" + ControlName(_item), true);
                 if (ctls != null && ctls.Length > 0)
                 {
                     iCheckButton chkBtn = ctls[0] as iCheckButton;
@@ -529,7 +530,7 @@ namespace ftrScanCom.UI
                 for (int i = 0; i < wsqFiles.Length; i++)
                 {
                     FingerIndex index = FingerPosition(wsqFiles[i].Name);
-                    Control[] ctls = Controls.Find("chkBtn" + index.ToString(), true);
+                    Control[] ctls = Controls.Find("chkBtn" + ControlName(index), true);
                     if (ctls != null && ctls.Length > 0)
                     {
                         iCheckButton chkBtn = ctls[0] as iCheckButton;
@@ -699,7 +700,7 @@ namespace ftrScanCom.UI
                 {
                     if (i != 0)
                     {
-                        string name = Enum.GetName(typeof(FingerIndex), i);
+                        string name = ControlName((FingerIndex)i);
                         ftrScanClass = new ftrScanClass();
                         bool success = ftrScanClass.EnrollFP(Convert.ToInt32(i), captureOption);
                         int nfiqValue = ftrScanClass.GetNfiq(Convert.ToInt32(i));
@@ -874,6 +875,11 @@ namespace ftrScanCom.UI
             }
 
         }
+        /// <summary>The finger's part of its controls' names: LEFT_THUMB gives LeftThumb.</summary>
+        private static string ControlName(FingerIndex finger)
+        {
+            return CultureInfo.InvariantCulture.TextInfo.ToTitleCase(finger.ToString().ToLowerInvariant()).Replace("_", "");
+        }
         /// <summary>
         /// Matching uses Contains, so any name containing the finger's text maps to it. An unknown
         /// name returns an empty string, which makes the Enum.Parse calls that follow throw.
@@ -931,8 +937,8 @@ namespace ftrScanCom.UI
         private int SetNIFQ(string fingerIndexName)
         {
 
-            Control[] liabl = Controls.Find("lbl" + fingerIndexName, true);
             FingerIndex index = (FingerIndex)Enum.Parse(typeof(FingerIndex), fingerIndexName);
+            Control[] liabl = Controls.Find("lbl" + ControlName(index), true);
 
             nfiqFile = GetFilePath(".nfiq", index);
             int nfiq = 0;
@@ -1085,56 +1091,56 @@ namespace ftrScanCom.UI
         /// <summary>
         /// Besides returning the file suffix, this sets fingerPosition, with right-hand fingers
         /// numbered 1 to 5 and left-hand fingers 6 to 10. The comparison is against the enum's
-        /// text, and an unmatched name returns an empty suffix.
+        /// name, and UNKNOWN_FINGER returns an empty suffix.
         /// </summary>
         private string FingerPosition(FingerIndex finger)
         {
-            if (finger.ToString() == "LeftThumb")
+            if (finger.ToString() == "LEFT_THUMB")
             {
                 fingerPosition = 6;
                 return "_LT";
             }
-            else if (finger.ToString() == "LeftIndex")
+            else if (finger.ToString() == "LEFT_INDEX")
             {
                 fingerPosition = 7;
                 return "_LI";
             }
-            else if (finger.ToString() == "LeftMiddle")
+            else if (finger.ToString() == "LEFT_MIDDLE")
             {
                 fingerPosition = 8;
                 return "_LM";
             }
-            else if (finger.ToString() == "LeftRing")
+            else if (finger.ToString() == "LEFT_RING")
             {
                 fingerPosition = 9;
                 return "_LR";
             }
-            else if (finger.ToString() == "LeftLittle")
+            else if (finger.ToString() == "LEFT_LITTLE")
             {
                 fingerPosition = 10;
                 return "_LL";
             }
-            else if (finger.ToString() == "RightThumb")
+            else if (finger.ToString() == "RIGHT_THUMB")
             {
                 fingerPosition = 1;
                 return "_RT";
             }
-            else if (finger.ToString() == "RightIndex")
+            else if (finger.ToString() == "RIGHT_INDEX")
             {
                 fingerPosition = 2;
                 return "_RI";
             }
-            else if (finger.ToString() == "RightMiddle")
+            else if (finger.ToString() == "RIGHT_MIDDLE")
             {
                 fingerPosition = 3;
                 return "_RM";
             }
-            else if (finger.ToString() == "RightRing")
+            else if (finger.ToString() == "RIGHT_RING")
             {
                 fingerPosition = 4;
                 return "_RR";
             }
-            else if (finger.ToString() == "RightLittle")
+            else if (finger.ToString() == "RIGHT_LITTLE")
             {
                 fingerPosition = 5;
                 return "_RL";
