@@ -64,6 +64,8 @@ namespace Tests
         {
             using (var falcon = new Falcon())
             {
+                // The reset's reply is waited for and read, so no reply is left on the stream.
+                Assert.False(falcon.Client.GetStream().DataAvailable);
                 falcon.Terminal.WaitFor("mode 92");
                 falcon.Terminal.WaitFor("reset");
                 Assert.Equal(Setup.PRINTER_MAGCARD, falcon.Setup.iGetCurrentMode());

@@ -725,8 +725,8 @@ namespace BrimeBex
 		}
 		
 		/// <summary>
-		/// Polls up to 26 times before giving up with null. The buffer is then sized to the bytes
-		/// reported as available; the len argument is not used.
+		/// Polls up to 26 times before giving up with null. The reply (at most 25 bytes) is then read
+		/// and the buffer cut to the bytes read; the len argument is not used.
 		/// </summary>
 		private Byte[] GetdataBaud(UInt32 len)
 		{
@@ -742,8 +742,8 @@ namespace BrimeBex
 				i=0;
 				while(true)
 				{
-					TaskDelay(500d);
-					if (GlobalStream.Length>0)
+					TaskDelay(500d).Wait();
+					if (GlobalStream.DataAvailable)
 					{
 						break;
 					}
@@ -754,10 +754,8 @@ namespace BrimeBex
 					}
 					i++;
 				}
-				data = new byte[GlobalStream.Length];
-				
-				TaskDelay(300d);
-				GlobalStream.Read(data, 0, data.Length);
+				TaskDelay(300d).Wait();
+				Array.Resize(ref data, GlobalStream.Read(data, 0, data.Length));
 				if(data!=null)
 				{
 					return data; 
@@ -782,9 +780,9 @@ namespace BrimeBex
 		{
 			try
 			{
-				TaskDelay(300d);
+				TaskDelay(300d).Wait();
 				Write(cmd);
-				TaskDelay(500d);
+				TaskDelay(500d).Wait();
 				
 				if(Resp)
 				{
