@@ -367,7 +367,7 @@ namespace BrimeBex
 			long iDelayTime = 1500;
 			/*Get Firmware version*/
 			if(eCurrentDevice != ESYSDEVICE.Impress){
-              fwvs = sGetFirmwareVersion();
+              fwvs = sGetFirmwareVersion() ?? "";
       		  iDelayTime = 1500;			
 			}else{
 			  iDelayTime = 3000;  
@@ -609,7 +609,7 @@ namespace BrimeBex
 			/*Get Firmware version*/
 			String fwvs = "";
 			if(eCurrentDevice != ESYSDEVICE.Impress){
-				fwvs = sGetFirmwareVersion();
+				fwvs = sGetFirmwareVersion() ?? "";
 			}
 			pCurrentPacket = PACKET.CMP_2200;
 			pCurrentPacket = getCurrentPaketSizeIdenti5(ESYSDEVICE.Identi5,fwvs);
@@ -619,8 +619,8 @@ namespace BrimeBex
 		
 		/// <summary>
 		/// Identi5 variant: the last whitespace-separated token of the firmware is parsed. With or
-		/// without "R", a leading number of 4 or more gives CMP_2200. For example "V1.4" has "."
-		/// removed to give "V14"; this parses only when the token starts with a digit.
+		/// without "R", a leading number of 4 or more gives CMP_2200. For example "V1.4" has "V" and
+		/// "." removed to give "14".
 		/// </summary>
 		internal PACKET getCurrentPaketSizeIdenti5(ESYSDEVICE edev,String firmware)
 		{
@@ -637,14 +637,14 @@ namespace BrimeBex
 			String tfirm = fwArr[(fwArr.Length-1)];
 			
 			if(tfirm.Contains("R")){
-				String fw =tfirm.Replace("R","");
+				String fw =tfirm.Replace("R","").Replace("V","");
 				fw = System.Text.RegularExpressions.Regex.Split(fw, @"(?<=\d)(?=\D)")[0].Trim();
 				int t= Int16.Parse(fw);
 				if(t>=4){
 					return PACKET.CMP_2200;
 				}
 			}else{
-				String fw =tfirm.Replace(".","").Trim();
+				String fw =tfirm.Replace(".","").Replace("V","").Trim();
 				fw = System.Text.RegularExpressions.Regex.Split(fw, @"(?<=\d)(?=\D)")[0].Trim();
 				int t= Int16.Parse(fw);
 				if(t>=4){
@@ -1374,14 +1374,14 @@ namespace BrimeBex
 						return FAILURE;
 					}
 			  	}
-			   	if(GlobalStream.Length>0)
+			   	if(GlobalStream.DataAvailable)
 			   	{
 			   		break;
 			   	}
 			   }while(true);
 			   
-			   // Only one byte is read, and it is kept as tCount.
-			   tCount=GlobalStream.ReadByte();
+			   // The reply is read into rec, and tCount is the number of bytes read.
+			   tCount=GlobalStream.Read(rec,0,rec.Length);
 			}
 			catch(System.Exception e)
 			{
