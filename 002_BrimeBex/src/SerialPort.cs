@@ -264,9 +264,9 @@ namespace BrimeBex
                 //clear the input stream of junk
                 mstream.Flush();
                 Thread.Sleep(50);
-                // Starts a 1000 ms timer. Every exit from the wait below calls cancelTimer() to
-                // close it.
-                startTimer(1000);
+                // Starts a timer of lTimeOut ms. Every exit from the wait below calls cancelTimer()
+                // to close it.
+                startTimer(timeOut);
                 do
                 {
                     if (help) Console.WriteLine(TAG + T + "I am wating for input - Rcv : " + toWaitSerPortStopRecv + ", Avi : " + toWaitForAvailability);
@@ -284,6 +284,7 @@ namespace BrimeBex
                         return null;
                     }
                     Thread.Sleep(50);
+                    toWaitForAvailability = mstream.DataAvailable;
                 } while ((toWaitForAvailability) != true);
 
                 cancelTimer();
@@ -308,9 +309,11 @@ namespace BrimeBex
                 int count = 0;
                 int iToRead = iExpLen;
                 int iFrmLen = 0;//datalength in a particular iteration
+                // The frames get lTimeOut ms more; when it is up the data read so far is returned
+                startTimer(timeOut);
                 while (iToRead > 0)
                 {
-                    int i = (int)msb.Position;//iterating through MemoryStream object by 'i'
+                    int i = mstream.DataAvailable ? 1 : 0;//1 when the wire holds data
                     if (help) Console.WriteLine(TAG + T + "> Reading...... " + i);
                     if ((toWaitCompleteStopRecv == true))
                     {//timeout happened without any data
@@ -328,9 +331,9 @@ namespace BrimeBex
                         else
                         {
                             bData = new byte[iToRead];
-                            iFrmLen = msb.Read(bData, 0, (int)msb.Length);//read from position() to msb.Length
+                            iFrmLen = mstream.Read(bData, 0, bData.Length);//read what the wire holds, up to the bytes still expected
                             count = count + iFrmLen;
-                            msbMain.Write(bData, iFrmLen, bData.Length);
+                            msbMain.Write(bData, 0, iFrmLen);
                             if (iFrmLen > 0)
                             {
                                 iToRead = iToRead - iFrmLen;
@@ -342,6 +345,7 @@ namespace BrimeBex
                     }
 
                 }//while
+                cancelTimer();
                 byte[] bTmpDatRcvd = msbMain.GetBuffer();
                 int realcounter = bTmpDatRcvd.Length;
                 // GetBuffer() returns the whole internal buffer, which can be longer than the
@@ -365,6 +369,7 @@ namespace BrimeBex
             catch (Exception e)
             {
                 if (help) Console.WriteLine(TAG + T + " bReadBinary SP Exception generated : " + e);
+                cancelTimer();
                 // A timeout already recorded wins over the generic failure code.
                 if (returnCode != SP_TIME_OUT) returnCode = SP_FAILED;
                 if (((gSetup.iGetCurrentMode() != 1)) && (gSetup.iModeChange(1) != 0))
@@ -434,12 +439,12 @@ namespace BrimeBex
             {
                 //clear the input stream of junk
                 mstream.Flush();
-                // The payload is written before the timer starts, so the one-second window covers
+                // The payload is written before the timer starts, so the lTimeOut window covers
                 // only the wait for the reply.
                 mstream.Write(bDataToSend, 0, bDataToSend.Length);
                 //Starting the timer before waiting for the availability of data
                 Thread.Sleep(50);
-                startTimer(1000);
+                startTimer(timeOut);
                 do
                 {
                     if (help) Console.WriteLine(TAG + T + "wating for input - Rcv : " + toWaitSerPortStopRecv + ", Avi : " + toWaitForAvailability);
@@ -451,6 +456,7 @@ namespace BrimeBex
                     }
 
                     Thread.Sleep(100);
+                    toWaitForAvailability = mstream.DataAvailable;
                 } while ((toWaitForAvailability) != true);
                 // The timer is closed as soon as the wait ends, before the timeout flag is checked
                 // again.
@@ -472,10 +478,10 @@ namespace BrimeBex
                 int count = 0;
                 int iToRead = iExpLen;
                 int iFrmLen = 0;//datalength in a particular iteration
-
+                startTimer(timeOut);
                 while (iToRead > 0)
                 {
-                    int i = (int)msb.Position;//iterating through MemoryStream object by 'i'
+                    int i = mstream.DataAvailable ? 1 : 0;//1 when the wire holds data
                     if (help) Console.WriteLine(TAG + T + "> Reading...... " + i);
                     if ((toWaitCompleteStopRecv == true))
                     {//timeout happened without any data, in this case another timeout will happen without any data
@@ -493,9 +499,9 @@ namespace BrimeBex
                         else
                         {
                             bData = new byte[iToRead];
-                            iFrmLen = msb.Read(bData, 0, (int)msb.Length);//read from position() to msb.Length
+                            iFrmLen = mstream.Read(bData, 0, bData.Length);//read what the wire holds, up to the bytes still expected
                             count = count + iFrmLen;
-                            msbMain.Write(bData, (int)msbMain.Length, iFrmLen);
+                            msbMain.Write(bData, 0, iFrmLen);
                             if (iFrmLen > 0)
                             {
                                 iToRead = iToRead - iFrmLen;
@@ -507,6 +513,7 @@ namespace BrimeBex
                     }
 
                 }//while
+                cancelTimer();
                 byte[] bTmpDatRcvd = msbMain.GetBuffer();
                 int realcounter = bTmpDatRcvd.Length;
                 if (realcounter > bDataReceived.Length)
@@ -528,6 +535,7 @@ namespace BrimeBex
             catch (Exception e)
             {
                 if (help) Console.WriteLine(TAG + T + " bReadBinary SP1 Exception generated : " + e);
+                cancelTimer();
                 if (returnCode != SP_TIME_OUT) returnCode = SP_FAILED;
                 if (((gSetup.iGetCurrentMode() != 1)) && (gSetup.iModeChange(1) != 0))
                 {
@@ -585,7 +593,7 @@ namespace BrimeBex
             {
                 mstream.Flush();
                 Thread.Sleep(50);
-                startTimer(1000);
+                startTimer(timeOut);
                 do
                 {
                     if (help) Console.WriteLine(TAG + T + "I am wating for input - Rcv : " + toWaitSerPortStopRecv + ", Avi : " + toWaitForAvailability);
@@ -601,6 +609,7 @@ namespace BrimeBex
                         return null;
                     }
                     Thread.Sleep(100);
+                    toWaitForAvailability = mstream.DataAvailable;
                 } while ((toWaitForAvailability) != true);//wait for data to be available
 
                 cancelTimer();
@@ -619,12 +628,11 @@ namespace BrimeBex
                 // Waits 500 ms after data is seen so that more of the scan has arrived before the
                 // single read.
                 Thread.Sleep(500);
-                int count = mstream.Read(bData, 0, (int)mstream.Length);
+                int count = mstream.Read(bData, 0, bData.Length);
                 if(help)Console.WriteLine(TAG + T + "New Data", " Current read data length: " + count);
-                // BitConverter.ToString() gives dash-separated hex over all 100 bytes, for example
-                // 0x41 0x0D becomes "41-0D-00-..." with 299 characters in all. Trim() removes only
-                // whitespace, so the dashes and zero pairs stay.
-                stringData = BitConverter.ToString(bData);
+                // The bytes read are the barcode's text, for example 0x41 0x0D gives "A\r", which
+                // Trim() makes "A".
+                stringData = System.Text.Encoding.ASCII.GetString(bData, 0, count);
                 if (((gSetup.iGetCurrentMode() != 1)) && (gSetup.iModeChange(1) != 0))
                 {
                     returnCode = SP_INACTIVE_PERIPHERAL;
@@ -864,9 +872,9 @@ namespace BrimeBex
             {
                 // Each call creates a new timer and attaches OnTimedEvent. Every startTimer() must
                 // be followed by cancelTimer() so that timers are closed.
-                toWait = false;
+                toWaitCompleteStopRecv = false;
                 at = new System.Timers.Timer();
-                // The interval must be positive. The callers always pass 1000 ms.
+                // The interval must be positive. The callers pass lTimeOut, which is at least 1.
                 at.Interval = Timeout;
                 at.Elapsed += new ElapsedEventHandler(OnTimedEvent);
                 at.Start();
@@ -879,12 +887,12 @@ namespace BrimeBex
             }
         }
 
-        //Event Handler
-        private static void OnTimedEvent(object source, ElapsedEventArgs e)
+        //Event Handler: the time is up, which ends the wait for data and the read of the frames
+        private void OnTimedEvent(object source, ElapsedEventArgs e)
         {
             String T = "OnTimedEvent() - ";
             if (help) Console.WriteLine(TAG + T + "startTimer Started\n");
-            toWait = true;
+            toWaitSerPortStopRecv = toWaitCompleteStopRecv = true;
         }
 
         /// <summary>
