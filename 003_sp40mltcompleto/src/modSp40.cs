@@ -43,7 +43,7 @@ namespace sp40_mlt_completo
         public static extern int spEject(int mode, int Pkt, int timeout);
 
         [DllImport("sp40libstd.dll", EntryPoint = "spMultiPageOpen", ExactSpelling = true, CharSet = CharSet.Ansi, SetLastError = true)]
-        public static extern int spMultiPageOpen(long mode, long types);
+        public static extern int spMultiPageOpen(int mode, int types);
 
         [DllImport("sp40libstd.dll", EntryPoint = "spMultiPageAppend", ExactSpelling = true, CharSet = CharSet.Ansi, SetLastError = true)]
         public static extern int spMultiPageAppend([MarshalAs(UnmanagedType.VBByRefStr)] ref string filename);
