@@ -143,8 +143,21 @@ namespace Tests
             using (Host())
             {
                 Get("Connect/3");
-                Assert.Contains("\"status\":\"0\"", Get("DoTran/0"));
+                // The pad sends its answer again three times, each spoiled; then no answer comes.
+                Assert.Contains("\"message\":\"Failed to swipe the card\",\"status\":\"-127\"", Get("DoTran/0"));
                 pad.WaitFor("NAK");
+            }
+        }
+
+        [Fact]
+        public void AFrameSpoiledOnTheLineIsSentAgainEachWay()
+        {
+            using (var pad = PinPad(("PINPAD_NOISE", "once")))
+            using (Host())
+            {
+                Get("Connect/3");
+                pad.WaitFor("<- '11'");
+                Assert.Contains("\"Application_Version\":\"STANDIN 1.0\"", Get("GetVersion"));
             }
         }
     }

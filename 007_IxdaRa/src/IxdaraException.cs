@@ -96,6 +96,10 @@ namespace Ixdara
         {
             this.message=message;
         }
+        public override string Message
+        {
+            get { return this.message; }
+        }
         public IxdaraException(int status, string message)
         {
             this.code = status;

@@ -284,9 +284,9 @@ namespace Ixdara
       {
         try
         {
-          ReadAck();
-          acked = true;
-          break;
+          acked = ReadAck();
+          if(acked)
+            break;
         }
         catch(TimeoutException)
         {
@@ -508,9 +508,11 @@ namespace Ixdara
       if(CalcLRC(wrapped,wraplen) != rxbyte)
       {
         TraceDump("<--Discard",wrapped,wraplen);
-        //Send a Nack
-        if(useAck)
-          SendNack();
+        //Send a Nack and read the frame the PINPad sends again
+        if(!useAck)
+          throw new Exception("Bad LRC in response from PINPad");
+        SendNack();
+        Read(toreceive);
       }
       else
       {
@@ -521,7 +523,7 @@ namespace Ixdara
       }
     }
 
-    protected void ReadAck()
+    protected bool ReadAck()
     {
       byte rxbyte;
       while(true)
@@ -534,7 +536,7 @@ namespace Ixdara
         if(rxbyte == (byte)ASCII.ACK || rxbyte == (byte)ASCII.NAK)
         {
           TraceDump(rxbyte == (byte)ASCII.ACK ? "<------Ack" : "<-----Nack",rxbyte);
-          return;
+          return rxbyte == (byte)ASCII.ACK;
         }
         else
         {
