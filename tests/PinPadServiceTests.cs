@@ -122,6 +122,7 @@ namespace Tests
             using (Host())
             {
                 Get("Connect/3");
+                Assert.Equal("{\"Status\":\"0\",\"message\":\"Key Length is not valid \"}", Get("InjectKey/0/0123456789ABCDEF"));
                 Assert.Equal("{\"Status\":\"1\",\"message\":\"TMK1-Key Loaded Successfully\"}", Get("InjectKey/0/0123456789ABCDEFFEDCBA9876543210"));
                 Assert.Equal("{\"Status\":\"1\",\"message\":\"TPK-Key Loaded Successfully\"}", Get("InjectKey/2/11111111111111112222222222222222"));
                 Assert.Equal("{\"Status\":\"1\",\"message\":\"TDK-Key Loaded Successfully\"}", Get("InjectKey/3/33333333333333334444444444444444"));
@@ -158,6 +159,19 @@ namespace Tests
                 Get("Connect/3");
                 pad.WaitFor("<- '11'");
                 Assert.Contains("\"Application_Version\":\"STANDIN 1.0\"", Get("GetVersion"));
+            }
+        }
+
+        [Fact]
+        public void ACardWhoseTrack1IsNotReadFails()
+        {
+            using (PinPad(("PINPAD_TRACK2", Track2), ("PINPAD_TRACK1", "")))
+            using (Host())
+            {
+                Get("Connect/3");
+                Assert.Equal("{\"Encryption\":null,\"PinBlock\":null,\"cardExpiry\":null,\"cardHolderName\":null,\"cardNumber\":null," +
+                    "\"message\":\"Index was outside the bounds of the array.\",\"status\":\"0\",\"track1Data\":null,\"track2Data\":null}", Get("GetCardDetails/0"));
+                Assert.Contains("\"status\":\"0\"", Get("DoTran/0"));
             }
         }
     }

@@ -257,7 +257,7 @@ namespace VFWCFService
                     CardNumber = resp.Split(new String[] { "." }, StringSplitOptions.None)[1].Split(new Char[] { '=' })[0].Trim();
                     CardHolderName = resp.Split(new Char[] { '^', '^' })[1].Trim();
                     ExpiryDate = resp.Substring(resp.IndexOf('=') + 1, 4);
-                    TrackData = resp.Substring(resp.IndexOf('.') + 1, resp.Length - 3);
+                    TrackData = resp.Substring(resp.IndexOf('.') + 1);
                     String[] TotalTrackData = Regex.Split(TrackData, "\x1C");
                     Track2Data = TotalTrackData[0];
                     Track1Data = TotalTrackData[1];
@@ -279,7 +279,7 @@ namespace VFWCFService
                     evtLog.WriteEntry("Enters mode 1");
                     String CardNumber1 = resp.Split(new String[] { "." }, StringSplitOptions.None)[1].Split(new Char[] { '=' })[0].Trim();
                     ExpiryDate = resp.Substring(resp.IndexOf('=') + 1, 4);
-                    String[] DataSplit = Regex.Split(resp.Substring(resp.IndexOf('.') + 1, resp.Length - 3), "");
+                    String[] DataSplit = Regex.Split(resp.Substring(resp.IndexOf('.') + 1), "\x1C");
                     String FullTrackData = DataSplit[1].Substring(20, 48);
                     Track2Data = FullTrackData;
                     CardNumber = DataSplit[1].Substring(68, 32);
@@ -310,7 +310,7 @@ namespace VFWCFService
                     };
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 if (resp == null)
                 {
@@ -365,6 +365,11 @@ namespace VFWCFService
                             message = IxdaraException.ERROR_ENTERING_PIN
                         };
                     }
+                    return new CardInfo()
+                    {
+                        status = "0",
+                        message = ex.Message
+                    };
                 }
             }
             finally
@@ -470,8 +475,12 @@ namespace VFWCFService
                     jsonMsg.Status = "0";                    
                 }
             }
-            catch (IxdaraException ex)
+            catch (Exception ex)
             {
+                if (COMPort != null && COMPort.Online)
+                {
+                    COMPort.Close();
+                }
                 jsonMsg.message = ex.Message;
                 jsonMsg.Status = "0";
             }
@@ -641,7 +650,7 @@ namespace VFWCFService
                     CardHolderName = resp.Split(new Char[] { '^', '^' })[1].Trim();
 
                     ExpiryDate = resp.Substring(resp.IndexOf('=') + 1, 4);
-                    TrackData = resp.Substring(resp.IndexOf('.') + 1, resp.Length - 3);
+                    TrackData = resp.Substring(resp.IndexOf('.') + 1);
                     String[] TotalTrackData = Regex.Split(TrackData, "\x1C");
                     Track2Data = TotalTrackData[0];
                     Track1Data = TotalTrackData[1];
@@ -663,7 +672,7 @@ namespace VFWCFService
                     evtLog.WriteEntry("Enters mode 1");
                     String CardNumber1 = resp.Split(new String[] { "." }, StringSplitOptions.None)[1].Split(new Char[] { '=' })[0].Trim();
                     ExpiryDate = resp.Substring(resp.IndexOf('=') + 1, 4);
-                    String[] DataSplit = Regex.Split(resp.Substring(resp.IndexOf('.') + 1, resp.Length - 3), "");
+                    String[] DataSplit = Regex.Split(resp.Substring(resp.IndexOf('.') + 1), "\x1C");
                     String FullTrackData = DataSplit[1].Substring(20, 48);
                     Track2Data = FullTrackData;
                     CardNumber = DataSplit[1].Substring(68, 32);
@@ -685,7 +694,7 @@ namespace VFWCFService
                 }
             
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 if (resp == null)
                 {
@@ -695,7 +704,11 @@ namespace VFWCFService
                         message = IxdaraException.ERROR_GET_NOT_SWIPED_REQUEST
                     };
                 }
-             
+                return new CardInfo()
+                {
+                    status = "0",
+                    message = ex.Message
+                };
             }
             finally
             {
@@ -704,7 +717,7 @@ namespace VFWCFService
             }
             return new CardInfo()
             {
-                status = "1",
+                status = "0",
                 cardNumber = CardNumber,
                 cardExpiry = ExpiryDate,
                 cardHolderName = CardHolderName,
