@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
@@ -78,6 +79,22 @@ namespace Tests
         {
             Assert.Equal(Json("1"), http.CallService("DeleteKeys", Json("")));
             Assert.Equal(Json("1"), http.CallService("DeleteKeys", Json("never-stored")));
+        }
+
+        [Fact]
+        public void V3_V4_KeysAndELogsStayInTheirFolders()
+        {
+            string outside = Path.Combine(ServiceProcess.Bin, "velsaTor-outside.txt"), tmpDir = Path.Combine(Path.GetTempPath(), "velsaTor-elogs");
+            File.WriteAllText(outside, "kept");
+            Assert.Equal(Json("1"), http.CallService("SetData", "{\"Key\":\"../velsaTor-outside.txt\",\"Value\":\"x\"}"));
+            Assert.Equal(Json(""), http.CallService("GetData", Json("../velsaTor-outside.txt")));
+            Assert.Equal(Json("1"), http.CallService("DeleteKeys", Json("../velsaTor-outside.txt")));
+            Assert.Equal(Json("1"), http.CallService("eLog", "{\"Dir\":\"eLog\",\"FileName\":\"../velsaTor-outside.txt\",\"FileData\":\"x\"}"));
+            http.CallService("DeleteElog", "{\"Dir\":\"eLog\",\"FileName\":\"../velsaTor-outside.txt\"}");
+            Assert.Equal("kept", File.ReadAllText(outside));
+            Assert.Equal(Json("1"), http.CallService("eLog", "{\"Dir\":" + Json(tmpDir) + ",\"FileName\":\"txn.log\",\"FileData\":\"x\"}"));
+            Assert.False(Directory.Exists(tmpDir));
+            File.Delete(outside);
         }
 
         [Fact]

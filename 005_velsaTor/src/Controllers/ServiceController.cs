@@ -317,7 +317,7 @@ namespace velsaTor.Controllers
                     Directory.CreateDirectory(dataFolder);
                 }
 
-                var sFile = Path.Combine(dataFolder, input.Key);
+                var sFile = PathInFolder(dataFolder, input.Key);
 
                 if (!File.Exists(sFile))
                 {
@@ -345,7 +345,7 @@ namespace velsaTor.Controllers
             // Putting in Application Directory
 
             var executaingPath = Path.GetDirectoryName(Application.ExecutablePath);
-            var dataFolder = Path.Combine(executaingPath, input.Dir);
+            var dataFolder = PathInFolder(executaingPath, input.Dir);
 
             try
             {
@@ -354,7 +354,7 @@ namespace velsaTor.Controllers
                     Directory.CreateDirectory(dataFolder);
                 }
 
-                var sFile = Path.Combine(dataFolder, input.FileName);
+                var sFile = PathInFolder(dataFolder, input.FileName);
 
                 if (!File.Exists(sFile))
                 {
@@ -382,13 +382,13 @@ namespace velsaTor.Controllers
             
             // Putting in Application Directory
             var executaingPath = Path.GetDirectoryName(Application.ExecutablePath);
-            var dataFolder = Path.Combine(executaingPath, input.Dir);
+            var dataFolder = PathInFolder(executaingPath, input.Dir);
 
             try
             {
                 if (Directory.Exists(dataFolder))
                 {
-                    var sFile = Path.Combine(dataFolder, input.FileName);
+                    var sFile = PathInFolder(dataFolder, input.FileName);
 
                     if (File.Exists(sFile))
                     {
@@ -418,7 +418,7 @@ namespace velsaTor.Controllers
             {
                 if (Directory.Exists(dataFolder))
                 {
-                    var sFile = Path.Combine(dataFolder, input);
+                    var sFile = PathInFolder(dataFolder, input);
 
                     if (File.Exists(sFile))
                     {
@@ -448,8 +448,8 @@ namespace velsaTor.Controllers
                 {
                     foreach (string str in input.Split('|'))
                     {
-                        File.SetAttributes(Path.Combine(dataFolder, str), FileAttributes.Normal);
-                        File.Delete(Path.Combine(dataFolder, str));
+                        File.SetAttributes(PathInFolder(dataFolder, str), FileAttributes.Normal);
+                        File.Delete(PathInFolder(dataFolder, str));
                     }
                     status = "0";
                 }
@@ -488,6 +488,16 @@ namespace velsaTor.Controllers
             }
 
             return Content(System.Net.HttpStatusCode.OK, status);
+        }
+
+        /// <summary>
+        /// The path of name in folder, or null when name leaves the folder (a parent directory or
+        /// a rooted path). Backslashes count as separators, as on Windows and under MONO_IOMAP.
+        /// </summary>
+        private static string PathInFolder(string folder, string name)
+        {
+            string root = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(Path.Combine(folder, name.Replace('\\', Path.DirectorySeparatorChar))).StartsWith(root) ? Path.Combine(folder, name) : null;
         }
 
         [HttpGet]
