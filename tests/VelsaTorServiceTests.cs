@@ -108,6 +108,49 @@ namespace Tests
         }
 
         [Fact]
+        public void V18_AReplyAfterTheWaitIsDroppedAndTheNextCommandGetsItsOwn()
+        {
+            using (var service = Start())
+            using (var peer = new TcpClient("127.0.0.1", RadioPort))
+            using (var pipe = Pipe())
+            {
+                var radio = peer.GetStream();
+                service.WaitFor("Bluetooth Client connected");
+                Write(pipe, "00100007GPSDATA");
+                Assert.Equal("00100007GPSDATA", ReadFrame(radio));
+                Assert.Equal("00100000", Read(pipe, 8));
+                Write(radio, "00100004LATE");
+                Write(pipe, "00100007GPSDATA");
+                Assert.Equal("00100007GPSDATA", ReadFrame(radio));
+                Write(radio, "00100003NEW");
+                Assert.Equal("00100003NEW", Read(pipe, 11));
+            }
+        }
+
+        [Fact]
+        public void V18_APipeClientLeavingBeforeItsReplyKeepsThePeer()
+        {
+            using (var service = Start())
+            using (var peer = new TcpClient("127.0.0.1", RadioPort))
+            {
+                var radio = peer.GetStream();
+                service.WaitFor("Bluetooth Client connected");
+                using (var pipe = Pipe()) Write(pipe, "00100007GPSDATA");
+                Assert.Equal("00100007GPSDATA", ReadFrame(radio));
+                System.Threading.Thread.Sleep(500);
+                Write(radio, "00100003ONE");
+                System.Threading.Thread.Sleep(1000);
+                using (var pipe = Pipe())
+                {
+                    Write(pipe, "00100007GPSDATA");
+                    Assert.Equal("00100007GPSDATA", ReadFrame(radio));
+                    Write(radio, "00100003TWO");
+                    Assert.Equal("00100003TWO", Read(pipe, 11));
+                }
+            }
+        }
+
+        [Fact]
         public void V18_WithNoPeerThePipeGetsTheEmptyReplyAtOnce()
         {
             using (Start())

@@ -178,6 +178,8 @@ namespace velsaTor
                                 {
                                     command = tlvCommand;
                                 }
+                                // The pipe thread withdraws a command whose wait has ended.
+                                if (command == null) continue;
 
                                 Console.WriteLine("Bluetooth Command to be sent: " + Encoding.ASCII.GetString(command));
                                 try
@@ -196,14 +198,34 @@ namespace velsaTor
                                 // throws IOException to the outer catch, which restarts the
                                 // listener.
                                 byte[] response = ReceiveTLVFromBluetooth(peerStream).GetAwaiter().GetResult();
-                                // pipeServer is null between pipe clients. The reply is then
-                                // dropped, but the pipe thread is still signalled.
-                                if (pipeServer != null)
+                                // Holding pipeLock keeps pipeServer from being cleared during the
+                                // write, and the pipe thread from answering this command empty.
+                                lock (pipeLock)
                                 {
-                                    pipeServer.Write(response, 0, response.Length);
-                                    pipeServer.Flush();
+                                    // A reply that comes after the pipe thread's wait has ended
+                                    // (it withdrew the command and sent the empty reply) is
+                                    // dropped and not signalled.
+                                    lock (locker)
+                                    {
+                                        if (tlvCommand != command) continue;
+                                        tlvCommand = null;
+                                    }
+                                    // pipeServer is null between pipe clients, and a client may
+                                    // leave before its reply. The reply is then dropped, but the
+                                    // pipe thread is still signalled.
+                                    try
+                                    {
+                                        if (pipeServer != null && pipeServer.IsConnected)
+                                        {
+                                            pipeServer.Write(response, 0, response.Length);
+                                            pipeServer.Flush();
+                                        }
+                                    }
+                                    catch (IOException)
+                                    {
+                                    }
+                                    commandProcessedEvent.Set();
                                 }
-                                commandProcessedEvent.Set();
                             }
                         }
                     }
@@ -249,7 +271,8 @@ namespace velsaTor
         }
 
         /// <summary>
-        /// Written by the pipe thread and read by the Bluetooth loop, both under locker.
+        /// Written by the pipe thread and read by the Bluetooth loop, both under locker. Null once
+        /// the command is answered or withdrawn.
         /// </summary>
         private static byte[] tlvCommand;
         // Pipe stream:
@@ -359,10 +382,16 @@ namespace velsaTor
                                 Buffer.BlockCopy(tag, 0, finalData, 0, 3);
                                 Buffer.BlockCopy(lengthBytes, 0, finalData, 3, 5);
                                 // Holding pipeLock keeps pipeServer from being cleared during the
-                                // write.
+                                // write. The command is withdrawn, so the Bluetooth loop drops a
+                                // later reply; a reply it wrote after the wait ended is answer
+                                // enough, and its signal is taken here.
                                 lock (pipeLock)
                                 {
-                                    if (pipeServer != null && pipeServer.IsConnected)
+                                    lock (locker)
+                                    {
+                                        tlvCommand = null;
+                                    }
+                                    if (!commandProcessedEvent.WaitOne(0) && pipeServer != null && pipeServer.IsConnected)
                                     {
                                         pipeServer.Write(finalData, 0, finalData.Length);
                                         pipeServer.Flush();
