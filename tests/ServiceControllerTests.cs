@@ -118,6 +118,7 @@ namespace Tests
             string macs = http.CallService("GetMACList");
             Assert.Contains("MAC1", macs);
             Assert.DoesNotContain("MAC1", macs.Substring(macs.IndexOf("MAC1") + 4));
+            Assert.Equal("MAC1", ((Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.Linq.JArray.Parse(Newtonsoft.Json.JsonConvert.DeserializeObject<string>(macs))[0]).Properties().First().Name);
             Assert.Equal(Json("1.0.0.0"), http.CallService("GetAppVersion"));
         }
 

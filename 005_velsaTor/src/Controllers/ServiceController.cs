@@ -921,18 +921,18 @@ namespace velsaTor.Controllers
                 {
                     if (stringBuilder == null)
                     {
-                        stringBuilder = new StringBuilder();
-                        stringBuilder.Append("{\"" + "MAC" + (temp + 1).ToString() + ":\" " + nic.GetPhysicalAddress().ToString() + "}");
+                        stringBuilder = new StringBuilder("[");
+                        stringBuilder.Append("{\"" + "MAC" + (temp + 1).ToString() + "\":\"" + nic.GetPhysicalAddress().ToString() + "\"}");
                     }
                     else
                     {
-                        stringBuilder.Append("{\"" + "MAC" + (temp + 1).ToString() + ":\" " + nic.GetPhysicalAddress().ToString() + "}");
+                        stringBuilder.Append(",{\"" + "MAC" + (temp + 1).ToString() + "\":\"" + nic.GetPhysicalAddress().ToString() + "\"}");
                     }
                     temp++;
                 }                
             }
 
-            return Content(System.Net.HttpStatusCode.OK, stringBuilder.ToString());
+            return Content(System.Net.HttpStatusCode.OK, stringBuilder == null ? "[]" : stringBuilder.Append("]").ToString());
         }
         
         [HttpPost]
