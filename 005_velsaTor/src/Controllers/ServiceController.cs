@@ -1173,8 +1173,10 @@ namespace velsaTor.Controllers
                         {
                             output = helper.PrintReceiptInExternalPOSPrinter(input.textToPrint, printerPort);
                         }                        
-                         
-                        output = imgPrintStatus;
+                        else
+                        {
+                            output = imgPrintStatus;
+                        }
                     }
                     else
                     {
