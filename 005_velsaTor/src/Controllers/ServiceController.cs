@@ -1720,7 +1720,8 @@ namespace velsaTor.Controllers
                 using (NamedPipeClientStream pipeClient = new NamedPipeClientStream(".", "CommandPipe", PipeDirection.InOut))
                 {
                     System.Console.WriteLine("Connecting to pipe...");
-                    pipeClient.Connect();
+                    // Waits for the pipe as long as the bridge waits for a GPS reply.
+                    pipeClient.Connect(12000);
                     System.Console.WriteLine("Connected.");
 
                     // 1. Construct command
@@ -1821,7 +1822,8 @@ namespace velsaTor.Controllers
                 using (NamedPipeClientStream pipeClient = new NamedPipeClientStream(".", "CommandPipe", PipeDirection.InOut))
                 {
                     System.Console.WriteLine("Connecting to pipe...");
-                    pipeClient.Connect();
+                    // Waits for the pipe as long as the bridge waits for a face reply.
+                    pipeClient.Connect(100000);
                     System.Console.WriteLine("Connected.");
 
                     // 1. Construct command
