@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
@@ -81,6 +82,22 @@ namespace Tests
         }
 
         [Fact]
+        public void V3_V4_KeysAndELogsStayInTheirFolders()
+        {
+            string outside = Path.Combine(ServiceProcess.Bin, "velsaTor-outside.txt"), tmpDir = Path.Combine(Path.GetTempPath(), "velsaTor-elogs");
+            File.WriteAllText(outside, "kept");
+            Assert.Equal(Json("1"), http.CallService("SetData", "{\"Key\":\"../velsaTor-outside.txt\",\"Value\":\"x\"}"));
+            Assert.Equal(Json(""), http.CallService("GetData", Json("../velsaTor-outside.txt")));
+            Assert.Equal(Json("1"), http.CallService("DeleteKeys", Json("../velsaTor-outside.txt")));
+            Assert.Equal(Json("1"), http.CallService("eLog", "{\"Dir\":\"eLog\",\"FileName\":\"../velsaTor-outside.txt\",\"FileData\":\"x\"}"));
+            http.CallService("DeleteElog", "{\"Dir\":\"eLog\",\"FileName\":\"../velsaTor-outside.txt\"}");
+            Assert.Equal("kept", File.ReadAllText(outside));
+            Assert.Equal(Json("1"), http.CallService("eLog", "{\"Dir\":" + Json(tmpDir) + ",\"FileName\":\"txn.log\",\"FileData\":\"x\"}"));
+            Assert.False(Directory.Exists(tmpDir));
+            File.Delete(outside);
+        }
+
+        [Fact]
         public void V4_ELogsArePendingUntilDeleted()
         {
             Assert.Equal(Json("0"), http.CallService("eLog", "{\"Dir\":\"eLog\",\"FileName\":\"txn1.log\",\"FileData\":\"deposit 200\"}"));
@@ -101,6 +118,7 @@ namespace Tests
             string macs = http.CallService("GetMACList");
             Assert.Contains("MAC1", macs);
             Assert.DoesNotContain("MAC1", macs.Substring(macs.IndexOf("MAC1") + 4));
+            Assert.Equal("MAC1", ((Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.Linq.JArray.Parse(Newtonsoft.Json.JsonConvert.DeserializeObject<string>(macs))[0]).Properties().First().Name);
             Assert.Equal(Json("1.0.0.0"), http.CallService("GetAppVersion"));
         }
 
