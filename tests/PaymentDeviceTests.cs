@@ -36,6 +36,7 @@ namespace Tests
     {
         private const string Track2 = "6070930000000018=29122200000000000000", Track1 = "B6070930000000018^DEVI/ANU^29122200000000000000";
         private const string Tmk = "0123456789ABCDEFFEDCBA9876543210", Tpk = "F1E2D3C4B5A697880011223344556677";
+        private const string Key8 = "0123456789ABCDEF", Key24 = Tpk + Key8;
         private readonly HttpClient http;
 
         public PaymentDeviceTests(PaymentServiceFixture fixture)
@@ -96,11 +97,12 @@ namespace Tests
             return BitConverter.ToString(Tdes(key, new byte[8], true), 0, 3).Replace("-", "");
         }
 
-        /// <summary>The clear ISO 9564 format 0 block under the block's PAN field for the test card.</summary>
-        private static string ClearBlock(string pinBlockJson)
+        /// <summary>The clear ISO 9564 format 0 block under the block's PAN field for the card.</summary>
+        private static string ClearBlock(string pinBlockJson, string track2 = Track2)
         {
             byte[] block = Tdes(Tpk, Hex(Newtonsoft.Json.JsonConvert.DeserializeObject<string>(pinBlockJson)), false);
-            byte[] pan = Hex("0000" + Track2.Substring(3, 12));
+            string digits = track2.Split('=')[0];
+            byte[] pan = Hex("0000" + digits.Substring(digits.Length - 13, 12));
             return BitConverter.ToString(block.Select((b, i) => (byte)(b ^ pan[i])).ToArray()).Replace("-", "");
         }
 
@@ -137,13 +139,15 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void V11_GetPinBlockDataIsTheIso0BlockUnderTheTpk()
+        [Theory]
+        [InlineData(Track2)]
+        [InlineData("6070930000000000026=29122200000000000000")]
+        public void V11_GetPinBlockDataIsTheIso0BlockUnderTheTpk(string track2)
         {
             using (All())
             {
                 Assert.Equal("true", InjectTpk());
-                Assert.Equal("044321FFFFFFFFFF", ClearBlock(http.CallService("GetPinBlockData", "{\"swipeDeviceType\":\"2\",\"track2Data\":\"" + Track2 + "\"}")));
+                Assert.Equal("044321FFFFFFFFFF", ClearBlock(http.CallService("GetPinBlockData", "{\"swipeDeviceType\":\"2\",\"track2Data\":\"" + track2 + "\"}"), track2));
             }
         }
 
@@ -176,6 +180,21 @@ namespace Tests
                 Assert.Equal("true", http.CallService("InjectTmk", "{\"swipeDeviceType\":\"2\",\"tmk\":\"" + Tmk + "\"}"));
                 devices.WaitFor("kaifa <- B605 good -> " + Kcv(Tmk));
             }
+        }
+
+        /// <summary>Single and triple length keys (8, 24 bytes; D5D44F is Key8's DES KCV) load as double length ones.</summary>
+        [Theory]
+        [InlineData("InjectTpkTdk", "B601")]
+        [InlineData("InjectTmk", "B605")]
+        [InlineData("InjectDtmk", "B604")]
+        public void V11_InjectLoadsSingleAndTripleLengthKeys(string action, string command)
+        {
+            using (var devices = All())
+                foreach (string key in new[] { Key8, Key24 })
+                {
+                    Assert.Equal("true", http.CallService(action, "{\"swipeDeviceType\":\"2\",\"tpk\":\"" + key + "\",\"tdk\":\"" + key + "\",\"tmk\":\"" + key + "\"}"));
+                    devices.WaitFor("kaifa <- " + command + " good -> " + (key == Key8 ? "D5D44F" : Kcv(key)));
+                }
         }
 
         [Fact]

@@ -470,7 +470,7 @@ namespace ftrScanCom.Utils
                 TEMP1[i] = cardbyte[i - 9];
             }
             TEMP1[9 + cardLen] = 0x00;
-            for (int i = 9 + cardLen+1; i <(9+ cardLen + 1 + 14); i++)
+            for (int i = 9 + cardLen+1; i < TEMP1.Length; i++)
             {
                 TEMP1[i] = 0x00;
             }
@@ -493,7 +493,7 @@ namespace ftrScanCom.Utils
                 TEMP1[i] = cardbyte[i - 9];
             }
             TEMP1[9 + cardLen] = 0x00;
-            for (int i = 9 + cardLen + 1; i < (9 + cardLen + 1 + 14); i++)
+            for (int i = 9 + cardLen + 1; i < TEMP1.Length; i++)
             {
                 TEMP1[i] = 0x00;
             }
@@ -554,6 +554,7 @@ namespace ftrScanCom.Utils
                 Convert.ToByte(keyLen), 0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,
                 0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,0x00,0x00,0x00,0x00,0x00,
                 0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00};
+            Array.Resize(ref TEMP1, 44 + keyLen);
             for (int i = 8; i <= keyLen + 7; i++)
             {
                 TEMP1[i] = key[i - 8];
@@ -591,8 +592,8 @@ namespace ftrScanCom.Utils
             byte[] key_sample = new byte[8] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
 
             byte[] temp_tm = new byte[24];
-            System.Array.Copy(key, 0, temp_tm, 0, 16);
             System.Array.Copy(key_sample, 0, temp_tm, 16, 8);
+            System.Array.Copy(key, 0, temp_tm, 0, key.Length);
             IntPtr unmanaged_test = Marshal.AllocHGlobal(24);
             KaifaWrapper.sdk_3des_ecb(temp_tm, 24, Kbm, unmanaged_test, 1);//MK encription.
             Marshal.Copy(unmanaged_test, mkd, 0, 24);
@@ -621,7 +622,7 @@ namespace ftrScanCom.Utils
             }
 
             IntPtr enc_KEY_ASCII_TR31 = Marshal.AllocHGlobal(16);
-            IntPtr kb_TR31 = Marshal.AllocHGlobal(48);
+            IntPtr kb_TR31 = Marshal.AllocHGlobal(mk_length - 24);
             IntPtr mac_TR31 = Marshal.AllocHGlobal(8);
 
             int lib_ret = KaifaWrapper.TR31(header, enckey, key.Length, kyb, enc_KEY_ASCII_TR31, kb_TR31, mac_TR31, keyBlockExchangeKey, 0); //0 : DEC, 1 : ENC
@@ -634,15 +635,15 @@ namespace ftrScanCom.Utils
             string test = byteTohex(output);
 
             byte[] enc_KEY_ASCII_TR311 = new byte[16];
-            byte[] kb_TR311 = new byte[48];
+            byte[] kb_TR311 = new byte[mk_length - 24];
             byte[] mac_TR311 = new byte[8];
           
             Marshal.Copy(enc_KEY_ASCII_TR31, enc_KEY_ASCII_TR311, 0, 16);
-            Marshal.Copy(kb_TR31, kb_TR311, 0, 48);
+            Marshal.Copy(kb_TR31, kb_TR311, 0, kb_TR311.Length);
             Marshal.Copy(mac_TR31, mac_TR311, 0, 8);
 
             byte[] STX = new byte[] { 0x02 };
-            byte[] TEMP1 = new byte[76];
+            byte[] TEMP1 = new byte[4 + mk_length];
             TEMP1[0] = cmd1;
             TEMP1[1] = cmd2;
             TEMP1[2] = 0x00;
@@ -695,6 +696,7 @@ namespace ftrScanCom.Utils
                 Convert.ToByte(keyLen), 0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,
                 0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,0X00,0x00,0x00,0x00,0x00,0x00,
                 0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00};
+            Array.Resize(ref TEMP1, 44 + keyLen);
             for (int i = 8; i <= keyLen + 7; i++)
             {
                 TEMP1[i] = key[i - 8];
