@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
+using ftrScanCom.Utils;
 using Xunit;
 
 namespace Tests
@@ -195,6 +196,15 @@ namespace Tests
                     Assert.Equal("true", http.CallService(action, "{\"swipeDeviceType\":\"2\",\"tpk\":\"" + key + "\",\"tdk\":\"" + key + "\",\"tmk\":\"" + key + "\"}"));
                     devices.WaitFor("kaifa <- " + command + " good -> " + (key == Key8 ? "D5D44F" : Kcv(key)));
                 }
+        }
+
+        /// <summary>A fingerprint verify frame's length field holds the whole length of a 300-byte template.</summary>
+        [Fact]
+        public void FingerprintVerifyFramesCarryTheWholeLength()
+        {
+            byte[] template = new byte[300];
+            Assert.Equal(new byte[] { 0x01, 0x2F }, SerialPortHelper.CreateFPVerifyRequest(template, 0x20).Skip(2).Take(2));
+            Assert.Equal(new byte[] { 0x00, 0x00, 0x01, 0x2F }, SerialPortHelper.CreateFPVerifyRequestiMFAST(template, 0x20).Skip(2).Take(4));
         }
 
         [Fact]

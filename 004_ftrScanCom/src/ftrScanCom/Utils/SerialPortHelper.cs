@@ -425,10 +425,10 @@ namespace ftrScanCom.Utils
             return outPut;
         }
 
-        private static short ConvertToInt(byte[] bytes)
+        private static int ConvertToInt(byte[] bytes)
         {
             if (BitConverter.IsLittleEndian) Array.Reverse(bytes);
-            return BitConverter.ToInt16(bytes, 0);
+            return bytes.Length == 4 ? BitConverter.ToInt32(bytes, 0) : BitConverter.ToUInt16(bytes, 0);
         }
 
         private static byte[] CalCheck(byte[] dataBytes)
@@ -844,7 +844,7 @@ namespace ftrScanCom.Utils
             byte[] temp1 = new byte[5];
             temp1[0] = 0x02;
             byte[] tmp = BitConverter.GetBytes(data.Length + 2 + 1);
-            temp1[1] = 0x00;
+            temp1[1] = tmp[1];
             temp1[2] = tmp[0];
             temp1[3] = command;
             temp1[4] = 0xFF;
@@ -867,9 +867,9 @@ namespace ftrScanCom.Utils
             byte[] temp1 = new byte[7];
             temp1[0] = 0x02;
             byte[] tmp = BitConverter.GetBytes(data.Length + 2 + 1);
-            temp1[1] = 0x00;
-            temp1[2] = 0x00;
-            temp1[3] = 0x00;
+            temp1[1] = tmp[3];
+            temp1[2] = tmp[2];
+            temp1[3] = tmp[1];
             temp1[4] = tmp[0];
             temp1[5] = command;
             temp1[6] = 0xFF;
