@@ -303,6 +303,7 @@ namespace ftrScanCom.Utils
             catch (Exception exp)
             {
                 errStr = err.ToString();
+                throw;
             }
             return outArr;
         }
