@@ -98,6 +98,10 @@ namespace Tests
                 Assert.Equal(new byte[] { 0x90, 0x00 }, answer.Skip(18));
                 Assert.Equal(SmartCard.SC_SUCCESS, card.iSCPowerDown());
                 Assert.Equal(SmartCard.SC_INSERTED_BUT_NOT_POWERED, card.iSCGetCardStatus());
+                // The Bluetooth link drops: the power-up fails, not the success left from before.
+                falcon.Client.Dispose();
+                Assert.Null(card.bSCPowerUp());
+                Assert.Equal(SmartCard.SC_FAILURE, card.iGetReturnCode());
             }
         }
 

@@ -493,8 +493,8 @@ namespace BrimeBex
             byte[] respBuff = null;
             respBuff = Getdata(ref len);
             // On a null buffer the code returned is iReturnCode, which Getdata sets to SC_TIME_OUT
-            // on timeout. On an exception or an empty read it keeps whatever value was left from
-            // an earlier call.
+            // on timeout and to SC_FAILURE on an exception. On an empty read it keeps whatever
+            // value was left from an earlier call.
             if(respBuff == null){
                 return iReturnCode;
             }
@@ -737,6 +737,7 @@ namespace BrimeBex
                 {
                     Console.WriteLine(TAG + m_ClassName +"Exception : " + exp.Message);
                 }
+                iReturnCode = SC_FAILURE;
                 return null;
             }
         }
