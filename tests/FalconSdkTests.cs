@@ -152,6 +152,21 @@ namespace Tests
         }
 
         [Fact]
+        public void B4_ASilentReaderTimesOut()
+        {
+            using (var falcon = new Falcon())
+            {
+                var clscr = new Clscr(falcon.Setup);
+                Assert.Equal(Clscr.CLSCR_SUCCESS, clscr.iInitialize());
+                falcon.Terminal.Dispose();
+                var exchange = System.Threading.Tasks.Task.Run(() => clscr.bSendRecvAPDU(GetChallenge));
+                Assert.True(exchange.Wait(20000));
+                Assert.Null(exchange.Result);
+                Assert.Equal(Clscr.CLSCR_READ_TIME_OUT, clscr.iGetReturnCode());
+            }
+        }
+
+        [Fact]
         public void B4_NoCardInTheFieldAndTheExchangeStatusItAnswers()
         {
             using (var falcon = new Falcon("0"))

@@ -59,8 +59,8 @@ namespace BrimeBex
         /// <summary>
         /// This is static, and OnTimedEvent is static as well, so one flag is shared by every Clscr
         /// instance. A timer elapsing for one instance also ends the wait in another instance that
-        /// is inside sendrecv2. It is volatile because the timer thread sets it while the calling
-        /// thread spins on it.
+        /// is inside sendrecv or sendrecv2. It is volatile because the timer thread sets it while
+        /// the calling thread spins on it.
         /// </summary>
         private static volatile bool toWait = false;
 
@@ -1102,9 +1102,8 @@ namespace BrimeBex
         }
 
         /// <summary>
-        /// This is the plain exchange. Apart from the wait flag, there is no timer, so the loop
-        /// ends only when data arrives or toWaitSamStopRecv is set. After that comes one Read of up
-        /// to resp.Length bytes.
+        /// This is the plain exchange. The loop ends when data arrives or when no reply has come
+        /// within Timeout_10000 ms. After that comes one Read of up to resp.Length bytes.
         /// </summary>
         private int sendrecv(byte[] data, byte[] resp)
         {
@@ -1126,19 +1125,22 @@ namespace BrimeBex
                 }
 
 
+                startTimer(Timeout_10000);
                 do
                 {
-                    if (toWaitSamStopRecv)
+                    if (toWaitSamStopRecv || toWait)
                     {
                         if (help)
                         {
                             Console.WriteLine(TAG + TAG2 + "Timeout Occourred");
                         }
+                        cancelTimer();
                         returnCode = CLSCR_READ_TIME_OUT;
                         return CLSCR_READ_TIME_OUT;
                     }
 
                 } while (!mstream.DataAvailable);
+                cancelTimer();
                 // The pause lets more of the reply arrive before the single Read, since one Read
                 // returns only what has already come in.
                 Thread.Sleep(100);
@@ -1182,18 +1184,21 @@ namespace BrimeBex
                     Console.WriteLine(TAG + TAG2 + "Sent 3 Data:" + BitConverter.ToString(data));
                 }
 
+                startTimer(Timeout_10000);
                 do
                 {
-                    if (toWaitSamStopRecv)
+                    if (toWaitSamStopRecv || toWait)
                     {
                         if (help)
                         {
                             Console.WriteLine(TAG + TAG2 + "Timeout 3 Occourred");
                         }
+                        cancelTimer();
                         returnCode = CLSCR_READ_TIME_OUT;
                         return null;
                     }
                 } while (!mstream.DataAvailable);
+                cancelTimer();
 
                 MemoryStream outStream = new MemoryStream();
 
