@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -198,6 +199,35 @@ namespace Tests
                 Assert.Equal(8, BitConverter.ToInt16(file, 28));
                 Assert.Equal(raw.Skip(12), file.Skip(1078));
             }
+        }
+
+        /// <summary>
+        /// A compressed 8 x 8 image: header, pass and band exponents, then per pass a histogram of
+        /// one symbol (so its samples need no coded bits) and the 16 bits the decoder preloads.
+        /// </summary>
+        private static byte[] Compressed(int passes, params int[] symbols)
+        {
+            var image = new List<byte> { 0x00, 0x0A, 8, 0, 8, 0, 0, 0, 0, 0, 0, 0, (byte)(passes - 1 << 4 | 1), 0x11 };
+            foreach (int symbol in symbols)
+            {
+                for (int zeros = symbol; zeros > 0; zeros -= 63) image.Add((byte)(0x80 | Math.Min(zeros, 63)));
+                image.Add(1);
+                for (int zeros = 255 - symbol; zeros > 0; zeros -= 63) image.Add((byte)(0x80 | Math.Min(zeros, 63)));
+                image.AddRange(new byte[2]);
+            }
+            return image.ToArray();
+        }
+
+        [Fact]
+        public void B5_CompressedImagesDecodeEachBandAtItsOffset()
+        {
+            // Band 0 (differences) is 0; each 2x2 block is rebuilt from bands 1 (two samples) and 2.
+            Func<int, int, int[]> blocks = (b1, b2) => Enumerable.Range(0, 64).Select(p =>
+                (p / 8 % 2 == 0 ? (p % 2 == 0 ? b1 + b1 + b2 : -b2) : (p % 2 == 0 ? -b2 : b2 - b1 - b1)) & 0xFF).ToArray();
+            Assert.Equal(new byte[64], FpsImageApi.bGetUncompressedRawData(Compressed(1, 0)).Skip(12));
+            Assert.Equal(blocks(1, 1), FpsImageApi.bGetUncompressedRawData(Compressed(2, 0, 1)).Skip(12).Select(b => (int)b));
+            Assert.Equal(blocks(1, 2), FpsImageApi.bGetUncompressedRawData(Compressed(3, 0, 1, 2)).Skip(12).Select(b => (int)b));
+            Assert.Null(FpsImageApi.bGetUncompressedRawData(Compressed(2, 0)));
         }
 
         [Fact]

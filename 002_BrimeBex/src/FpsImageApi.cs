@@ -7,8 +7,8 @@ namespace BrimeBex
 
     /// <summary>
     /// Unpacks the scanner's compressed greyscale images and writes raw images out as 8-bit
-    /// bitmaps. The histogram arrays and cmparitcount are static and shared, so concurrent calls
-    /// corrupt each other's decode.
+    /// bitmaps. The histogram arrays are static and shared, so concurrent calls corrupt each
+    /// other's decode.
     /// </summary>
     public class FpsImageApi
     {
@@ -17,12 +17,6 @@ namespace BrimeBex
         private static int[] g_pui_HistoCount;
         private static int[] g_pui_HistoLeftCount;
         private static int g_i_HistoTotalCount;
-        /// <summary>
-        /// Counts calls to COMP_arit_decode and selects the output offset for each pass; it is
-        /// reset only after the second call, so an error in the first pass leaves it at 1 for the
-        /// next image.
-        /// </summary>
-        private static int cmparitcount = 0;
         private const int ONE = 65535;
         private const int QTR = 0x4000;
         private const int HALF = 0x8000;
@@ -43,9 +37,8 @@ namespace BrimeBex
 
 
         /// <summary>
-        /// Returns null on null or empty input, on a bad header, or on any exception. The status
-        /// returned by COMPRESS_uncompress_image is ignored, so a failed decode still returns the
-        /// allocated buffer.
+        /// Returns null on null or empty input, on a bad header, on a failed decode or on any
+        /// exception.
         /// </summary>
         public static byte[] bGetUncompressedRawData(byte[] bCompressedRawData)
         {
@@ -80,7 +73,8 @@ namespace BrimeBex
                     return null;
                 }
                 bUnCompressedrawdata = new byte[iRawImageSize];
-                COMPRESS_uncompress_image(bCompressedRawData, bCompressedRawData.Length, bUnCompressedrawdata, bUnCompressedrawdata.Length);
+                if (COMPRESS_uncompress_image(bCompressedRawData, bCompressedRawData.Length, bUnCompressedrawdata, bUnCompressedrawdata.Length) != MORPHO_OK)
+                    return null;
 
             }
             catch (Exception e)
@@ -265,6 +259,8 @@ int i_i_CompressedImageSize	)
     l_ai_Nlin[1] 		= (l_ai_Header[2] != 0) ? i_i_NLin/2 : 0;
     l_ai_Nlin[2] 		= (l_ai_Header[3] != 0) ? i_i_NLin/4 : 0;
 
+    // l_i_Size[pass] is where the pass's samples start: band 0 at 0, band 1 after the NLin/4 rows
+    // of band 0 and band 2 after the NLin/2 rows of band 1, as COMP_unprocess_image reads them.
     switch(l_ai_Header[0])
     { 
     case 0 :
@@ -328,7 +324,7 @@ int i_i_CompressedImageSize	)
             Array.Copy(i_puc_CompressedImage, l_i_CompressedIndex, c2, 0, i_i_CompressedImageSize - l_i_CompressedIndex);
 		l_i_Ret = COMP_arit_decode(c2
 												, (i_i_CompressedImageSize - l_i_CompressedIndex),
-												 i_i_NCol, l_ai_Nlin[l_i_TotalSize], l_puc_UncompressedImage);	
+												 i_i_NCol, l_ai_Nlin[l_i_TotalSize], l_puc_UncompressedImage, l_i_Size[l_i_TotalSize]);	
 		if (l_i_Ret < 0)
             {
                 break;
@@ -416,14 +412,14 @@ int i_i_CompressedImageSize	)
     return dictionaryindex;
 }
     /// <summary>
-    /// A 16-bit arithmetic decoder against the shared cumulative histogram. It returns the number
-    /// of input bytes consumed, with a partly used last byte counted in full.
+    /// A 16-bit arithmetic decoder against the shared cumulative histogram, writing from
+    /// i_i_Offset, the pass's band offset. It returns the number of input bytes consumed, with a
+    /// partly used last byte counted in full.
     /// </summary>
     private static int	COMP_arit_decode(byte[] i_puc_Image ,int i_i_CompressedSize, 
-												int i_i_NCol, int i_i_NLin, byte[] o_puc_Output)
+												int i_i_NCol, int i_i_NLin, byte[] o_puc_Output, int i_i_Offset)
 {
 	string logTag = "COMP_arit_decode() - ";
-	cmparitcount++;
 	int l_i_Bits;
 	int l_i_Value;
 	long l_i_High;
@@ -455,16 +451,7 @@ int i_i_CompressedImageSize	)
 				return COMPRESS_RET_CORRUPTED_IMAGE;
 		}
 	}
-        int i = 0;
-    if (cmparitcount == 1)
-	i = 0;
-    if (cmparitcount == 2)
-	{
-	// The second call writes at 0x6400 (25600) instead of 0. This is the band-1 offset only for a
-	// 256 x 400 image (100 x 256), so other sizes land elsewhere.
-	i = 0x6400;
-	cmparitcount = 0;
-	}
+        int i = i_i_Offset;
 	
 	while (l_i_SymbolCount < (i_i_NCol * i_i_NLin))
 	{
