@@ -711,6 +711,10 @@ namespace BrimeBex
             byte[] response1 = new byte[300];
             int res = 0;
 
+            // The APDU goes after the ISO exchange opcode 0x15, as for the contact card.
+            command[0] = (byte)SmartCard.SC_ISO_MODE;
+            Array.Copy(bApduCommand, 0, command, 1, bApduCommand.Length);
+
             verifyPcbResetReqd(); //Verifies if reset was done, if yes then reset PCB to inital condition
 
             // From here, response holds the framed command that is sent, not a reply.
