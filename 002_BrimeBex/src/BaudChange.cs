@@ -448,7 +448,7 @@ namespace BrimeBex
                             Console.WriteLine(TAG + tag + ": " + ++count + " : Smartcard BAUD Change");
                         }
                         sLogSwitchPeriphral += "Sending PSC Baud Change\n";
-                        var btch = sendrecv("BaudchangeF6", SCBaudChangeF6, 0);
+                        var btch = sendrecv("BaudchangeF6", SCBaudChangeF6, 1);
                         if (btch != null)
                         {
                             var scbaudAck = BitConverter.ToString(btch);
@@ -470,7 +470,7 @@ namespace BrimeBex
                             else
                             {
                                 sLogSwitchPeriphral += "PSC Baud Change Try Again\n";
-                                var btch1 = sendrecv("iSwitchPeripheral1152", SCBaudChangeE6, 0);
+                                var btch1 = sendrecv("iSwitchPeripheral1152", SCBaudChangeE6, 1);
                                 if (btch1 != null)
                                 {
                                     var scbaudAck1 = BitConverter.ToString(btch1);
@@ -570,7 +570,7 @@ namespace BrimeBex
                             Console.WriteLine(TAG + tag + ": " + ++count + " : Smartcard BAUD Change");
                         }
                         sLogSwitchPeriphral += "Sending SSC Baud Change\n";
-                        var btch = sendrecv("iSwitchPeripheral1152", SCBaudChangeF6, 0);
+                        var btch = sendrecv("iSwitchPeripheral1152", SCBaudChangeF6, 1);
                         if (btch != null)
                         {
                             var scbaudAck = BitConverter.ToString(btch);
@@ -590,7 +590,7 @@ namespace BrimeBex
                             else
                             {
                                 sLogSwitchPeriphral += "SSC Baud change again\n";
-                                var btch1 = sendrecv("iSwitchPeripheral1152", SCBaudChangeE6, 0);
+                                var btch1 = sendrecv("iSwitchPeripheral1152", SCBaudChangeE6, 1);
                                 if (btch1 != null)
                                 {
                                     var scbaudAck1 = BitConverter.ToString(btch1);
@@ -625,7 +625,7 @@ namespace BrimeBex
                             Console.WriteLine(TAG + tag + ": " + ++count + " : SAM BAUD Change");
                         }
                         sLogSwitchPeriphral += "Sending SAM Baud Change\n";
-                        var btch = sendrecv("iSwitchPeripheral1152", SCBaudChangeF6, 0);
+                        var btch = sendrecv("iSwitchPeripheral1152", SCBaudChangeF6, 1);
                         if ((btch != null))
                         {
                             var scbaudAck = BitConverter.ToString(btch);
@@ -645,7 +645,7 @@ namespace BrimeBex
                             else
                             {
                                 sLogSwitchPeriphral += "SAM Baud change again\n";
-                                var btch1 = sendrecv("iSwitchPeripheral1152", SCBaudChangeE6, 0);
+                                var btch1 = sendrecv("iSwitchPeripheral1152", SCBaudChangeE6, 1);
                                 if ((btch1 != null))
                                 {
                                     var scbaudAck1 = BitConverter.ToString(btch1);
