@@ -131,6 +131,8 @@ namespace Tests
                 var select = clscr.bSendRecvAPDU(Select("2PAY.SYS.DDF01"));
                 Assert.Equal(new byte[] { 0x41, 0x00, 0x6F, 0x10, 0x84, 0x0E }, select.Take(6));
                 Assert.Equal(new byte[] { 0x90, 0x00 }, select.Skip(20));
+                // A 240-byte APDU: its frame's length checksum is below 0x10.
+                Assert.Equal(new byte[] { 0x41, 0x00, 0x6A, 0x82 }, clscr.bSendRecvAPDU(Select(new string('A', 235))));
                 var raw = clscr.bSendRecvAPDU_Raw(new byte[] { 0x40, 0x01 }.Concat(GetChallenge).ToArray());
                 Assert.Equal(12, raw.Length);
                 var challenge = clscr.bSendRecvAPDU_Scosta(GetChallenge);

@@ -492,7 +492,7 @@ namespace BrimeBex
                 // For a low byte of 0, sub is 0x100, and its hex text "100" has three digits
                 // rather than two.
                 int sub = 0xFF - and + 1;
-                string fHex = sub.ToString("X");
+                string fHex = sub.ToString("X2");
                 byte[] fHexAA = gSetup.StringToByteArray(fHex);
 
                 if (help)
@@ -638,7 +638,7 @@ namespace BrimeBex
 
                 int and = (0xFF & paramLen);
                 int sub = 0xFF - and + 1;
-                string fHex = sub.ToString("X");
+                string fHex = sub.ToString("X2");
                 byte[] fHexAA = gSetup.StringToByteArray(fHex);
 
                 if (help)
@@ -780,7 +780,7 @@ namespace BrimeBex
 
                 int and = (0xFF & paramLen);
                 int sub = 0xFF - and + 1;
-                string fHex = sub.ToString("X");
+                string fHex = sub.ToString("X2");
                 byte[] fHexAA = gSetup.StringToByteArray(fHex);
 
                 if (help)
