@@ -346,7 +346,8 @@ namespace Alletor.Crystal.Controls
                 orderBy += " DESC";
 
             DynamicComparer<CrystalImageItem> myComparer = new DynamicComparer<CrystalImageItem>(orderBy);
-            crystalList.Sort(myComparer.Compare);
+            lock (crystalList)
+                crystalList.Sort(myComparer.Compare);
         }
 
         /// <summary>
@@ -452,7 +453,8 @@ namespace Alletor.Crystal.Controls
                 CrystalImageItem ig = crystalImageList[i];
                 if (ig != null)
                 {
-                    GridModel.CrystalImageList.Remove(ig);
+                    lock (GridModel.CrystalImageList)
+                        GridModel.CrystalImageList.Remove(ig);
                     itemsRemoved++;
                 }
             }

@@ -60,13 +60,15 @@ namespace Alletor.Crystal.Controls {
         /// <param name="ImageFullPath">Full path to the image to load</param>
         /// <returns>Returns an Image, which is or is not retained by the CrystalImageItem and could affect memory usage.</returns>
         internal override Image LoadImage(string ImageFullPath) {
-            // GDI+ needs the stream kept open for the image's lifetime, so closing it right after
-            // FromStream can break later drawing or saving of some formats. A missing or
-            // unreadable file throws instead of returning null.
-            FileStream fileStream = new FileStream(ImageFullPath, FileMode.Open, FileAccess.Read);
-            Image img = Image.FromStream(fileStream);
-            fileStream.Close();
-            return img;
+            // GDI+ needs the stream kept open for the image's lifetime, so the image gets a
+            // stream of the file's bytes, which leaves the file free. A missing, unreadable or
+            // corrupt file gives null.
+            try {
+                return Image.FromStream(new MemoryStream(File.ReadAllBytes(ImageFullPath)));
+            }
+            catch (Exception) {
+                return null;
+            }
         }
 
         /// <summary> Loads a full image from the crystal model.  This also sets it the 'FullImage' property of CrystalImageItem
@@ -210,8 +212,7 @@ namespace Alletor.Crystal.Controls {
             this.KillCollectionThread();
             // Create a new thread and start collecting the thumbnails
             _collectThread = new Thread(this.CollectThumbnailImages);
-            // The thread reads the model's list while the UI thread may change it;
-            // CollectThumbnailImages runs with no lock.
+            // The thread works on a copy of the model's list, taken under the list's lock.
             _collectThread.Start();
 
             // Drawing of the grid is from the thread until collection is complete
@@ -352,8 +353,8 @@ namespace Alletor.Crystal.Controls {
 
 
         /// <summary>
-        /// The item's name is changed before the shell rename and is not restored when the rename
-        /// fails or bRenameFileNow is false; the method returns true only after a successful file
+        /// The item's name is changed before the shell rename and restored when the rename fails
+        /// or bRenameFileNow is false; the method returns true only after a successful file
         /// rename.
         /// </summary>
         internal override bool RenameImage(int index, string imageName, bool bRenameFileNow, IntPtr ownerWindow) {
@@ -395,6 +396,8 @@ namespace Alletor.Crystal.Controls {
                         this.UpdateSubscribers(ig, index);
                         return true;
                     }
+                    ig.ImageName = originalImageName;
+                    ig.DisplayName = System.IO.Path.GetFileNameWithoutExtension(originalImageName);
                     return false;
                 }
             }
@@ -556,7 +559,11 @@ namespace Alletor.Crystal.Controls {
             try {
                 _thumbnailThreadRunning = true;
 
-                List<CrystalImageItem> imageList = _gridModel.CrystalImageList;
+                // A copy of the model's list, taken under its lock, since the UI thread may add,
+                // move or remove images while the thumbnails are made.
+                List<CrystalImageItem> imageList;
+                lock (_gridModel.CrystalImageList)
+                    imageList = new List<CrystalImageItem>(_gridModel.CrystalImageList);
 
                 // Counter required to update the subscribers with the paint index
                 int count = 0;
@@ -602,13 +609,15 @@ namespace Alletor.Crystal.Controls {
                             if (this.PersistThumbnails) {
                                 this.Thumbnailer.Store(thumbFullPath, thumbImage, loadItem.LastWriteTime, fullImage.RawFormat);
                             }
-                            // Clearing the local does not dispose the full image; it is left to
-                            // the garbage collector.
-                            fullImage = null;
+                            // The item does not keep it (drawing loads the stored file).
+                            thumbImage.Dispose();
 
                             this.UpdateSubscribers(loadItem, count);
                         }
                     }
+                    // The full image only serves the thumbnail and its details.
+                    if (fullImage != null)
+                        fullImage.Dispose();
                 }
                 this.UpdateThumbnailComplete();
             }

@@ -33,14 +33,18 @@ namespace Alletor.Crystal.Controls
         /// </summary>
         internal Size VirtualSize { get; private set; }
 
-        /// <summary> A group is added followed by its images.
+        /// <summary> A group is added followed by its images. Changes of the list are made under
+        /// its lock, under which the thumbnail thread copies it.
         /// </summary>
         internal void AddItem(CrystalImageItem item)
         {
-            _crystalList.Add(item);
-            CrystalGroupItem group = item as CrystalGroupItem;
-            if (group != null)
-                _crystalList.AddRange(group.CrystalImageList);
+            lock (_crystalList)
+            {
+                _crystalList.Add(item);
+                CrystalGroupItem group = item as CrystalGroupItem;
+                if (group != null)
+                    _crystalList.AddRange(group.CrystalImageList);
+            }
         }
 
         internal void AddList(List<CrystalImageItem> itemList)
@@ -120,7 +124,8 @@ namespace Alletor.Crystal.Controls
 
         internal void ClearModel()
         {
-            _crystalList.Clear();
+            lock (_crystalList)
+                _crystalList.Clear();
             VirtualSize = Size.Empty;
         }
 
