@@ -93,22 +93,21 @@ namespace Ixveren.AdvImageCaptureLib
                 {
                     doc = new DocumentInfo( docTypeName, docTypeIdMap[docTypeName] );
 
+                    // The type part of its file names: the escaped name and the '~' after it.
+                    string typePrefix = DocumentInfo.GetImageFileName( docTypeName, String.Empty, 0 ).Split( '~' )[0] + "~";
+
                     foreach (string file in igvDocumentsList.ImageFiles)
                     {
                         string fname = Path.GetFileName( file );
 
-                        // Matched on the escaped name at the start of the file name; the key is
-                        // the unescaped name, so a type whose name needed substitution can match
-                        // no files, and a type name that prefixes another also takes that type's
-                        // pages.
-                        if (fname.StartsWith( docTypeName ))
+                        // Matched on the escaped name and its separator at the start of the file
+                        // name, so a type name that prefixes another does not take its pages.
+                        if (fname.StartsWith( typePrefix, StringComparison.Ordinal ))
                         {
                             // Reads the bytes into memory first so the decoded Image does not keep
-                            // the temp file locked, letting it be deleted later.
-                            using (MemoryStream ms = new MemoryStream( File.ReadAllBytes( file ) ))
-                            {
-                                doc.Images.Add( Image.FromStream( ms ) );
-                            }
+                            // the temp file locked, letting it be deleted later; the stream stays
+                            // with the image, as GDI+ needs it open for the image's lifetime.
+                            doc.Images.Add( Image.FromStream( new MemoryStream( File.ReadAllBytes( file ) ) ) );
                         }
                     }
 
@@ -194,6 +193,9 @@ namespace Ixveren.AdvImageCaptureLib
             }
             catch(Exception ex)
             {
+                // Nothing is being captured, so the fields are unlocked for another try.
+                this.isCapturingDocs = false;
+                this.pnlDocumentCaptureType.Enabled = true;
                 MessageBox.Show( ex.ToString() );
             }
         }
@@ -241,6 +243,11 @@ namespace Ixveren.AdvImageCaptureLib
             string[] values = Path.GetFileNameWithoutExtension( fileName ).Split( '~' );
 
             string docTypeName = values[0];
+
+            // The key is the typed name, so the file name's substitutions are undone as in
+            // Documents.
+            foreach (var pair in DocumentInfo.FileNameReplaceChars)
+                docTypeName = docTypeName.Replace( pair.Value, pair.Key );
 
             if (this.capturedItems.ContainsKey( docTypeName ))
             {
