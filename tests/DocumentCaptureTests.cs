@@ -134,40 +134,97 @@ namespace Tests
             Assert.True(docs.IsCapturingDocs);
         }
 
+        /// <summary>Runs the action, answering the message box of that caption it shows.</summary>
+        private void Answering(string caption, DialogResult answer, Action action)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form && f.Text == caption);
+                if (box != null)
+                    box.DialogResult = answer;
+            };
+            timer.Start();
+            action();
+            timer.Dispose();
+        }
+
+        /// <summary>
+        /// Clicks the grid's cell of a page (the grid lists the pages by file name), opens the menu
+        /// on it and deletes the page, answering Yes to "Are you sure you want to delete this Image?".
+        /// </summary>
+        private void DeletePage(int cell)
+        {
+            Pump();
+            Control grid = docs.Controls.Find("igvDocumentsList", true).Single();
+            MethodInfo mouseDown = grid.GetType().GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance);
+            Point at = new Point(5 + cell * (128 + 5) + 60, 5 + 40);
+            mouseDown.Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0) });
+            mouseDown.Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.Right, 1, at.X, at.Y, 0) });
+            object menu = grid.GetType().GetField("mnu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(grid);
+            var strip = (ContextMenuStrip)menu.GetType().GetField("strip", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(menu);
+            Assert.True(strip.Visible);
+            Answering("Delete?", DialogResult.Yes, () => strip.Items.Cast<ToolStripItem>().Single(i => i.Text == "Delete this Image").PerformClick());
+        }
+
         [Fact]
         public void C4_DeletesAPageFromTheGridsMenuAndItsTypeComesBack()
         {
             Capture(passport, "K1234567", 220, 40);
             Capture(panCard, "ABCDE1234F", 130);
-            Pump();
-            Control grid = docs.Controls.Find("igvDocumentsList", true).Single();
-            MethodInfo mouseDown = grid.GetType().GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance);
 
-            // The grid lists the pages by file name: PAN Card~..., Passport~...~1, Passport~...~2.
-            // Click the third cell, then open the menu on it.
-            Point third = new Point(5 + 2 * (128 + 5) + 60, 5 + 40);
-            mouseDown.Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.Left, 1, third.X, third.Y, 0) });
-            mouseDown.Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.Right, 1, third.X, third.Y, 0) });
-            object menu = grid.GetType().GetField("mnu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(grid);
-            var strip = (ContextMenuStrip)menu.GetType().GetField("strip", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(menu);
-            Assert.True(strip.Visible);
-
-            // Answers Yes to "Are you sure you want to delete this Image?".
-            var answer = new System.Windows.Forms.Timer { Interval = 200 };
-            answer.Tick += (s, e) =>
-            {
-                Form question = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Delete?");
-                if (question != null)
-                    question.DialogResult = DialogResult.Yes;
-            };
-            answer.Start();
-            strip.Items.Cast<ToolStripItem>().Single(i => i.Text == "Delete this Image").PerformClick();
-            answer.Dispose();
+            // PAN Card~..., Passport~...~1, Passport~...~2: the third is Passport's second page.
+            DeletePage(2);
 
             Assert.Equal(new object[] { passport }, DocTypes.Items.Cast<object>());
             var documents = docs.Documents.ToList();
             Assert.Equal(new[] { "PAN Card", "Passport" }, documents.Select(d => d.DocumentType));
             Assert.InRange(Grey(documents[1].Images.Single()), 210, 230);
+        }
+
+        [Fact]
+        public void C3_C4_ATypeNameWithSubstitutedCharactersOrPrefixingAnotherKeepsItsOwnPages()
+        {
+            var pan = new DocumentTypeInfo("PAN");
+            var proof = new DocumentTypeInfo("Address/Proof");
+            docs.DocumentTypes = new[] { pan, panCard, proof };
+            Capture(panCard, "ABCDE1234F", 130);
+            Capture(pan, "X1", 60);
+            Capture(proof, "A:1", 200);
+
+            var documents = docs.Documents.ToList();
+            Assert.Equal(new[] { "Address/Proof", "PAN Card", "PAN" }, documents.Select(d => d.DocumentType));
+            Assert.Equal(new[] { 1, 1, 1 }, documents.Select(d => d.Images.Count));
+            Assert.InRange(Grey(documents[0].Images[0]), 190, 210);
+            Assert.InRange(Grey(documents[2].Images[0]), 50, 70);
+
+            DeletePage(0);   // Address/Proof's page
+            Assert.Equal(new object[] { proof }, DocTypes.Items.Cast<object>());
+        }
+
+        [Fact]
+        public void C3_WithoutACameraOrAFrameTakesNoPageAndLeavesTheFieldsUsable()
+        {
+            DocTypes.SelectedItem = panCard;
+            Find<TextBox>("txtIdValue").Text = "ABCDE1234F";
+
+            // No camera: the error is shown and the fields stay open for another try.
+            File.Delete(frame);
+            Answering("", DialogResult.OK, () => Find<Button>("btnCaptureDocs").PerformClick());
+            Assert.False(docs.IsCapturingDocs);
+            Assert.True(Find<Control>("pnlDocumentCaptureType").Enabled);
+
+            // The camera gives no frame (unplugged), then frames again.
+            NextPage(130);
+            Find<Button>("btnCaptureDocs").PerformClick();
+            File.Delete(frame);
+            Pump();
+            docs.CaptureDocument();
+            Assert.True(docs.IsCapturingDocs);
+            NextPage(130);
+            Pump();
+            docs.CaptureDocument();
+            Assert.False(docs.IsCapturingDocs);
         }
     }
 }

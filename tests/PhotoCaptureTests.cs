@@ -56,6 +56,8 @@ namespace Tests
                 Cursor.Position = new Point(form.Width + 100, form.Height + 100);
                 // The crop box over the face of the photo as the camera frames it (640x480).
                 var camera = new PhotoCaptureControl { CropRectangle = new Rectangle(256, 59, 100, 120) };
+                Assert.Throws<ArgumentException>(() => camera.CamIndex = -1);
+                camera.CamIndex = 0;
                 int captured = 0;
                 camera.PhotoCaptured += (s, e) => captured++;
                 form.Controls.Add(camera);

@@ -47,13 +47,14 @@ namespace Ixveren.AdvImageCaptureLib
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing && (components != null))
+            if (disposing)
             {
                 // Capture is stopped first so the timer stops and the camera and graphics are
                 // released along with the control.
                 if (isCapturing)
                     EndCapture();
-                components.Dispose();
+                if (components != null)
+                    components.Dispose();
             }
             base.Dispose(disposing);
         }
@@ -67,7 +68,7 @@ namespace Ixveren.AdvImageCaptureLib
             get { return camIndex; }
             set
             {
-                if (camIndex < 0)
+                if (value < 0)
                     throw new ArgumentException("CamIndex cannot be less than zero.", "value");
                 else
                     camIndex = value;
@@ -139,6 +140,7 @@ namespace Ixveren.AdvImageCaptureLib
         {
             EndCapture();
             Utils.Dispose(m_CapturedImage);
+            m_CapturedImage = null;
 
             this.Invalidate();
         }
@@ -159,9 +161,13 @@ namespace Ixveren.AdvImageCaptureLib
                 curFrame.Dispose();
 
             curFrame = capture.QueryGrayFrame();
+            // A camera that yields no frame (e.g. unplugged) gives null: nothing to draw.
+            if (curFrame == null)
+                return;
             // The final true keeps the aspect ratio while scaling toward the control's size, and
             // the resized copy lives only for the draw.
-            using (System.Drawing.Bitmap bmp = curFrame.Resize(this.Width, this.Height, Emgu.CV.CvEnum.INTER.CV_INTER_CUBIC, true).ToBitmap())
+            using (Image<Gray, Byte> resized = curFrame.Resize(this.Width, this.Height, Emgu.CV.CvEnum.INTER.CV_INTER_CUBIC, true))
+            using (System.Drawing.Bitmap bmp = resized.ToBitmap())
             {
                 this.DrawBitmap(bmp, graphics);
             }
@@ -179,7 +185,8 @@ namespace Ixveren.AdvImageCaptureLib
         /// </summary>
         public void CaptureDocument()
         {
-            if (isCapturing)
+            // Without a frame from the camera there is nothing to capture yet.
+            if (isCapturing && curFrame != null)
             {
                 // The captured image keeps the most recent frame object rather than a copy, and
                 // the bitmap is taken from that same frame before capture stops.
@@ -222,7 +229,8 @@ namespace Ixveren.AdvImageCaptureLib
                 {
                     // The frozen image is rescaled on every paint, so it follows changes to the
                     // control's size.
-                    using (System.Drawing.Bitmap bmp = m_CapturedImage.Resize(this.Width, this.Height, Emgu.CV.CvEnum.INTER.CV_INTER_CUBIC, true).ToBitmap())
+                    using (Image<Gray, Byte> resized = m_CapturedImage.Resize(this.Width, this.Height, Emgu.CV.CvEnum.INTER.CV_INTER_CUBIC, true))
+                    using (System.Drawing.Bitmap bmp = resized.ToBitmap())
                     {
                         DrawBitmap(bmp, e.Graphics);
                     }

@@ -23,7 +23,7 @@ namespace Ixveren.AdvImageCaptureLib
 
         private IContainer components = null;
 
-        // Index of the camera we open for capture (usually 0). The index can be +ve or -ve with -ve indexes e.g. -1 denoting Any Camera i.e. returns the first working camera.
+        // Index of the camera we open for capture (usually 0). CamIndex refuses a negative index.
         private int camIndex = 0;
 
         private bool enableFaceDetection = true;
@@ -61,7 +61,7 @@ namespace Ixveren.AdvImageCaptureLib
             get { return camIndex; }
             set
             {
-                if (camIndex < 0)
+                if (value < 0)
                     throw new ArgumentException("CamIndex cannot be less than zero.", "value");
                 camIndex = value;
                 if (DesignMode)
@@ -292,6 +292,9 @@ namespace Ixveren.AdvImageCaptureLib
             if (curFrame != null)
                 curFrame.Dispose();
             curFrame = capture.QueryFrame();
+            // A camera that yields no frame (e.g. unplugged) gives null: nothing to draw.
+            if (curFrame == null)
+                return;
 
             if (cropRect != Rectangle.Empty)
             {
@@ -303,12 +306,14 @@ namespace Ixveren.AdvImageCaptureLib
                     {
                         DrawFocusRectangle(tmpImg);
                     }
-                    graphics.DrawImage(tmpImg.ToBitmap(), new Point(0, 0));
+                    using (Bitmap bmp = tmpImg.ToBitmap())
+                        graphics.DrawImage(bmp, new Point(0, 0));
                 }
             }
             else
             {
-                graphics.DrawImage(curFrame.ToBitmap(), new Point(0, 0));
+                using (Bitmap bmp = curFrame.ToBitmap())
+                    graphics.DrawImage(bmp, new Point(0, 0));
             }
         }
 
@@ -323,7 +328,7 @@ namespace Ixveren.AdvImageCaptureLib
                 return;
             using (Image<Bgr, byte> IC = image.Copy(cropRect))
             {
-                IC.Resize(CropSize.Width, CropSize.Height, Emgu.CV.CvEnum.INTER.CV_INTER_CUBIC, true);
+                IC.Resize(CropSize.Width, CropSize.Height, Emgu.CV.CvEnum.INTER.CV_INTER_CUBIC, true).Dispose();
                 if (!enableFaceDetection)
                 {
                     image.Draw(cropRect, BgrFaceFound, 2);
@@ -405,7 +410,8 @@ namespace Ixveren.AdvImageCaptureLib
         /// </summary>
         public void CapturePhoto()
         {
-            if (isCapturing)
+            // Without a frame from the camera there is nothing to capture yet.
+            if (isCapturing && curFrame != null)
             {
                 using (Image<Bgr, byte> FC = curFrame.Copy(cropRect))
                 {
