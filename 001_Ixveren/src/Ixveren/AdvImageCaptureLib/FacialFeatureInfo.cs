@@ -60,13 +60,11 @@ namespace Ixveren.AdvImageCaptureLib
         public Rectangle ClipRegion
         {
             get { return clipRegion; }
-            // Only a non-empty region changes isFound. Assigning Rectangle.Empty stores the empty
-            // region but leaves isFound as it was.
+            // A non-empty region means found; Rectangle.Empty means not found.
             set
             {
                 clipRegion = value;
-                if (clipRegion != Rectangle.Empty)
-                    isFound = true;
+                isFound = clipRegion != Rectangle.Empty;
             }
         }
 

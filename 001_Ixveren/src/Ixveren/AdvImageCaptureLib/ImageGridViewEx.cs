@@ -117,9 +117,13 @@ namespace Ixveren.AdvImageCaptureLib
         public override void Refresh()
         {
             // Stops any collection in progress before rescanning, so the grid reflects the
-            // folder's current contents after adds and deletes.
-            this.imageCollector.StopCollection();
-            this.imageCollector.CollectImages();
+            // folder's current contents after adds and deletes. Before InitView (or in design
+            // mode) there is no collector and nothing to rescan.
+            if (this.imageCollector != null)
+            {
+                this.imageCollector.StopCollection();
+                this.imageCollector.CollectImages();
+            }
 
             base.Refresh();
         }
