@@ -92,6 +92,29 @@ namespace Tests
         }
 
         [Fact]
+        public void RecapturingAFingerReplacesItsCaptureWithoutTakingItForADuplicate()
+        {
+            string a = FingerImage("a", 128, 150);
+            byte[] template = Template(a);
+            Scanner(a, a);
+            OnUiThread(() =>
+            {
+                using (FrmFPEnrollMorpho form = new FrmFPEnrollMorpho { MaxFingerToCapture = 1, Device = "Morpho" })
+                using (DialogAnswerer dialogs = new DialogAnswerer(form, "Amputated"))
+                {
+                    form.Show();
+                    Control<Button>(form, "btnCaptureAll").PerformClick();
+                    Control<CheckBox>(form, "chkBtnLeftThumb").Checked = true;
+
+                    Assert.Empty(dialogs.Seen);
+                    var captured = (Dictionary<FingerIndex, FingerPrintData>)typeof(FrmFPEnrollMorpho)
+                        .GetField("_fpData", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+                    Assert.Equal(template, captured[FingerIndex.LEFT_THUMB].IsoImage);
+                }
+            });
+        }
+
+        [Fact]
         public void CaptureNeedsTheFingersToCaptureMarkedAndOkAsksNoReasonWhenNoneIsMissing()
         {
             Scanner(FingerImage("a", 128, 150));
@@ -146,6 +169,32 @@ namespace Tests
             finally
             {
                 Directory.Delete(batch, true);
+            }
+        }
+
+        [Fact]
+        public void EncryptingTheFilesOfAReferenceAlreadyInItsTempFolderKeepsTheCaptureAndTheReason()
+        {
+            string folder = Path.Combine(Path.Combine("c:\\test1", "temp"), "R8"), capture = Path.Combine(folder, "R8_4_LT.wsq"), reason = Path.Combine(folder, "R8_4_RT.rsn");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(capture, "capture");
+            File.WriteAllText(reason, "Amputated");
+            try
+            {
+                OnUiThread(() =>
+                {
+                    using (FrmFPEnrollMorpho form = new FrmFPEnrollMorpho { ReferenceNumber = "R8", Device = "Morpho" })
+                    {
+                        typeof(FrmFPEnrollMorpho).GetField("fingerPrintsPath", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, folder);
+                        typeof(FrmFPEnrollMorpho).GetMethod("EncryptAllFPFiles", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null);
+                    }
+                });
+                Assert.NotEqual("capture", File.ReadAllText(capture));
+                Assert.NotEqual("Amputated", File.ReadAllText(reason));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
             }
         }
 

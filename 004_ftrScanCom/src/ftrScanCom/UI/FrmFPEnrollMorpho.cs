@@ -782,14 +782,14 @@ namespace ftrScanCom.UI
                                 Convert.FromBase64String(FpTemplates[1]));
                             if (_fpData != null)
                             {
-                                // Every non-null entry is compared with the new capture, whichever
-                                // finger it was stored under. A probe that matches any stored
-                                // template therefore counts as a repeat.
+                                // Every non-null entry of another finger is compared with the new
+                                // capture. A probe that matches any of them counts as a repeat; this
+                                // finger's own earlier capture is the one being replaced.
                                 foreach (KeyValuePair<FingerIndex, FingerPrintData> _item in _fpData)
                                 {
                                     FingerIndex _fingerIndex = _item.Key;
                                     FingerPrintData _locidfpItem = _item.Value;
-                                    if(_locidfpItem!=null)
+                                    if(_locidfpItem!=null && _fingerIndex != index)
                                         if (Verify(Convert.FromBase64String(ftrScanClass.GetIsoTemplate(Convert.ToInt32(index))),
                                             Convert.FromBase64String(GetIsoTemplate(Convert.ToInt32(_fingerIndex)))))
                                     {
@@ -1003,9 +1003,9 @@ namespace ftrScanCom.UI
         }
         /// <summary>
         /// Working files other than .wsq, .nfiq and .rsn are deleted first. The rest are moved into
-        /// the temp folder for the reference, replacing same-named files there. Every moved file
-        /// except .nfiq is encrypted in place. After that, the .rsn with the same base name is
-        /// removed.
+        /// the temp folder for the reference, replacing same-named files there (files already in
+        /// that folder stay). Every one except .nfiq is encrypted in place. After that, the .rsn
+        /// with the same base name as a capture is removed.
         /// </summary>
         private void EncryptAllFPFiles()
         {
@@ -1022,9 +1022,9 @@ namespace ftrScanCom.UI
                 if (File.Exists(item.FullName))
                 {
                     FileInfo newFile = new FileInfo(Path.Combine(fingerPrintsPath, item.Name));
-                    if (File.Exists(newFile.FullName))
+                    if (File.Exists(newFile.FullName) && newFile.FullName != item.FullName)
                         File.Delete(newFile.FullName);
-                    if (File.Exists(item.FullName))
+                    if (File.Exists(item.FullName) && newFile.FullName != item.FullName)
                         File.Move(item.FullName, newFile.FullName);
                     if (newFile.Extension != ".nfiq")
                     {
@@ -1033,7 +1033,7 @@ namespace ftrScanCom.UI
                             byte[] arybyt = Encryption.BinaryEncrypt(File.ReadAllBytes(newFile.FullName));
                             File.WriteAllBytes(newFile.FullName, arybyt);
                             rsnFile = newFile.FullName.Replace(newFile.Extension, ".rsn");
-                            if (File.Exists(rsnFile))
+                            if (File.Exists(rsnFile) && newFile.Extension != ".rsn")
                                 File.Delete(rsnFile);
                         }
                     }
