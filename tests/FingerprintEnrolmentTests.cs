@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -112,6 +113,22 @@ namespace Tests
                     Assert.Equal(template, captured[FingerIndex.LEFT_THUMB].IsoImage);
                 }
             });
+        }
+
+        [Theory]
+        [InlineData(1)] // Futronic
+        [InlineData(4)] // Morpho
+        public void TheCapturedFingersImageIsGrey(int deviceType)
+        {
+            // The finger lies on white: the image's corner is white.
+            string a = FingerImage("a", 128, 150);
+            Scanner(a);
+            Environment.SetEnvironmentVariable("FINGER_IMAGE", a);
+            ftrScanClass scanner = new ftrScanClass();
+            scanner.SetFpDeviceType(deviceType);
+
+            Assert.True(scanner.EnrollFP((int)FingerIndex.RIGHT_INDEX, 1));
+            Assert.Equal(Color.White.ToArgb(), ((Bitmap)scanner.fpData[FingerIndex.RIGHT_INDEX].Image).GetPixel(0, 0).ToArgb());
         }
 
         [Fact]

@@ -190,7 +190,7 @@ namespace ftrScanCom.Utils
                     for (int y = 0; y < height; y++)
                     {
                         int* row = (int*)((byte*)pixelBuffer.Scan0.ToPointer() + (y * pixelBuffer.Stride));
-                        for (int x = 0; x < width; x++) row[x] = (int)buffer[(y * width) + x];
+                        for (int x = 0; x < width; x++) row[x] = buffer[(y * width) + x] * 0x010101;
 
                     }
                     bitmap.UnlockBits(pixelBuffer);

@@ -281,9 +281,8 @@ namespace ftrScanCom.Utils
 
                     for (int x = 0; x < width; x++)
                     {
-                        // The grey byte lands in the lowest byte of the 32-bit pixel, which is the
-                        // blue channel of Format32bppRgb.
-                        row[x] = buffer[y * width + x];
+                        // The grey byte goes into the red, green and blue bytes of the pixel.
+                        row[x] = buffer[y * width + x] * 0x010101;
                     }
                 }
 

@@ -163,7 +163,7 @@ namespace ftrScanCom.Utils
                         int* row = (int*)((byte*)data.Scan0 + (y * data.Stride));
                         for (int x = 0; x < width; x++)
                         {
-                            row[x] = (int)buffer[y * width + x];
+                            row[x] = buffer[y * width + x] * 0x010101;
                         }
                     }
                     bitmap.UnlockBits(data);

@@ -71,7 +71,7 @@ namespace ftrScanCom.Utils
                     for (int y = 0; y < imageSize.nHeight; y++)
                     {
                         int* row = (int*)((byte*)pixelBuffer.Scan0.ToPointer() + (y * pixelBuffer.Stride));
-                        for (int x = 0; x < imageSize.nWidth; x++) row[x] = (int)buffer[(y * imageSize.nWidth) + x];
+                        for (int x = 0; x < imageSize.nWidth; x++) row[x] = buffer[(y * imageSize.nWidth) + x] * 0x010101;
 
                     }
                     bitmap.UnlockBits(pixelBuffer);
@@ -107,6 +107,8 @@ namespace ftrScanCom.Utils
                     bool ret = FutronicsWrapper.ftrAnsiSdkCreateTemplate(hDevice, 0, pBufferRawImage, pBufferTemplate, ref templateSize);
                     if (!ret)
                     {
+                        Marshal.FreeHGlobal(pBufferRawImage);
+                        Marshal.FreeHGlobal(pBufferTemplate);
                         HandleCustomError(-2);
                         continue;
                     }
@@ -145,8 +147,9 @@ namespace ftrScanCom.Utils
                             NFIQ = iQuality;
                             AnsiTemplate = new byte[templateSize];
                             Marshal.Copy(pBufferTemplate, AnsiTemplate, 0, templateSize);
-                            if (pBufferRawImage.ToInt32() > 0)Marshal.FreeHGlobal(pBufferRawImage);
+                            if (pBufferRawImage != IntPtr.Zero) Marshal.FreeHGlobal(pBufferRawImage);
                             GenerateIsoTemplate(pBufferTemplate, templateSize);
+                            Marshal.FreeHGlobal(pBufferTemplate);
                             return true;
                         }
                         else
@@ -158,8 +161,8 @@ namespace ftrScanCom.Utils
                     {
                         HandleCustomError(-3);
                     }
-
-                    
+                    Marshal.FreeHGlobal(pBufferRawImage);
+                    Marshal.FreeHGlobal(pBufferTemplate);
                 }
                 else
                 {
@@ -195,6 +198,7 @@ namespace ftrScanCom.Utils
             FutronicsWrapper.ftrAnsiSdkConvertAnsiTemplateToIso(pBufferTemplate, pBufferTemplateIso, ref templateLength);
             IsoBuffer = new byte[templateLength];
             Marshal.Copy(pBufferTemplateIso, IsoBuffer, 0, templateLength);
+            Marshal.FreeHGlobal(pBufferTemplateIso);
 
         }
 
