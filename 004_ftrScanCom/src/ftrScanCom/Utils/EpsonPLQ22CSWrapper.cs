@@ -28,10 +28,10 @@ namespace ftrScanCom.Utils
         internal static extern UInt16 PrtClose();
 
         /// <summary>
-        /// On Windows a C long is 32 bits, while C# long is 64 bits.
+        /// On Windows a C long is 32 bits, so len and direction are int (a C# long is 64 bits).
         /// </summary>
         [DllImport(EPSON_PRINTER_DLL)]
-        internal static extern UInt16 PrtBarRead(StringBuilder data,out long len,out long direction);
+        internal static extern UInt16 PrtBarRead(StringBuilder data,out int len,out int direction);
 
         [DllImport(EPSON_PRINTER_DLL)]
         internal static extern UInt16 PrtEject();
