@@ -180,8 +180,9 @@ namespace ZXing.Rendering
                     {
                         int textHeight = font.Height;
                         // The text band is as tall as the font and is cleared over the bottom rows
-                        // of the bars, so the bars lose that height.
-                        emptyArea = height + 10 > textHeight ? textHeight : 0;
+                        // of the bars, so the bars lose that height; an image lower than the font
+                        // gets no text.
+                        emptyArea = height >= textHeight ? textHeight : 0;
                         if (emptyArea > 0)
                         {
                             // width * 3 + padding equals the stride, so this seeks to the first
