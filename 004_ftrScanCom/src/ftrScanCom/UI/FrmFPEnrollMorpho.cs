@@ -1017,14 +1017,15 @@ namespace ftrScanCom.UI
             fingerPrintsPath = Path.Combine(Path.Combine("c:\\test1", "temp"), ReferenceNumber);
             if (!Directory.Exists(fingerPrintsPath))
                 Directory.CreateDirectory(fingerPrintsPath);
+            bool moving = new DirectoryInfo(fingerPrintsPath).FullName != directoryInfo.FullName;
             foreach (FileInfo item in fileInfos)
             {
                 if (File.Exists(item.FullName))
                 {
                     FileInfo newFile = new FileInfo(Path.Combine(fingerPrintsPath, item.Name));
-                    if (File.Exists(newFile.FullName) && newFile.FullName != item.FullName)
+                    if (File.Exists(newFile.FullName) && moving)
                         File.Delete(newFile.FullName);
-                    if (File.Exists(item.FullName) && newFile.FullName != item.FullName)
+                    if (File.Exists(item.FullName) && moving)
                         File.Move(item.FullName, newFile.FullName);
                     if (newFile.Extension != ".nfiq")
                     {
