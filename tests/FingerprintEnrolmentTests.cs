@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -92,6 +93,45 @@ namespace Tests
         }
 
         [Fact]
+        public void RecapturingAFingerReplacesItsCaptureWithoutTakingItForADuplicate()
+        {
+            string a = FingerImage("a", 128, 150);
+            byte[] template = Template(a);
+            Scanner(a, a);
+            OnUiThread(() =>
+            {
+                using (FrmFPEnrollMorpho form = new FrmFPEnrollMorpho { MaxFingerToCapture = 1, Device = "Morpho" })
+                using (DialogAnswerer dialogs = new DialogAnswerer(form, "Amputated"))
+                {
+                    form.Show();
+                    Control<Button>(form, "btnCaptureAll").PerformClick();
+                    Control<CheckBox>(form, "chkBtnLeftThumb").Checked = true;
+
+                    Assert.Empty(dialogs.Seen);
+                    var captured = (Dictionary<FingerIndex, FingerPrintData>)typeof(FrmFPEnrollMorpho)
+                        .GetField("_fpData", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+                    Assert.Equal(template, captured[FingerIndex.LEFT_THUMB].IsoImage);
+                }
+            });
+        }
+
+        [Theory]
+        [InlineData(1)] // Futronic
+        [InlineData(4)] // Morpho
+        public void TheCapturedFingersImageIsGrey(int deviceType)
+        {
+            // The finger lies on white: the image's corner is white.
+            string a = FingerImage("a", 128, 150);
+            Scanner(a);
+            Environment.SetEnvironmentVariable("FINGER_IMAGE", a);
+            ftrScanClass scanner = new ftrScanClass();
+            scanner.SetFpDeviceType(deviceType);
+
+            Assert.True(scanner.EnrollFP((int)FingerIndex.RIGHT_INDEX, 1));
+            Assert.Equal(Color.White.ToArgb(), ((Bitmap)scanner.fpData[FingerIndex.RIGHT_INDEX].Image).GetPixel(0, 0).ToArgb());
+        }
+
+        [Fact]
         public void CaptureNeedsTheFingersToCaptureMarkedAndOkAsksNoReasonWhenNoneIsMissing()
         {
             Scanner(FingerImage("a", 128, 150));
@@ -146,6 +186,32 @@ namespace Tests
             finally
             {
                 Directory.Delete(batch, true);
+            }
+        }
+
+        [Fact]
+        public void EncryptingTheFilesOfAReferenceAlreadyInItsTempFolderKeepsTheCaptureAndTheReason()
+        {
+            string folder = Path.Combine(Path.Combine("c:\\test1", "temp"), "R8"), capture = Path.Combine(folder, "R8_4_LT.wsq"), reason = Path.Combine(folder, "R8_4_RT.rsn");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(capture, "capture");
+            File.WriteAllText(reason, "Amputated");
+            try
+            {
+                OnUiThread(() =>
+                {
+                    using (FrmFPEnrollMorpho form = new FrmFPEnrollMorpho { ReferenceNumber = "R8", Device = "Morpho" })
+                    {
+                        typeof(FrmFPEnrollMorpho).GetField("fingerPrintsPath", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, folder);
+                        typeof(FrmFPEnrollMorpho).GetMethod("EncryptAllFPFiles", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null);
+                    }
+                });
+                Assert.NotEqual("capture", File.ReadAllText(capture));
+                Assert.NotEqual("Amputated", File.ReadAllText(reason));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
             }
         }
 
