@@ -14,7 +14,8 @@ namespace ftrScanCom
     {
         /// <summary>
         /// Reads the frames of the camera (index 0), ten a second for at most 30 seconds, until one
-        /// holds a QR code, and returns its text; empty when none was read or there is no camera.
+        /// holds a QR code, and returns its text; empty when none was read or there is no camera (a
+        /// camera that gives no frame is asked again).
         /// </summary>
         public string ScanQRCode()
         {
@@ -29,9 +30,9 @@ namespace ftrScanCom
                     while (DateTime.Now < end)
                     {
                         using (Image<Bgr, byte> frame = camera.QueryFrame())
-                        using (Bitmap bmp = frame.ToBitmap())
+                        using (Bitmap bmp = frame?.ToBitmap())
                         {
-                            Result result = reader.Decode(bmp);
+                            Result result = bmp == null ? null : reader.Decode(bmp);
                             if (result != null)
                                 return result.Text;
                         }
