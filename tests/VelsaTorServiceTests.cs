@@ -61,7 +61,7 @@ namespace Tests
         }
 
         [Fact]
-        public void V18_PipeFrameReachesThePeerAndTheReplyComesBack()
+        public void V18_PipeFrameReachesThePeerAndItsOwnReplyComesBack()
         {
             using (var service = Start())
             using (var peer = new TcpClient("127.0.0.1", RadioPort))
@@ -73,6 +73,15 @@ namespace Tests
                 Assert.Equal("00100007GPSDATA", ReadFrame(radio));
                 Write(radio, "00100009 12.3,4.5");
                 Assert.Equal("00100009 12.3,4.5", Read(pipe, 17));
+                // A reply after the bridge's 12 s wait is dropped, and the next command gets its own.
+                Write(pipe, "00100007GPSDATA");
+                Assert.Equal("00100007GPSDATA", ReadFrame(radio));
+                Assert.Equal("00100000", Read(pipe, 8));
+                Write(radio, "00100004LATE");
+                Write(pipe, "00100007GPSDATA");
+                Assert.Equal("00100007GPSDATA", ReadFrame(radio));
+                Write(radio, "00100003NEW");
+                Assert.Equal("00100003NEW", Read(pipe, 11));
             }
         }
 
@@ -104,26 +113,6 @@ namespace Tests
                 Assert.Equal("00200013<PidOptions/>", ReadFrame(radio));
                 Write(radio, "002" + cipher.Length.ToString("D5") + cipher);
                 Assert.Equal("\"<PidData/>\"", pid.Result.Content.ReadAsStringAsync().Result);
-            }
-        }
-
-        [Fact]
-        public void V18_AReplyAfterTheWaitIsDroppedAndTheNextCommandGetsItsOwn()
-        {
-            using (var service = Start())
-            using (var peer = new TcpClient("127.0.0.1", RadioPort))
-            using (var pipe = Pipe())
-            {
-                var radio = peer.GetStream();
-                service.WaitFor("Bluetooth Client connected");
-                Write(pipe, "00100007GPSDATA");
-                Assert.Equal("00100007GPSDATA", ReadFrame(radio));
-                Assert.Equal("00100000", Read(pipe, 8));
-                Write(radio, "00100004LATE");
-                Write(pipe, "00100007GPSDATA");
-                Assert.Equal("00100007GPSDATA", ReadFrame(radio));
-                Write(radio, "00100003NEW");
-                Assert.Equal("00100003NEW", Read(pipe, 11));
             }
         }
 
