@@ -59,7 +59,9 @@ run() {
 }
 
 case "$1" in
-    test) build; [ -n "$DISPLAY" ] || x="xvfb-run -a"; $x dotnet test tests/Tests.csproj --no-build ;;
+    # -noreset: Xvfb resets when its last client (a service a test ended) leaves, and a display
+    # opened during the reset fails; the test host opens its own after many such services.
+    test) build; [ -n "$DISPLAY" ] || x="xvfb-run -a -s -noreset"; $x dotnet test tests/Tests.csproj --no-build ;;
     velsaTor) build; LD_PRELOAD=$PWD/bin/libptyshim.so run velsaTor.exe ;;
     cryptoexample) build; keys=$(mktemp -d); trap 'rm -rf "$keys"' EXIT
         openssl req -x509 -newkey rsa:2048 -nodes -subj /CN=example -days 1 -keyout "$keys/key.pem" -out "$keys/cert.pem" 2>/dev/null
