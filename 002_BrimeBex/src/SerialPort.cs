@@ -303,7 +303,6 @@ namespace BrimeBex
                 // zero.
                 byte[] bDataReceived = new byte[iExpLen];
 
-                MemoryStream msb = new MemoryStream();//to hold the data from the wire
                 MemoryStream msbMain = new MemoryStream();
                 byte[] bData = null;
                 int count = 0;
@@ -470,7 +469,6 @@ namespace BrimeBex
                 int iExpLen = iRespLen;
                 byte[] bDataReceived = new byte[iExpLen];
 
-                MemoryStream msb = new MemoryStream();//to hold the data from the wire
                 MemoryStream msbMain = new MemoryStream();
                 byte[] bData = null;
 
@@ -788,11 +786,6 @@ namespace BrimeBex
             }
         }
         #region Helping methods
-
-        /// <summary>
-        /// Static, so this flag is shared by every SerialPort instance, not held per object.
-        /// </summary>
-        static volatile Boolean toWait = false;
 
         /// <summary>
         /// Write errors are logged and set returnCode to SP_FAILED, but nothing is thrown. The
