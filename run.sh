@@ -19,7 +19,10 @@ build() {
     local port cert=~/.config/.mono/httplistener
     port=$(sed -n 's/.*key="Port" value="\([0-9]*\)".*/\1/p' 005_velsaTor/App.config)
     mkdir -p "$cert"
-    [ -f "$cert/$port.cer" ] || (cd "$cert" && makecert -r -n CN=localhost -sv "$port.pvk" "$port.cer" >/dev/null)
+    # makecert keeps a .pvk that is there, so a key that Mono's TLS cannot load goes first.
+    while [ ! -f "$cert/$port.cer" ] || unloadable_key "$cert/$port.pvk"; do
+        (cd "$cert" && rm -f "$port.pvk" && makecert -r -n CN=localhost -sv "$port.pvk" "$port.cer" >/dev/null)
+    done
     # The IFIS server's certificate beside the exe (its private key too, for checking answers).
     [ -f bin/cert/ifis_server.crt ] || (mkdir -p bin/cert && openssl req -x509 -newkey rsa:2048 -nodes -subj /CN=ifis_server -days 365 -keyout bin/cert/ifis_server.key -out bin/cert/ifis_server.crt 2>/dev/null)
     # FP_SCANNER (futronic, pb510, morpho, uru) is the fingerprint scanner stand-in plugged in.
@@ -34,6 +37,19 @@ build() {
     # The Everycom receipt printer's stand-in: CUPS's PDF printer (cups-pdf, into ~/PDF), the default.
     lpstat -r | grep -q "is running" || cupsd
     lpstat -v Everycom >/dev/null 2>&1 || { lpadmin -p Everycom -E -v cups-pdf:/ -m lsb/usr/cups-pdf/CUPS-PDF_opt.ppd && lpadmin -d Everycom; } 2>/dev/null
+}
+
+# Succeeds when the RSA key of the .pvk has a D, DP, DQ or IQ whose top byte is 0 and the next below
+# 0x80, which Mono's TLS (btls) cannot load: the service would reset every HTTPS connection.
+unloadable_key() {
+    python3 - "$1" <<'EOF'
+import struct, sys
+k = open(sys.argv[1], 'rb').read()
+n = struct.unpack_from('<I', k, 36)[0] // 8; h = n // 2  # the key's length, from its RSAPUBKEY
+# After the headers (44 bytes), N (n bytes), P and Q (h): DP, DQ, IQ (h) and D (n), little-endian.
+ends = [44 + n + 3 * h, 44 + n + 4 * h, 44 + n + 5 * h, 44 + 2 * n + 5 * h]
+sys.exit(0 if any(k[end - 1] == 0 and k[end - 2] < 0x80 for end in ends) else 1)
+EOF
 }
 
 # 001's Haar cascades (bin/HaarCascades/) and a face photo (bin/mona.png), from Debian's
