@@ -86,8 +86,8 @@ namespace Ixveren.AdvImageCaptureLib
         {
             // The smallest search window is one eighth of each image side. For example, a 640x480
             // image gives an 80x60 minimum, so smaller matches are ignored.
-            var w = (double)image.Width/ (double)8;
-            var h = (double)image.Height / (double)8;
+            var w = (double)image.Width / 8;
+            var h = (double)image.Height / 8;
             // A scale factor of 1.4 grows the window by 40% per pass. A match needs at least 4
             // overlapping hits, and Canny pruning skips flat areas.
             MCvAvgComp[][] detectedRegions = image.DetectHaarCascade(haarCascade, 1.4/*scaleFactor*/, 4/*minNeighbors*/, Emgu.CV.CvEnum.HAAR_DETECTION_TYPE.DO_CANNY_PRUNING, new Size((int)w, (int)h));
