@@ -507,8 +507,7 @@ namespace Alletor.Crystal.Controls {
         /// </summary>
         internal override bool CollectThumbnailImage(ref CrystalImageItem crystalImage, bool overwriteExisting) {
             if (crystalImage == null) {
-                ArgumentNullException argEx = new ArgumentNullException("crystalImage", "CrystalImageItem argument is null");
-                throw argEx;
+                throw new ArgumentNullException("crystalImage", "CrystalImageItem argument is null");
             }
 
             Image fullImage = null;
