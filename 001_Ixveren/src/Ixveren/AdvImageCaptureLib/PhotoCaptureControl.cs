@@ -326,15 +326,15 @@ namespace Ixveren.AdvImageCaptureLib
         {
             if (DesignMode)
                 return;
-            using (Image<Bgr, byte> IC = image.Copy(cropRect))
+            using (Image<Bgr, byte> croppedImage = image.Copy(cropRect))
             {
-                IC.Resize(CropSize.Width, CropSize.Height, Emgu.CV.CvEnum.INTER.CV_INTER_CUBIC, true).Dispose();
+                croppedImage.Resize(CropSize.Width, CropSize.Height, Emgu.CV.CvEnum.INTER.CV_INTER_CUBIC, true).Dispose();
                 if (!enableFaceDetection)
                 {
                     image.Draw(cropRect, BgrFaceFound, 2);
                     return;
                 }
-                if (faceDetector.HasFace(IC))
+                if (faceDetector.HasFace(croppedImage))
                 {
                     image.Draw(cropRect, BgrFaceFound, 2);
                 }
@@ -413,11 +413,11 @@ namespace Ixveren.AdvImageCaptureLib
             // Without a frame from the camera there is nothing to capture yet.
             if (isCapturing && curFrame != null)
             {
-                using (Image<Bgr, byte> FC = curFrame.Copy(cropRect))
+                using (Image<Bgr, byte> croppedFrame = curFrame.Copy(cropRect))
                 {
                     // When face detection is on and no face is found in the crop, the click does
                     // nothing and capture keeps running.
-                    if (!enableFaceDetection || faceDetector.HasFace(FC))
+                    if (!enableFaceDetection || faceDetector.HasFace(croppedFrame))
                         CaptureFrame();
                 }
             }
@@ -432,9 +432,9 @@ namespace Ixveren.AdvImageCaptureLib
                 return;
             // The stored photo is always scaled to CropSize, whatever size the box was resized to
             // with the wheel.
-            using (Image<Bgr, byte> IC = curFrame.Copy(cropRect))
+            using (Image<Bgr, byte> croppedFrame = curFrame.Copy(cropRect))
             {
-                using (Image<Bgr, byte> resized = IC.Resize(CropSize.Width, CropSize.Height, Emgu.CV.CvEnum.INTER.CV_INTER_CUBIC, true))
+                using (Image<Bgr, byte> resized = croppedFrame.Resize(CropSize.Width, CropSize.Height, Emgu.CV.CvEnum.INTER.CV_INTER_CUBIC, true))
                 {
                     CapturedImage = resized.ToBitmap();
                 }
