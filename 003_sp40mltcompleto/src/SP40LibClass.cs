@@ -34,7 +34,6 @@ namespace sp40_mlt_completo
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception ex2 = ex;
                 result = -9;       //error in exception block
                 ProjectData.ClearProjectError();
             }
@@ -59,7 +58,6 @@ namespace sp40_mlt_completo
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception ex2 = ex;
                 result = -9;       //error in exception block
                 ProjectData.ClearProjectError();
             }
@@ -87,10 +85,8 @@ namespace sp40_mlt_completo
                         string hPrinter_ascii;
                         object pNumberOfBytesWritten;
                         object pNumberOfBytesWritten2;
-                        string strReturn;
                         int bytesWritten;
                         hPrinter_ascii = Conversions.ToString(Conversion.Str(hPrinter));
-                        strReturn = new string('*', 256);
                         int num2 = linesPrinted;
                         for (int i = 1; i <= num2; i = checked(i + 1))
                         {
@@ -163,7 +159,6 @@ namespace sp40_mlt_completo
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception ex2 = ex;
                 result = "-9";
                 ProjectData.ClearProjectError();
             }
@@ -185,7 +180,6 @@ namespace sp40_mlt_completo
             hPrinter = 0;
             rc = Module2.Sp40wrap_connect(ref hPrinter, 0);
             string hPrinter_ascii;
-            string strReturn;
             int outlen, inlen;
             if (rc != 0)
             {
@@ -194,7 +188,6 @@ namespace sp40_mlt_completo
             else
             {
                 hPrinter_ascii = Conversions.ToString(Conversion.Str(hPrinter));
-                strReturn = new string('*', 256);
 
                 outlen = Strings.Len(cmd);
                 inlen = Strings.Len(cmd);
