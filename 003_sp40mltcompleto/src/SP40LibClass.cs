@@ -21,7 +21,7 @@ namespace sp40_mlt_completo
             {
                 hPrinter = 0;
                 rc = Module2.Sp40wrap_connect(ref hPrinter, 0);
-                if (rc.Equals(Convert.ToInt16(0)))       // check for connected passbook printer
+                if (rc == 0)       // check for connected passbook printer
                 {
                     rc = Module2.Sp40wrap_disconnect(ref hPrinter);
                     result = 0;
@@ -45,7 +45,7 @@ namespace sp40_mlt_completo
             {
                 hPrinter = 0;
                 rc = Module2.Sp40wrap_connect(ref hPrinter, 0);          // try with default index
-                if (rc.Equals(Convert.ToInt16(0)))       // check for connected passbook printer
+                if (rc == 0)       // check for connected passbook printer
                 {
                     rc = Module2.Sp40wrap_disconnect(ref hPrinter);
                     result = 0;
@@ -72,9 +72,9 @@ namespace sp40_mlt_completo
                 System.Text.StringBuilder out_buffer = new System.Text.StringBuilder();
                 int num = linesPrinted;
 
-                rc = Module2.Sp40wrap_connect(ref hPrinter, Convert.ToInt16(0));       // try with default index
+                rc = Module2.Sp40wrap_connect(ref hPrinter, 0);       // try with default index
 
-                if (!((rc == 0)))
+                if (rc != 0)
                 {
                     result = "-1";          // printer is not found!!
                 }
@@ -86,9 +86,9 @@ namespace sp40_mlt_completo
                         object pNumberOfBytesWritten;
                         object pNumberOfBytesWritten2;
                         int bytesWritten;
-                        hPrinter_ascii = Conversions.ToString(Conversion.Str(hPrinter));
+                        hPrinter_ascii = Conversion.Str(hPrinter);
                         int num2 = linesPrinted;
-                        for (int i = 1; i <= num2; i = checked(i + 1))
+                        for (int i = 1; i <= num2; i++)
                         {
                             out_buffer.Append("\r\n");
                         }
@@ -119,7 +119,7 @@ namespace sp40_mlt_completo
                               -1);
                             pNumberOfBytesWritten = bytesWritten;
                             Module1.Sleep(100);
-                            num = checked(num + 1);
+                            num++;
                         }
 
                         string s3 = "\u000C";   //form feed
@@ -134,20 +134,20 @@ namespace sp40_mlt_completo
                           -1);
                         pNumberOfBytesWritten = bytesWritten;
                         Module1.Sleep(100);
-                        if (!((rc == 0)))
+                        if (rc != 0)
                         {
                             result = "-3";
                             break;
                         }
-                        if ((Module2.Sp40wrap_disconnect(ref hPrinter) != 0))
+                        if (Module2.Sp40wrap_disconnect(ref hPrinter) != 0)
                         {
                             result = "-4";
                             break;
                         }
                         else
                         {
-                            int extraLinesPrinted = (num - linesPrinted);
-                            int isPrintingContinueToNextPage = (num);
+                            int extraLinesPrinted = num - linesPrinted;
+                            int isPrintingContinueToNextPage = num;
                             if (isPrintingContinueToNextPage == 30) isPrintingContinueToNextPage = 1;
 
                             result = extraLinesPrinted + "," + totalLinesToBePrinted + "," + isPrintingContinueToNextPage.ToString();
@@ -187,7 +187,7 @@ namespace sp40_mlt_completo
             }
             else
             {
-                hPrinter_ascii = Conversions.ToString(Conversion.Str(hPrinter));
+                hPrinter_ascii = Conversion.Str(hPrinter);
 
                 outlen = Strings.Len(cmd);
                 inlen = Strings.Len(cmd);
