@@ -70,7 +70,7 @@ namespace sp40_mlt_completo
             try
             {
                 System.Text.StringBuilder out_buffer = new System.Text.StringBuilder();
-                int num = linesPrinted;
+                int lineNumber = linesPrinted;
 
                 rc = Module2.Sp40wrap_connect(ref hPrinter, 0);       // try with default index
 
@@ -83,56 +83,48 @@ namespace sp40_mlt_completo
                     while (true)
                     {
                         string hPrinter_ascii;
-                        object pNumberOfBytesWritten;
-                        object pNumberOfBytesWritten2;
+                        int bytesToWrite;
                         int bytesWritten;
                         hPrinter_ascii = Conversion.Str(hPrinter);
-                        int num2 = linesPrinted;
-                        for (int i = 1; i <= num2; i++)
+                        for (int i = 1; i <= linesPrinted; i++)
                         {
                             out_buffer.Append("\r\n");
                         }
-                        pNumberOfBytesWritten2 = Strings.Len(out_buffer.ToString());
-                        pNumberOfBytesWritten = Strings.Len(out_buffer.ToString());
+                        bytesToWrite = Strings.Len(out_buffer.ToString());
+                        bytesWritten = Strings.Len(out_buffer.ToString());
                         string header = out_buffer.ToString();
-                        bytesWritten = Conversions.ToInteger(pNumberOfBytesWritten);
-                        rc = Module2.Sp40wrap_write(Conversions.ToInteger(hPrinter_ascii), ref header, Conversions.ToInteger(pNumberOfBytesWritten2), 
+                        rc = Module2.Sp40wrap_write(Conversions.ToInteger(hPrinter_ascii), ref header, bytesToWrite, 
                             ref bytesWritten, -1);
-                        pNumberOfBytesWritten = bytesWritten;
                         Module1.Sleep(100);
                         string[] rows = printData.Split("_".ToCharArray());
                         foreach (string row in rows)
                         {
-                            if (num >= 30)
+                            if (lineNumber >= 30)
                             {
                                 break;
                             }
-                            string s = (row + "\r\n");
-                            pNumberOfBytesWritten2 = Strings.Len(s);
-                            pNumberOfBytesWritten = Strings.Len(s);
-                            bytesWritten = Conversions.ToInteger(pNumberOfBytesWritten);
+                            string line = (row + "\r\n");
+                            bytesToWrite = Strings.Len(line);
+                            bytesWritten = Strings.Len(line);
                             rc = Module2.Sp40wrap_write(
                     Conversions.ToInteger(hPrinter_ascii),
-                     ref s,
-                      Conversions.ToInteger(pNumberOfBytesWritten2),
+                     ref line,
+                      bytesToWrite,
                          ref bytesWritten,
                               -1);
-                            pNumberOfBytesWritten = bytesWritten;
                             Module1.Sleep(100);
-                            num++;
+                            lineNumber++;
                         }
 
-                        string s3 = "\u000C";   //form feed
-                        pNumberOfBytesWritten2 = Strings.Len(s3);
-                        pNumberOfBytesWritten = Strings.Len(s3);
-                        bytesWritten = Conversions.ToInteger(pNumberOfBytesWritten);
+                        string formFeed = "\u000C";
+                        bytesToWrite = Strings.Len(formFeed);
+                        bytesWritten = Strings.Len(formFeed);
                         rc = Module2.Sp40wrap_write(
                 Conversions.ToInteger(hPrinter_ascii),
-                 ref s3,
-                  Conversions.ToInteger(pNumberOfBytesWritten2),
+                 ref formFeed,
+                  bytesToWrite,
                      ref bytesWritten,
                           -1);
-                        pNumberOfBytesWritten = bytesWritten;
                         Module1.Sleep(100);
                         if (rc != 0)
                         {
@@ -146,8 +138,8 @@ namespace sp40_mlt_completo
                         }
                         else
                         {
-                            int extraLinesPrinted = num - linesPrinted;
-                            int isPrintingContinueToNextPage = num;
+                            int extraLinesPrinted = lineNumber - linesPrinted;
+                            int isPrintingContinueToNextPage = lineNumber;
                             if (isPrintingContinueToNextPage == 30) isPrintingContinueToNextPage = 1;
 
                             result = extraLinesPrinted + "," + totalLinesToBePrinted + "," + isPrintingContinueToNextPage.ToString();
