@@ -44,7 +44,7 @@ namespace sp40_mlt_completo
         }
         public static pos_cheque cheque;
 
-        private static string a;
+        private static string version;
 		
 		[DllImport("kernel32", EntryPoint = "Sleep", ExactSpelling = true, CharSet = CharSet.Ansi, SetLastError = true)]
 		public static extern void Sleep(int dwMilliseconds);
@@ -61,14 +61,10 @@ namespace sp40_mlt_completo
 		/// </summary>
 		public static string numver()
 		{
-			string functionReturnValue = null;
-			
-			a = "";
+			version = "";
 			// Str adds a leading space for positive numbers, so the Trim is needed.
-			a = Strings.Trim(Conversion.Str(sp40_mlt_completo.My.MyProject.Application.Info.Version.Major)) + "." + Support.Format(sp40_mlt_completo.My.MyProject.Application.Info.Version.Revision, "###000");
-			functionReturnValue = " - ver. " + a;
-			
-			return functionReturnValue;
+			version = Strings.Trim(Conversion.Str(sp40_mlt_completo.My.MyProject.Application.Info.Version.Major)) + "." + Support.Format(sp40_mlt_completo.My.MyProject.Application.Info.Version.Revision, "###000");
+			return " - ver. " + version;
 		}
 	}
 }
