@@ -150,12 +150,10 @@ namespace sp40_mlt_completo
         /// </summary>
         private void m_ctrl_CheckStateChanged(object eventSender, EventArgs eventArgs)
         {
-            var _with1 = m_ref;
-            var _with2 = m_ctrl;
-            var state = _with2.CheckState;
+            var state = m_ctrl.CheckState;
             var value = StateToString(ref state);
-            _with2.CheckState = state;
-            _with1.StringValue = value;
+            m_ctrl.CheckState = state;
+            m_ref.StringValue = value;
         }
 
         private void m_ref_OnChanged(ref string value)

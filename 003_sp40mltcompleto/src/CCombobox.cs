@@ -60,7 +60,6 @@ namespace sp40_mlt_completo
         /// </summary>
         private int InList(ref string key)
         {
-            int InListRet = default(int);
             int i = 0;
 
             int loopTo = m_ctrl.Items.Count - 1;
@@ -72,8 +71,7 @@ namespace sp40_mlt_completo
                 }
             }
 
-            InListRet = -1;
-            return InListRet;
+            return -1;
         }
 
 
@@ -107,9 +105,7 @@ namespace sp40_mlt_completo
 
         public string GetValue()
         {
-            string GetValueRet = default(string);
-            GetValueRet = OnGet();
-            return GetValueRet;
+            return OnGet();
         }
 
         /// <summary>

@@ -47,11 +47,9 @@ namespace sp40_mlt_completo
 		{
 			get
 			{
-				int IntValueRet = default(int);
 				// Converts through Short, so text outside -32768..32767, or text that is not
 				// numeric, throws.
-				IntValueRet = Conversions.ToShort(StringValue);
-				return IntValueRet;
+				return Conversions.ToShort(StringValue);
 			}
 			set
 			{
@@ -63,9 +61,7 @@ namespace sp40_mlt_completo
 		{
 			get
 			{
-				bool BoolValueRet = default(bool);
-				BoolValueRet = IntValue != 0;
-				return BoolValueRet;
+				return IntValue != 0;
 			}
 			set
 			{
