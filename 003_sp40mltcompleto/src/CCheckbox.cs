@@ -167,10 +167,10 @@ namespace sp40_mlt_completo
         /// </summary>
         public CCheckbox()
         {
-            Class_Initialize_Renamed();
+            Class_Initialize();
         }
         
-        private void Class_Initialize_Renamed()
+        private void Class_Initialize()
         {
             sFalse = "0";
             sTrue = "1";

@@ -77,11 +77,11 @@ namespace sp40_mlt_completo
 			}
 		}
 		
-		public void Init(ref string section, ref string key, ref string default_Renamed, ref string iniFile)
+		public void Init(ref string section, ref string key, ref string @default, ref string iniFile)
 		{
 			m_section = section;
 			m_key = key;
-			m_default = default_Renamed;
+			m_default = @default;
 			m_iniFile = iniFile;
 			m_real_value = modIni.GetStringParam(ref m_section, ref m_key, ref m_default, ref m_iniFile);
 			m_value = m_real_value;

@@ -13,9 +13,9 @@ namespace sp40_mlt_completo
 		/// By default it allows digits, letters, file-name characters and path separators. The
 		/// control must be a TextBox.
 		/// </summary>
-		public void Init(ref Control ctrl, ref CIniReference @ref, [Optional()][DefaultParameterValue(FilterEnum.E_NUMBER | FilterEnum.E_ALPHA | FilterEnum.E_FILECHARS | FilterEnum.E_SEPATH)] ref FilterEnum filter_Renamed)
+		public void Init(ref Control ctrl, ref CIniReference @ref, [Optional()][DefaultParameterValue(FilterEnum.E_NUMBER | FilterEnum.E_ALPHA | FilterEnum.E_FILECHARS | FilterEnum.E_SEPATH)] ref FilterEnum filter)
 		{
-			m_filter = filter_Renamed;
+			m_filter = filter;
 			m_ctrl = (TextBox) ctrl;
 			m_ref = @ref;
 			m_ctrl.Text = m_ref.StringValue;

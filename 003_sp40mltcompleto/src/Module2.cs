@@ -26,7 +26,7 @@ namespace sp40_mlt_completo
         public static extern short Sp40wrap_write(int hPrinter, [MarshalAs(UnmanagedType.VBByRefStr)] ref string lpBuffer, int nNumberOfBytesToWrite, ref int lpNumberOfBytesWritten, int timeout);
 
         [DllImport("sp40wrap.dll", EntryPoint = "Sp40wrap_ioctl", ExactSpelling = true, CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, SetLastError = true)]
-        public static extern short Sp40wrap_ioctl(int hPrinter, short command_Renamed, [MarshalAs(UnmanagedType.VBByRefStr)] ref string pInData, [MarshalAs(UnmanagedType.VBByRefStr)] ref string pOutData);
+        public static extern short Sp40wrap_ioctl(int hPrinter, short command, [MarshalAs(UnmanagedType.VBByRefStr)] ref string pInData, [MarshalAs(UnmanagedType.VBByRefStr)] ref string pOutData);
 
         [DllImport("sp40wrap.dll", EntryPoint = "Sp40wrap_list", ExactSpelling = true, CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, SetLastError = true)]
         public static extern short Sp40wrap_list(ref short pNumPrinters, [MarshalAs(UnmanagedType.VBByRefStr)] ref string buffer);

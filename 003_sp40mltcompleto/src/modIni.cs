@@ -21,30 +21,30 @@ namespace sp40_mlt_completo
         [DllImport("kernel32", CharSet = CharSet.Auto, SetLastError = true)]
         static extern int GetPrivateProfileInt([MarshalAs(UnmanagedType.VBByRefStr)] ref string lpApplicationName, [MarshalAs(UnmanagedType.VBByRefStr)] ref string lpKeyName, int nDefault, [MarshalAs(UnmanagedType.VBByRefStr)] ref string lpFileName);
 
-        public static int GetIntParam(ref string section, ref string keyword, ref int default_Renamed, [Optional, DefaultParameterValue("")] ref string fileIni)
+        public static int GetIntParam(ref string section, ref string keyword, ref int @default, [Optional, DefaultParameterValue("")] ref string fileIni)
         {
             // definire qui fileini come default fileIni; se non definito usare file comune
             string iniFile = Conversions.ToString(Interaction.IIf(Operators.CompareString(fileIni, "", false) == 0, DEF_INI, fileIni));
-            return GetPrivateProfileInt(ref section, ref keyword, default_Renamed, ref iniFile);
+            return GetPrivateProfileInt(ref section, ref keyword, @default, ref iniFile);
         }
 
-        internal static string GetStringParam(ref string section, ref string keyword, ref string default_Renamed, [Optional, DefaultParameterValue("")] ref string fileIni)
+        internal static string GetStringParam(ref string section, ref string keyword, ref string @default, [Optional, DefaultParameterValue("")] ref string fileIni)
         {
             // Buffer of 300 characters; longer values come back truncated.
             string data = Strings.Space(300);
             long size = 0L;
             string iniFile = Conversions.ToString(Interaction.IIf(Operators.CompareString(fileIni, "", false) == 0, DEF_INI, fileIni));
-            size = GetPrivateProfileString(ref section, ref keyword, ref default_Renamed, ref data, data.Length, ref iniFile);
+            size = GetPrivateProfileString(ref section, ref keyword, ref @default, ref data, data.Length, ref iniFile);
             // The API returns the number of characters copied, so only that prefix of the padded
             // buffer is kept.
             return Strings.Trim(Strings.Mid(data, 1, Convert.ToInt32(size)));
         }
 
         // Function GetBoolParam
-        public static bool GetBoolParam(ref string section, ref string keyword, ref bool default_Renamed, [Optional, DefaultParameterValue("0")] ref string fileIni)
+        public static bool GetBoolParam(ref string section, ref string keyword, ref bool @default, [Optional, DefaultParameterValue("0")] ref string fileIni)
         {
             // definire qui fileini come default fileIni; se non definito usare file comune
-            int defaultValue = Conversions.ToInteger(Interaction.IIf(default_Renamed, 1, 0));
+            int defaultValue = Conversions.ToInteger(Interaction.IIf(@default, 1, 0));
             return GetIntParam(ref section, ref keyword, ref defaultValue, ref fileIni) != 0;
         }
 

@@ -37,11 +37,11 @@ namespace sp40_mlt_completo
         /// through a Control variable because Init takes it by reference; the possibly replaced
         /// instance is cast back.
         /// </summary>
-        public static object TxbCtrl(ref TextBox ctrl, ref CIniReference ini, [Optional, DefaultParameterValue(CTextbox.FilterEnum.FILTER_ALL)] ref CTextbox.FilterEnum filter_Renamed)
+        public static object TxbCtrl(ref TextBox ctrl, ref CIniReference ini, [Optional, DefaultParameterValue(CTextbox.FilterEnum.FILTER_ALL)] ref CTextbox.FilterEnum filter)
         {
             CTextbox functionReturnValue = new CTextbox();
             Control argCTRL = ctrl;
-            functionReturnValue.Init(ref argCTRL, ref ini, ref filter_Renamed);
+            functionReturnValue.Init(ref argCTRL, ref ini, ref filter);
             ctrl = (TextBox)argCTRL;
             return functionReturnValue;
         }

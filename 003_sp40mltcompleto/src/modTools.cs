@@ -65,20 +65,20 @@ namespace sp40_mlt_completo
             return result;
         }
 
-        public static int ExtractNumberBack(ref string str_Renamed)
+        public static int ExtractNumberBack(ref string str)
         {
             int result = 0;
-            int num = Strings.Len(str_Renamed);
+            int num = Strings.Len(str);
             int num2;
             for (num2 = num; num2 > 0; num2--)
             {
-                if (!Versioned.IsNumeric(Strings.Mid(str_Renamed, num2, 1)))
+                if (!Versioned.IsNumeric(Strings.Mid(str, num2, 1)))
                 {
                     break;
                 }
             }
             if (num2 < num)
-                result = Conversions.ToInteger(Strings.Mid(str_Renamed, num2 + 1));
+                result = Conversions.ToInteger(Strings.Mid(str, num2 + 1));
             return result;
         }
     }

@@ -25,9 +25,9 @@ namespace sp40_mlt_completo
 
         public struct RECT
         {
-            public int left_Renamed;
+            public int left;
             public int top;
-            public int right_Renamed;
+            public int right;
             public int bottom;
         }
 
@@ -70,10 +70,10 @@ namespace sp40_mlt_completo
             if (GetClientRect(frm.Handle.ToInt32(), ref result) == 0)
             {
                 result.bottom = (int)System.Math.Round(Support.PixelsToTwipsY(frm.Height));
-                result.right_Renamed = (int)System.Math.Round(Support.PixelsToTwipsX(frm.Width));
+                result.right = (int)System.Math.Round(Support.PixelsToTwipsX(frm.Width));
             }
             result.bottom = (int)System.Math.Round((double)(result.bottom * Support.TwipsPerPixelY()));
-            result.right_Renamed = (int)System.Math.Round((double)(result.right_Renamed * Support.TwipsPerPixelX()));
+            result.right = (int)System.Math.Round((double)(result.right * Support.TwipsPerPixelX()));
             return result;
         }
 
