@@ -12,32 +12,32 @@ namespace sp40_mlt_completo
 
         public static bool IsControlChar(ref short KeyAscii)
         {
-            return 0 <= (int)KeyAscii & (int)KeyAscii <= 31;
+            return 0 <= KeyAscii & KeyAscii <= 31;
         }
 
         public static bool IsDigit(ref short KeyAscii)
         {
-            return 48 <= (int)KeyAscii & (int)KeyAscii <= 57;
+            return 48 <= KeyAscii & KeyAscii <= 57;
         }
 
         public static bool IsAlpha(ref short KeyAscii)
         {
-            return (65 <= (int)KeyAscii & (int)KeyAscii <= 90) | (97 <= (int)KeyAscii & (int)KeyAscii <= 122) | ((int)KeyAscii == 32);
+            return (65 <= KeyAscii & KeyAscii <= 90) | (97 <= KeyAscii & KeyAscii <= 122) | (KeyAscii == 32);
         }
 
         public static bool IsKeyDelete(ref short KeyAscii)
         {
-            return ((int)KeyAscii == 46) | ((int)KeyAscii == 8);
+            return (KeyAscii == 46) | (KeyAscii == 8);
         }
 
         public static bool IsSeparatorPath(ref short KeyAscii)
         {
-            return ((int)KeyAscii == 92) | ((int)KeyAscii == 47);
+            return (KeyAscii == 92) | (KeyAscii == 47);
         }
 
         public static bool IsFileChar(ref short KeyAscii)
         {
-            switch ((int)KeyAscii)
+            switch (KeyAscii)
             {
                 case 34:
                 case 42:
