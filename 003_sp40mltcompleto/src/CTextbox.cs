@@ -25,29 +25,29 @@ namespace sp40_mlt_completo
         private void m_ctrl_KeyPress(object eventSender, KeyPressEventArgs eventArgs)
         {
             // Asc of a character above 32767 overflows the checked cast and throws.
-            var b = checked((short)Strings.Asc(eventArgs.KeyChar));
-            if ((m_filter & FilterEnum.E_NUMBER) > 0 && modTools.IsDigit(ref b))
+            var keyAscii = checked((short)Strings.Asc(eventArgs.KeyChar));
+            if ((m_filter & FilterEnum.E_NUMBER) > 0 && modTools.IsDigit(ref keyAscii))
             {
             }
-            else if ((m_filter & FilterEnum.E_ALPHA) > 0 && modTools.IsAlpha(ref b))
+            else if ((m_filter & FilterEnum.E_ALPHA) > 0 && modTools.IsAlpha(ref keyAscii))
             {
             }
-            else if ((m_filter & FilterEnum.E_FILECHARS) > 0 && modTools.IsFileChar(ref b))
+            else if ((m_filter & FilterEnum.E_FILECHARS) > 0 && modTools.IsFileChar(ref keyAscii))
             {
             }
-            else if ((m_filter & FilterEnum.E_SEPATH) > 0 && modTools.IsSeparatorPath(ref b))
+            else if ((m_filter & FilterEnum.E_SEPATH) > 0 && modTools.IsSeparatorPath(ref keyAscii))
             {
             }
             else
             {
                 // Control characters such as Backspace still pass, so editing keys keep working.
                 // Any other rejected key becomes 0.
-                if (!modTools.IsControlChar(ref b))
-                    b = 0;
+                if (!modTools.IsControlChar(ref keyAscii))
+                    keyAscii = 0;
             }
             // A key code of 0 is marked Handled, so the character is never inserted.
-            eventArgs.KeyChar = Strings.Chr(b);
-            if (b == 0)
+            eventArgs.KeyChar = Strings.Chr(keyAscii);
+            if (keyAscii == 0)
                 eventArgs.Handled = true;
         }
 		

@@ -59,7 +59,7 @@ namespace sp40_mlt_completo
             int result = 0;
             if (Operators.CompareString(searched, "", false) != 0)
             {
-                for (int num = Strings.InStr(src, searched, CompareMethod.Binary); num > 0; num = Strings.InStr(num + Strings.Len(searched), src, searched, CompareMethod.Binary))
+                for (int pos = Strings.InStr(src, searched, CompareMethod.Binary); pos > 0; pos = Strings.InStr(pos + Strings.Len(searched), src, searched, CompareMethod.Binary))
                     result++;
             }
             return result;
@@ -68,17 +68,17 @@ namespace sp40_mlt_completo
         public static int ExtractNumberBack(ref string str)
         {
             int result = 0;
-            int num = Strings.Len(str);
-            int num2;
-            for (num2 = num; num2 > 0; num2--)
+            int length = Strings.Len(str);
+            int pos;
+            for (pos = length; pos > 0; pos--)
             {
-                if (!Versioned.IsNumeric(Strings.Mid(str, num2, 1)))
+                if (!Versioned.IsNumeric(Strings.Mid(str, pos, 1)))
                 {
                     break;
                 }
             }
-            if (num2 < num)
-                result = Conversions.ToInteger(Strings.Mid(str, num2 + 1));
+            if (pos < length)
+                result = Conversions.ToInteger(Strings.Mid(str, pos + 1));
             return result;
         }
     }
