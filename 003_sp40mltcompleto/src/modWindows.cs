@@ -72,8 +72,8 @@ namespace sp40_mlt_completo
                 result.bottom = (int)System.Math.Round(Support.PixelsToTwipsY(frm.Height));
                 result.right = (int)System.Math.Round(Support.PixelsToTwipsX(frm.Width));
             }
-            result.bottom = (int)System.Math.Round((double)(result.bottom * Support.TwipsPerPixelY()));
-            result.right = (int)System.Math.Round((double)(result.right * Support.TwipsPerPixelX()));
+            result.bottom = (int)System.Math.Round(result.bottom * Support.TwipsPerPixelY());
+            result.right = (int)System.Math.Round(result.right * Support.TwipsPerPixelX());
             return result;
         }
 
