@@ -91,7 +91,7 @@ namespace sp40_mlt_completo
             bROWSEINFO.hOwner = hwnd;
 
             bROWSEINFO.lpszTitle = szDialogTitle;
-            bROWSEINFO.ulFlags = 1;
+            bROWSEINFO.ulFlags = BIF_RETURNONLYFSDIRS;
 
             int num, num2;
             string szPath = Strings.Space(1024);
