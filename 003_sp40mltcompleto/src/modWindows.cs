@@ -62,7 +62,7 @@ namespace sp40_mlt_completo
         private static extern int GetTempPath(ref int nSize, [MarshalAs(UnmanagedType.VBByRefStr)] ref string lpBuffer);
 
         [DllImport("kernel32", EntryPoint = "Sleep", ExactSpelling = true, CharSet = CharSet.Ansi, SetLastError = true)]
-        public static extern void Sleep(int num);
+        public static extern void Sleep(int dwMilliseconds);
 
         public static RECT GetFormRect(ref Form frm)
         {
@@ -87,17 +87,17 @@ namespace sp40_mlt_completo
         public static string BrowseForFolder(int hwnd, string szDialogTitle)
         {
             string result = "";
-            BROWSEINFO bROWSEINFO = default(BROWSEINFO);
-            bROWSEINFO.hOwner = hwnd;
+            BROWSEINFO browseInfo = default(BROWSEINFO);
+            browseInfo.hOwner = hwnd;
 
-            bROWSEINFO.lpszTitle = szDialogTitle;
-            bROWSEINFO.ulFlags = BIF_RETURNONLYFSDIRS;
+            browseInfo.lpszTitle = szDialogTitle;
+            browseInfo.ulFlags = BIF_RETURNONLYFSDIRS;
 
-            int num, num2;
+            int pidl, gotPath;
             string szPath = Strings.Space(1024);
-            num = SHBrowseForFolder(ref bROWSEINFO);
-            num2 = SHGetPathFromIDList(num, ref szPath);
-            if (num2 != 0)
+            pidl = SHBrowseForFolder(ref browseInfo);
+            gotPath = SHGetPathFromIDList(pidl, ref szPath);
+            if (gotPath != 0)
                 result = Strings.Left(szPath, Strings.InStr(szPath, Conversions.ToString('\0'), CompareMethod.Binary) - 1);
             return result;
         }
@@ -118,9 +118,9 @@ namespace sp40_mlt_completo
         {
             string result = "";
             string text = Strings.Space(1024);
-            int num = GetCurrentDirectory_k32(1024, ref text);
-            if (num > 0)
-                result = Strings.Left(text, num);
+            int length = GetCurrentDirectory_k32(1024, ref text);
+            if (length > 0)
+                result = Strings.Left(text, length);
             return result;
         }
 
@@ -133,19 +133,19 @@ namespace sp40_mlt_completo
         {
             string result = "";
             string text = Strings.Space(1024);
-            int num = GetWindowsDirectory_k32(ref text, 1024);
-            if (num > 0)
-                result = Strings.Left(text, num);
+            int length = GetWindowsDirectory_k32(ref text, 1024);
+            if (length > 0)
+                result = Strings.Left(text, length);
             return result;
         }
 
         public static string GetTempDir()
         {
-            int num;
+            int length;
             string text = Strings.Space(250);
             int nSize = 251;
-            num = GetTempPath(ref nSize, ref text);
-            return Conversions.ToString(Interaction.IIf(num < 0, ".", Strings.Left(text, num)));
+            length = GetTempPath(ref nSize, ref text);
+            return Conversions.ToString(Interaction.IIf(length < 0, ".", Strings.Left(text, length)));
         }
     }
 }
