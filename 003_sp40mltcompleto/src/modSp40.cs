@@ -83,52 +83,52 @@ namespace sp40_mlt_completo
             string result = "unknown!";
             switch (paramCode)
             {
-                case 37:
+                case (int)ParameterEnum.PAR_IMAGEDIR:
                     result = "IMAGE DIRECTORY";
                     break;
-                case 18:
+                case (int)ParameterEnum.PAR_FFRONT:
                     result = "FRONT FILE NAME FORMAT";
                     break;
-                case 19:
+                case (int)ParameterEnum.PAR_FBACK:
                     result = "REAR FILE NAME FORMAT";
                     break;
-                case 32:
+                case (int)ParameterEnum.PAR_RESXFRONT:
                     result = "RESOLUTION";
                     break;
-                case 33:
+                case (int)ParameterEnum.PAR_IMGTYPEF:
                     result = "FRONT FILE FORMAT";
                     break;
-                case 34:
+                case (int)ParameterEnum.PAR_IMGTYPEB:
                     result = "REAR FILE FORMAT";
                     break;
-                case 38:
+                case (int)ParameterEnum.PAR_QFRONT:
                     result = "FRONT FILE SUBFORMAT";
                     break;
-                case 39:
+                case (int)ParameterEnum.PAR_QBACK:
                     result = "REAR FILE SUBFORMAT";
                     break;
-                case 36:
+                case (int)ParameterEnum.PAR_IMAGECOLOR:
                     result = "IMAGE COLOR";
                     break;
-                case 17:
+                case (int)ParameterEnum.PAR_CUT:
                     result = "CUT";
                     break;
-                case 20:
+                case (int)ParameterEnum.PAR_FASTEJECT:
                     result = "FAST EJECT";
                     break;
-                case 52:
+                case (int)ParameterEnum.PAR_WINDX:
                     result = "WINDOWING ALIGNMENT";
                     break;
-                case 53:
+                case (int)ParameterEnum.PAR_STARTX:
                     result = "WINDOWING START X";
                     break;
-                case 54:
+                case (int)ParameterEnum.PAR_STARTY:
                     result = "WINDOWING START Y";
                     break;
-                case 55:
+                case (int)ParameterEnum.PAR_LENX:
                     result = "WINDOWING LEN X";
                     break;
-                case 56:
+                case (int)ParameterEnum.PAR_LENY:
                     result = "WINDOWING LEN Y";
                     break;
             }
