@@ -138,8 +138,8 @@ namespace sp40_mlt_completo
         public static string WR_GetErrorDescription(ref int code)
         {
             string result = Strings.Space(80);
-            int num = spGetErrorDescription(code, ref result);
-            if (num == 1)
+            int status = spGetErrorDescription(code, ref result);
+            if (status == 1)
             {
                 result = Strings.Trim(result);
                 result = Strings.Left(result, Strings.Len(result) - 1);
@@ -153,9 +153,8 @@ namespace sp40_mlt_completo
 
         public static int WR_SetParam(ref int paramCode, ref string paramValue)
         {
-            int paramCode2 = paramCode;
-            string paramValue2 = Strings.Trim(paramValue);
-            return spSetParam(paramCode2, ref paramValue2);
+            string trimmedValue = Strings.Trim(paramValue);
+            return spSetParam(paramCode, ref trimmedValue);
         }
     }
 }
