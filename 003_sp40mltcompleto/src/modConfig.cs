@@ -70,61 +70,61 @@ namespace sp40_mlt_completo
 
             key = "XSTART";
             defval = "0";
-            @params[2].value = modIniControls.IniReference("WINDOWING", ref key, ref defval, ref iniFile);
+            @params[(int)ParamsEnum.E_DOC_STARTX].value = modIniControls.IniReference("WINDOWING", ref key, ref defval, ref iniFile);
             key = "YSTART";
             defval = "0";
-            @params[3].value = modIniControls.IniReference("WINDOWING", ref key, ref defval, ref iniFile);
+            @params[(int)ParamsEnum.E_DOC_STARTY].value = modIniControls.IniReference("WINDOWING", ref key, ref defval, ref iniFile);
             key = "XLEN";
             defval = "0";
-            @params[4].value = modIniControls.IniReference("WINDOWING", ref key, ref defval, ref iniFile);
+            @params[(int)ParamsEnum.E_DOC_WIDTH].value = modIniControls.IniReference("WINDOWING", ref key, ref defval, ref iniFile);
             key = "YLEN";
             defval = "0";
-            @params[5].value = modIniControls.IniReference("WINDOWING", ref key, ref defval, ref iniFile);
+            @params[(int)ParamsEnum.E_DOC_HEIGHT].value = modIniControls.IniReference("WINDOWING", ref key, ref defval, ref iniFile);
 
             key = "DIRECTORY";
             defval = ".\\";
-            @params[1].value = modIniControls.IniReference("IMAGE", ref key, ref defval, ref iniFile);
+            @params[(int)ParamsEnum.E_IMAGE_DIRECTORY].value = modIniControls.IniReference("IMAGE", ref key, ref defval, ref iniFile);
 
             // Part IMAGE/FRONT
             key = "DPI";
             defval = "300";
-            @params[6].value = modIniControls.IniReference("IMAGE", ref key, ref defval, ref iniFile);
+            @params[(int)ParamsEnum.E_FRONT_DPI].value = modIniControls.IniReference("IMAGE", ref key, ref defval, ref iniFile);
             key = "FRONT";
             defval = "2";
-            @params[7].value = modIniControls.IniReference("IMAGE", ref key, ref defval, ref iniFile);
+            @params[(int)ParamsEnum.E_FRONT_TYPE].value = modIniControls.IniReference("IMAGE", ref key, ref defval, ref iniFile);
             key = "COLOURS";
             defval = "2";
-            @params[8].value = modIniControls.IniReference("IMAGE", ref key, ref defval, ref iniFile);
+            @params[(int)ParamsEnum.E_FRONT_COLOR].value = modIniControls.IniReference("IMAGE", ref key, ref defval, ref iniFile);
             key = "SUBFORMATFRONT";
             defval = "80";
             // Quality keys live in section "IMAGES", not "IMAGE" like the neighbouring keys.
-            @params[9].value = modIniControls.IniReference("IMAGES", ref key, ref defval, ref iniFile);
+            @params[(int)ParamsEnum.E_FRONT_JPEG_QUALITY].value = modIniControls.IniReference("IMAGES", ref key, ref defval, ref iniFile);
             // Rear DPI shares the front reference object, so editing one edits the other; slot 11
             // is mapped to PAR_NIL so the shared value is sent only once.
-            @params[11].value = @params[6].value;
+            @params[(int)ParamsEnum.E_REAR_DPI].value = @params[(int)ParamsEnum.E_FRONT_DPI].value;
 
             // Part IMAGE/BACK
             key = "REAR";
             defval = "2";
-            @params[12].value = modIniControls.IniReference("IMAGE", ref key, ref defval, ref iniFile);
+            @params[(int)ParamsEnum.E_REAR_TYPE].value = modIniControls.IniReference("IMAGE", ref key, ref defval, ref iniFile);
             // Rear colour shares the front colour reference, and slot 13 is likewise PAR_NIL.
-            @params[13].value = @params[8].value;
+            @params[(int)ParamsEnum.E_REAR_COLOR].value = @params[(int)ParamsEnum.E_FRONT_COLOR].value;
             key = "SUBFORMATREAR";
             defval = "80";
-            @params[14].value = modIniControls.IniReference("IMAGES", ref key, ref defval, ref iniFile);
+            @params[(int)ParamsEnum.E_REAR_JPEG_QUALITY].value = modIniControls.IniReference("IMAGES", ref key, ref defval, ref iniFile);
 
             // Part IMAGE/NAME
             key = "FORMATNAMEFRONT";
             defval = FRONT_NAME;
-            @params[10].value = modIniControls.IniReference("IMAGE", ref key, ref defval, ref iniFile);
+            @params[(int)ParamsEnum.E_FRONTNAME].value = modIniControls.IniReference("IMAGE", ref key, ref defval, ref iniFile);
             key = "FORMATNAMEREAR";
             defval = BACK_NAME;
-            @params[15].value = modIniControls.IniReference("IMAGE", ref key, ref defval, ref iniFile);
+            @params[(int)ParamsEnum.E_BACKNAME].value = modIniControls.IniReference("IMAGE", ref key, ref defval, ref iniFile);
 
             // Part IMAGE/CUT
             key = "CUT";
             defval = "0";
-            @params[16].value = modIniControls.IniReference("IMAGE", ref key, ref defval, ref iniFile);
+            @params[(int)ParamsEnum.E_CUT].value = modIniControls.IniReference("IMAGE", ref key, ref defval, ref iniFile);
             section = "IMAGE";
             key = "CUTVALUE";
             defval = "15";
@@ -134,7 +134,7 @@ namespace sp40_mlt_completo
 
             key = "FASTEJECT";
             defval = "0";
-            @params[17].value = modIniControls.IniReference("TRACK", ref key, ref defval, ref iniFile);
+            @params[(int)ParamsEnum.E_FASTEJECT].value = modIniControls.IniReference("TRACK", ref key, ref defval, ref iniFile);
 
             LoadIndexes();
         }
@@ -144,23 +144,23 @@ namespace sp40_mlt_completo
         /// </summary>
         private static void LoadIndexes()
         {
-            @params[1].index = modSp40.ParameterEnum.PAR_IMAGEDIR;
-            @params[10].index = modSp40.ParameterEnum.PAR_FFRONT;
-            @params[15].index = modSp40.ParameterEnum.PAR_FBACK;
-            @params[16].index = modSp40.ParameterEnum.PAR_CUT;
-            @params[17].index = modSp40.ParameterEnum.PAR_FASTEJECT;
-            @params[2].index = modSp40.ParameterEnum.PAR_STARTX;
-            @params[3].index = modSp40.ParameterEnum.PAR_STARTY;
-            @params[4].index = modSp40.ParameterEnum.PAR_LENX;
-            @params[5].index = modSp40.ParameterEnum.PAR_LENY;
-            @params[6].index = modSp40.ParameterEnum.PAR_RESXFRONT;
-            @params[7].index = modSp40.ParameterEnum.PAR_IMGTYPEF;
-            @params[8].index = modSp40.ParameterEnum.PAR_IMAGECOLOR;
-            @params[9].index = modSp40.ParameterEnum.PAR_QFRONT;
-            @params[11].index = modSp40.ParameterEnum.PAR_NIL;
-            @params[12].index = modSp40.ParameterEnum.PAR_IMGTYPEB;
-            @params[13].index = modSp40.ParameterEnum.PAR_NIL;
-            @params[14].index = modSp40.ParameterEnum.PAR_QBACK;
+            @params[(int)ParamsEnum.E_IMAGE_DIRECTORY].index = modSp40.ParameterEnum.PAR_IMAGEDIR;
+            @params[(int)ParamsEnum.E_FRONTNAME].index = modSp40.ParameterEnum.PAR_FFRONT;
+            @params[(int)ParamsEnum.E_BACKNAME].index = modSp40.ParameterEnum.PAR_FBACK;
+            @params[(int)ParamsEnum.E_CUT].index = modSp40.ParameterEnum.PAR_CUT;
+            @params[(int)ParamsEnum.E_FASTEJECT].index = modSp40.ParameterEnum.PAR_FASTEJECT;
+            @params[(int)ParamsEnum.E_DOC_STARTX].index = modSp40.ParameterEnum.PAR_STARTX;
+            @params[(int)ParamsEnum.E_DOC_STARTY].index = modSp40.ParameterEnum.PAR_STARTY;
+            @params[(int)ParamsEnum.E_DOC_WIDTH].index = modSp40.ParameterEnum.PAR_LENX;
+            @params[(int)ParamsEnum.E_DOC_HEIGHT].index = modSp40.ParameterEnum.PAR_LENY;
+            @params[(int)ParamsEnum.E_FRONT_DPI].index = modSp40.ParameterEnum.PAR_RESXFRONT;
+            @params[(int)ParamsEnum.E_FRONT_TYPE].index = modSp40.ParameterEnum.PAR_IMGTYPEF;
+            @params[(int)ParamsEnum.E_FRONT_COLOR].index = modSp40.ParameterEnum.PAR_IMAGECOLOR;
+            @params[(int)ParamsEnum.E_FRONT_JPEG_QUALITY].index = modSp40.ParameterEnum.PAR_QFRONT;
+            @params[(int)ParamsEnum.E_REAR_DPI].index = modSp40.ParameterEnum.PAR_NIL;
+            @params[(int)ParamsEnum.E_REAR_TYPE].index = modSp40.ParameterEnum.PAR_IMGTYPEB;
+            @params[(int)ParamsEnum.E_REAR_COLOR].index = modSp40.ParameterEnum.PAR_NIL;
+            @params[(int)ParamsEnum.E_REAR_JPEG_QUALITY].index = modSp40.ParameterEnum.PAR_QBACK;
         }
 
         public static void ResetConfiguration()
