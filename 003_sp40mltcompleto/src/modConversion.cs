@@ -15,13 +15,13 @@ namespace sp40_mlt_completo
         {
             // dpi * mm is integer arithmetic and can overflow for large inputs before the
             // division.
-            return Convert.ToInt32(System.Convert.ToDouble(Math.Round(dpi * mm / MILLIMETERS_PER_INCH)));
+            return Convert.ToInt32(Math.Round(dpi * mm / MILLIMETERS_PER_INCH));
         }
 
         public static int PixelTomm(ref int dpi, ref int pixel)
         {
             // A dpi of 0 makes the division infinite, so the conversion to int throws.
-            return Convert.ToInt32(System.Convert.ToDouble(Math.Round(MILLIMETERS_PER_INCH * pixel / dpi)));
+            return Convert.ToInt32(Math.Round(MILLIMETERS_PER_INCH * pixel / dpi));
         }
     }
 }

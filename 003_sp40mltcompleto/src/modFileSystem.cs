@@ -107,7 +107,7 @@ namespace sp40_mlt_completo
             if (Operators.CompareString(lastChar, "\\", false) == 0 | Operators.CompareString(lastChar, "/", false) == 0 | Strings.Len(path1) == 0 | Strings.Len(path2) == 0)
                 return path1 + path2;
             else
-                return Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(path1, (Conversions.ToBoolean(Strings.InStr(path1, "/", CompareMethod.Binary) > 0) ? "/" : "\\")), path2));
+                return path1 + (Strings.InStr(path1, "/", CompareMethod.Binary) > 0 ? "/" : "\\") + path2;
         }
 
         /// <summary>
@@ -129,7 +129,7 @@ namespace sp40_mlt_completo
                 // Dir with the Directory attribute matches files as well as folders, so an
                 // existing file also returns true.
                 if (Operators.CompareString(NomeDir, "", false) != 0)
-                    functionReturnValue = Conversions.ToBoolean(Interaction.IIf(Operators.CompareString(FileSystem.Dir(NomeDir, FileAttribute.ReadOnly | FileAttribute.Hidden | FileAttribute.System | FileAttribute.Directory), "", false) != 0, true, false));
+                    functionReturnValue = Operators.CompareString(FileSystem.Dir(NomeDir, FileAttribute.ReadOnly | FileAttribute.Hidden | FileAttribute.System | FileAttribute.Directory), "", false) != 0;
                 else
                     functionReturnValue = false;
             }
