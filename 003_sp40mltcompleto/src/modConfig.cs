@@ -181,8 +181,7 @@ namespace sp40_mlt_completo
         /// </summary>
         private static int CountToApply()
         {
-            int functionReturnValue = default(int);
-            functionReturnValue = 0;
+            int functionReturnValue = 0;
             for (int i = (int)ParamsEnum.E_BEGIN + 1; i <= (int)ParamsEnum.E_END - 1; i += 1)
             {
                 if (modConfig.@params[i].value.IsChanged && modConfig.@params[i].index != modSp40.ParameterEnum.PAR_NIL)

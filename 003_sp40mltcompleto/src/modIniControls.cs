@@ -25,8 +25,7 @@ namespace sp40_mlt_completo
 
         public static CIniReference IniReference(string section, ref string key, ref string defval, [Optional, DefaultParameterValue("")] ref string iniFile)
         {
-            CIniReference functionReturnValue = default(CIniReference);
-            functionReturnValue = new CIniReference();
+            CIniReference functionReturnValue = new CIniReference();
             string file = Conversions.ToString(Interaction.IIf(Operators.CompareString(iniFile, "", false) == 0, modIni.DEF_INI, iniFile));
             functionReturnValue.Init(ref section, ref key, ref defval, ref file);
             return functionReturnValue;
