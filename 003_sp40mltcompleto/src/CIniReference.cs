@@ -47,11 +47,9 @@ namespace sp40_mlt_completo
 		{
 			get
 			{
-				int IntValueRet = default(int);
 				// Converts through Short, so text outside -32768..32767, or text that is not
 				// numeric, throws.
-				IntValueRet = Conversions.ToShort(StringValue);
-				return IntValueRet;
+				return Conversions.ToShort(StringValue);
 			}
 			set
 			{
@@ -63,9 +61,7 @@ namespace sp40_mlt_completo
 		{
 			get
 			{
-				bool BoolValueRet = default(bool);
-				BoolValueRet = IntValue != 0;
-				return BoolValueRet;
+				return IntValue != 0;
 			}
 			set
 			{
@@ -81,11 +77,11 @@ namespace sp40_mlt_completo
 			}
 		}
 		
-		public void Init(ref string section, ref string key, ref string default_Renamed, ref string iniFile)
+		public void Init(ref string section, ref string key, ref string @default, ref string iniFile)
 		{
 			m_section = section;
 			m_key = key;
-			m_default = default_Renamed;
+			m_default = @default;
 			m_iniFile = iniFile;
 			m_real_value = modIni.GetStringParam(ref m_section, ref m_key, ref m_default, ref m_iniFile);
 			m_value = m_real_value;

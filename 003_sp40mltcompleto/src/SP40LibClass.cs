@@ -21,7 +21,7 @@ namespace sp40_mlt_completo
             {
                 hPrinter = 0;
                 rc = Module2.Sp40wrap_connect(ref hPrinter, 0);
-                if (rc.Equals(Convert.ToInt16(0)))       // check for connected passbook printer
+                if (rc == 0)       // check for connected passbook printer
                 {
                     rc = Module2.Sp40wrap_disconnect(ref hPrinter);
                     result = 0;
@@ -34,7 +34,6 @@ namespace sp40_mlt_completo
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception ex2 = ex;
                 result = -9;       //error in exception block
                 ProjectData.ClearProjectError();
             }
@@ -46,7 +45,7 @@ namespace sp40_mlt_completo
             {
                 hPrinter = 0;
                 rc = Module2.Sp40wrap_connect(ref hPrinter, 0);          // try with default index
-                if (rc.Equals(Convert.ToInt16(0)))       // check for connected passbook printer
+                if (rc == 0)       // check for connected passbook printer
                 {
                     rc = Module2.Sp40wrap_disconnect(ref hPrinter);
                     result = 0;
@@ -59,7 +58,6 @@ namespace sp40_mlt_completo
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception ex2 = ex;
                 result = -9;       //error in exception block
                 ProjectData.ClearProjectError();
             }
@@ -72,11 +70,11 @@ namespace sp40_mlt_completo
             try
             {
                 System.Text.StringBuilder out_buffer = new System.Text.StringBuilder();
-                int num = linesPrinted;
+                int lineNumber = linesPrinted;
 
-                rc = Module2.Sp40wrap_connect(ref hPrinter, Convert.ToInt16(0));       // try with default index
+                rc = Module2.Sp40wrap_connect(ref hPrinter, 0);       // try with default index
 
-                if (!((rc == 0)))
+                if (rc != 0)
                 {
                     result = "-1";          // printer is not found!!
                 }
@@ -85,73 +83,63 @@ namespace sp40_mlt_completo
                     while (true)
                     {
                         string hPrinter_ascii;
-                        object pNumberOfBytesWritten;
-                        object pNumberOfBytesWritten2;
-                        string strReturn;
+                        int bytesToWrite;
                         int bytesWritten;
-                        hPrinter_ascii = Conversions.ToString(Conversion.Str(hPrinter));
-                        strReturn = new string('*', 256);
-                        int num2 = linesPrinted;
-                        for (int i = 1; i <= num2; i = checked(i + 1))
+                        hPrinter_ascii = Conversion.Str(hPrinter);
+                        for (int i = 1; i <= linesPrinted; i++)
                         {
                             out_buffer.Append("\r\n");
                         }
-                        pNumberOfBytesWritten2 = Strings.Len(out_buffer.ToString());
-                        pNumberOfBytesWritten = Strings.Len(out_buffer.ToString());
+                        bytesToWrite = Strings.Len(out_buffer.ToString());
+                        bytesWritten = Strings.Len(out_buffer.ToString());
                         string header = out_buffer.ToString();
-                        bytesWritten = Conversions.ToInteger(pNumberOfBytesWritten);
-                        rc = Module2.Sp40wrap_write(Conversions.ToInteger(hPrinter_ascii), ref header, Conversions.ToInteger(pNumberOfBytesWritten2), 
+                        rc = Module2.Sp40wrap_write(Conversions.ToInteger(hPrinter_ascii), ref header, bytesToWrite, 
                             ref bytesWritten, -1);
-                        pNumberOfBytesWritten = bytesWritten;
                         Module1.Sleep(100);
                         string[] rows = printData.Split("_".ToCharArray());
                         foreach (string row in rows)
                         {
-                            if (num >= 30)
+                            if (lineNumber >= 30)
                             {
                                 break;
                             }
-                            string s = (row + "\r\n");
-                            pNumberOfBytesWritten2 = Strings.Len(s);
-                            pNumberOfBytesWritten = Strings.Len(s);
-                            bytesWritten = Conversions.ToInteger(pNumberOfBytesWritten);
+                            string line = (row + "\r\n");
+                            bytesToWrite = Strings.Len(line);
+                            bytesWritten = Strings.Len(line);
                             rc = Module2.Sp40wrap_write(
                     Conversions.ToInteger(hPrinter_ascii),
-                     ref s,
-                      Conversions.ToInteger(pNumberOfBytesWritten2),
+                     ref line,
+                      bytesToWrite,
                          ref bytesWritten,
                               -1);
-                            pNumberOfBytesWritten = bytesWritten;
                             Module1.Sleep(100);
-                            num = checked(num + 1);
+                            lineNumber++;
                         }
 
-                        string s3 = "\u000C";   //form feed
-                        pNumberOfBytesWritten2 = Strings.Len(s3);
-                        pNumberOfBytesWritten = Strings.Len(s3);
-                        bytesWritten = Conversions.ToInteger(pNumberOfBytesWritten);
+                        string formFeed = "\u000C";
+                        bytesToWrite = Strings.Len(formFeed);
+                        bytesWritten = Strings.Len(formFeed);
                         rc = Module2.Sp40wrap_write(
                 Conversions.ToInteger(hPrinter_ascii),
-                 ref s3,
-                  Conversions.ToInteger(pNumberOfBytesWritten2),
+                 ref formFeed,
+                  bytesToWrite,
                      ref bytesWritten,
                           -1);
-                        pNumberOfBytesWritten = bytesWritten;
                         Module1.Sleep(100);
-                        if (!((rc == 0)))
+                        if (rc != 0)
                         {
                             result = "-3";
                             break;
                         }
-                        if ((Module2.Sp40wrap_disconnect(ref hPrinter) != 0))
+                        if (Module2.Sp40wrap_disconnect(ref hPrinter) != 0)
                         {
                             result = "-4";
                             break;
                         }
                         else
                         {
-                            int extraLinesPrinted = (num - linesPrinted);
-                            int isPrintingContinueToNextPage = (num);
+                            int extraLinesPrinted = lineNumber - linesPrinted;
+                            int isPrintingContinueToNextPage = lineNumber;
                             if (isPrintingContinueToNextPage == 30) isPrintingContinueToNextPage = 1;
 
                             result = extraLinesPrinted + "," + totalLinesToBePrinted + "," + isPrintingContinueToNextPage.ToString();
@@ -163,7 +151,6 @@ namespace sp40_mlt_completo
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception ex2 = ex;
                 result = "-9";
                 ProjectData.ClearProjectError();
             }
@@ -185,7 +172,6 @@ namespace sp40_mlt_completo
             hPrinter = 0;
             rc = Module2.Sp40wrap_connect(ref hPrinter, 0);
             string hPrinter_ascii;
-            string strReturn;
             int outlen, inlen;
             if (rc != 0)
             {
@@ -193,8 +179,7 @@ namespace sp40_mlt_completo
             }
             else
             {
-                hPrinter_ascii = Conversions.ToString(Conversion.Str(hPrinter));
-                strReturn = new string('*', 256);
+                hPrinter_ascii = Conversion.Str(hPrinter);
 
                 outlen = Strings.Len(cmd);
                 inlen = Strings.Len(cmd);

@@ -25,8 +25,7 @@ namespace sp40_mlt_completo
 
         public static CIniReference IniReference(string section, ref string key, ref string defval, [Optional, DefaultParameterValue("")] ref string iniFile)
         {
-            CIniReference functionReturnValue = default(CIniReference);
-            functionReturnValue = new CIniReference();
+            CIniReference functionReturnValue = new CIniReference();
             string file = Conversions.ToString(Interaction.IIf(Operators.CompareString(iniFile, "", false) == 0, modIni.DEF_INI, iniFile));
             functionReturnValue.Init(ref section, ref key, ref defval, ref file);
             return functionReturnValue;
@@ -37,11 +36,11 @@ namespace sp40_mlt_completo
         /// through a Control variable because Init takes it by reference; the possibly replaced
         /// instance is cast back.
         /// </summary>
-        public static object TxbCtrl(ref TextBox ctrl, ref CIniReference ini, [Optional, DefaultParameterValue(CTextbox.FilterEnum.FILTER_ALL)] ref CTextbox.FilterEnum filter_Renamed)
+        public static object TxbCtrl(ref TextBox ctrl, ref CIniReference ini, [Optional, DefaultParameterValue(CTextbox.FilterEnum.FILTER_ALL)] ref CTextbox.FilterEnum filter)
         {
             CTextbox functionReturnValue = new CTextbox();
             Control argCTRL = ctrl;
-            functionReturnValue.Init(ref argCTRL, ref ini, ref filter_Renamed);
+            functionReturnValue.Init(ref argCTRL, ref ini, ref filter);
             ctrl = (TextBox)argCTRL;
             return functionReturnValue;
         }

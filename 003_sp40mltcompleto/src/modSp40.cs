@@ -83,52 +83,52 @@ namespace sp40_mlt_completo
             string result = "unknown!";
             switch (paramCode)
             {
-                case 37:
+                case (int)ParameterEnum.PAR_IMAGEDIR:
                     result = "IMAGE DIRECTORY";
                     break;
-                case 18:
+                case (int)ParameterEnum.PAR_FFRONT:
                     result = "FRONT FILE NAME FORMAT";
                     break;
-                case 19:
+                case (int)ParameterEnum.PAR_FBACK:
                     result = "REAR FILE NAME FORMAT";
                     break;
-                case 32:
+                case (int)ParameterEnum.PAR_RESXFRONT:
                     result = "RESOLUTION";
                     break;
-                case 33:
+                case (int)ParameterEnum.PAR_IMGTYPEF:
                     result = "FRONT FILE FORMAT";
                     break;
-                case 34:
+                case (int)ParameterEnum.PAR_IMGTYPEB:
                     result = "REAR FILE FORMAT";
                     break;
-                case 38:
+                case (int)ParameterEnum.PAR_QFRONT:
                     result = "FRONT FILE SUBFORMAT";
                     break;
-                case 39:
+                case (int)ParameterEnum.PAR_QBACK:
                     result = "REAR FILE SUBFORMAT";
                     break;
-                case 36:
+                case (int)ParameterEnum.PAR_IMAGECOLOR:
                     result = "IMAGE COLOR";
                     break;
-                case 17:
+                case (int)ParameterEnum.PAR_CUT:
                     result = "CUT";
                     break;
-                case 20:
+                case (int)ParameterEnum.PAR_FASTEJECT:
                     result = "FAST EJECT";
                     break;
-                case 52:
+                case (int)ParameterEnum.PAR_WINDX:
                     result = "WINDOWING ALIGNMENT";
                     break;
-                case 53:
+                case (int)ParameterEnum.PAR_STARTX:
                     result = "WINDOWING START X";
                     break;
-                case 54:
+                case (int)ParameterEnum.PAR_STARTY:
                     result = "WINDOWING START Y";
                     break;
-                case 55:
+                case (int)ParameterEnum.PAR_LENX:
                     result = "WINDOWING LEN X";
                     break;
-                case 56:
+                case (int)ParameterEnum.PAR_LENY:
                     result = "WINDOWING LEN Y";
                     break;
             }
@@ -138,8 +138,8 @@ namespace sp40_mlt_completo
         public static string WR_GetErrorDescription(ref int code)
         {
             string result = Strings.Space(80);
-            int num = spGetErrorDescription(code, ref result);
-            if (num == 1)
+            int status = spGetErrorDescription(code, ref result);
+            if (status == 1)
             {
                 result = Strings.Trim(result);
                 result = Strings.Left(result, Strings.Len(result) - 1);
@@ -153,9 +153,8 @@ namespace sp40_mlt_completo
 
         public static int WR_SetParam(ref int paramCode, ref string paramValue)
         {
-            int paramCode2 = paramCode;
-            string paramValue2 = Strings.Trim(paramValue);
-            return spSetParam(paramCode2, ref paramValue2);
+            string trimmedValue = Strings.Trim(paramValue);
+            return spSetParam(paramCode, ref trimmedValue);
         }
     }
 }
