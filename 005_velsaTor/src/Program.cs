@@ -377,8 +377,7 @@ namespace velsaTor
                                 // An empty reply is the request's tag with length "00000" and no
                                 // value. For example, tag "002" gives the 8 bytes "00200000".
                                 byte[] finalData = new byte[8];
-                                string length_ = "00000";
-                                byte[] lengthBytes = Encoding.UTF8.GetBytes(length_);
+                                byte[] lengthBytes = Encoding.UTF8.GetBytes("00000");
                                 Buffer.BlockCopy(tag, 0, finalData, 0, 3);
                                 Buffer.BlockCopy(lengthBytes, 0, finalData, 3, 5);
                                 // Holding pipeLock keeps pipeServer from being cleared during the
