@@ -1731,31 +1731,31 @@ namespace velsaTor.Controllers
                     int lengthValue = valueBytes.Length;
 
                     // Convert length to a fixed-size 5-byte ASCII string
-                    byte[] fiveByteLength = new byte[8 + lengthValue];
+                    byte[] frame = new byte[8 + lengthValue];
                     string lengthString = lengthValue.ToString("D5"); // "D5" = ensures 5 digits, zero-padded
                     byte[] asciiLength = Encoding.ASCII.GetBytes(lengthString);
 
                     // Copy the 3-byte tag into the first 3 bytes
-                    Array.Copy(tag, 0, fiveByteLength, 0, 3);
+                    Array.Copy(tag, 0, frame, 0, 3);
 
                     // Copy the 5-byte ASCII length into the next 5 bytes
-                    Array.Copy(asciiLength, 0, fiveByteLength, 3, 5);
+                    Array.Copy(asciiLength, 0, frame, 3, 5);
 
-                    Array.Copy(valueBytes, 0, fiveByteLength, 8, lengthValue);
+                    Array.Copy(valueBytes, 0, frame, 8, lengthValue);
 
                     // 2. Write command to pipe
-                    pipeClient.Write(fiveByteLength, 0, fiveByteLength.Length);
+                    pipeClient.Write(frame, 0, frame.Length);
                     pipeClient.Flush();
 
                     System.Console.WriteLine("Sent command:" + inputJson);
 
 
                     // 3.1 Read response
-                    byte[] combined = new byte[8];
+                    byte[] header = new byte[8];
                     int offset = 0;
                     while (offset < 8)
                     {
-                        int read = pipeClient.Read(combined, offset, 8 - offset);
+                        int read = pipeClient.Read(header, offset, 8 - offset);
                         if (read == 0)
                             throw new System.IO.IOException("Pipe closed by server.");
                         offset += read;
@@ -1763,11 +1763,11 @@ namespace velsaTor.Controllers
 
                     // Extract the first 3 bytes (tag)
                     byte[] retTag = new byte[3];
-                    Array.Copy(combined, 0, retTag, 0, 3);
+                    Array.Copy(header, 0, retTag, 0, 3);
 
                     // Extract the next 5 bytes (length) as ASCII
                     byte[] lenBytes = new byte[5];
-                    Array.Copy(combined, 3, lenBytes, 0, 5);
+                    Array.Copy(header, 3, lenBytes, 0, 5);
 
                     // Convert ASCII bytes to a string and then to an integer
                     int length = int.Parse(System.Text.Encoding.ASCII.GetString(lenBytes));
@@ -1833,31 +1833,31 @@ namespace velsaTor.Controllers
                     int lengthValue = valueBytes.Length;
 
                     // Convert length to a fixed-size 5-byte ASCII string
-                    byte[] fiveByteLength = new byte[8 + lengthValue];
+                    byte[] frame = new byte[8 + lengthValue];
                     string lengthString = lengthValue.ToString("D5"); // "D5" = ensures 5 digits, zero-padded
                     byte[] asciiLength = System.Text.Encoding.ASCII.GetBytes(lengthString);
 
                     // Copy the 3-byte tag into the first 3 bytes
-                    Array.Copy(tag, 0, fiveByteLength, 0, 3);
+                    Array.Copy(tag, 0, frame, 0, 3);
 
                     // Copy the 5-byte ASCII length into the next 5 bytes
-                    Array.Copy(asciiLength, 0, fiveByteLength, 3, 5);
+                    Array.Copy(asciiLength, 0, frame, 3, 5);
 
-                    Array.Copy(valueBytes, 0, fiveByteLength, 8, lengthValue);
+                    Array.Copy(valueBytes, 0, frame, 8, lengthValue);
 
                     // 2. Write command to pipe
-                    pipeClient.Write(fiveByteLength, 0, fiveByteLength.Length);
+                    pipeClient.Write(frame, 0, frame.Length);
                     pipeClient.Flush();
 
                     System.Console.WriteLine("Sent command:" + inputJson);
 
 
                     // 3.1 Read response
-                    byte[] combined = new byte[8];
+                    byte[] header = new byte[8];
                     int offset = 0;
                     while (offset < 8)
                     {
-                        int read = pipeClient.Read(combined, offset, 8 - offset);
+                        int read = pipeClient.Read(header, offset, 8 - offset);
                         if (read == 0)
                             throw new System.IO.IOException("Pipe closed by server.");
                         offset += read;
@@ -1865,11 +1865,11 @@ namespace velsaTor.Controllers
 
                     // Extract the first 3 bytes (tag)
                     byte[] retTag = new byte[3];
-                    Array.Copy(combined, 0, retTag, 0, 3);
+                    Array.Copy(header, 0, retTag, 0, 3);
 
                     // Extract the next 5 bytes (length) as ASCII
                     byte[] lenBytes = new byte[5];
-                    Array.Copy(combined, 3, lenBytes, 0, 5);
+                    Array.Copy(header, 3, lenBytes, 0, 5);
 
                     // Convert ASCII bytes to a string and then to an integer
                     int length = int.Parse(System.Text.Encoding.ASCII.GetString(lenBytes));
