@@ -1726,8 +1726,8 @@ namespace velsaTor.Controllers
 
                     // 1. Construct command
                     byte[] tag = System.Text.Encoding.UTF8.GetBytes("001");
-                    string inputJson = "GPSDATA";
-                    byte[] valueBytes = System.Text.Encoding.UTF8.GetBytes(inputJson);
+                    string command = "GPSDATA";
+                    byte[] valueBytes = System.Text.Encoding.UTF8.GetBytes(command);
                     int lengthValue = valueBytes.Length;
 
                     // Convert length to a fixed-size 5-byte ASCII string
@@ -1747,7 +1747,7 @@ namespace velsaTor.Controllers
                     pipeClient.Write(frame, 0, frame.Length);
                     pipeClient.Flush();
 
-                    System.Console.WriteLine("Sent command:" + inputJson);
+                    System.Console.WriteLine("Sent command:" + command);
 
 
                     // 3.1 Read response
@@ -1828,8 +1828,7 @@ namespace velsaTor.Controllers
 
                     // 1. Construct command
                     byte[] tag = System.Text.Encoding.UTF8.GetBytes("002");
-                    string inputJson = pidxml;
-                    byte[] valueBytes = System.Text.Encoding.UTF8.GetBytes(inputJson);
+                    byte[] valueBytes = System.Text.Encoding.UTF8.GetBytes(pidxml);
                     int lengthValue = valueBytes.Length;
 
                     // Convert length to a fixed-size 5-byte ASCII string
@@ -1849,7 +1848,7 @@ namespace velsaTor.Controllers
                     pipeClient.Write(frame, 0, frame.Length);
                     pipeClient.Flush();
 
-                    System.Console.WriteLine("Sent command:" + inputJson);
+                    System.Console.WriteLine("Sent command:" + pidxml);
 
 
                     // 3.1 Read response
