@@ -1473,7 +1473,7 @@ namespace velsaTor.Controllers
                 var ratio = (double)width / bitmap.Width;
                 var newHeight = (int)(bitmap.Height * ratio);
                 var newWidth = (int)(bitmap.Width * ratio);
-                var dimensions = new BitArray(newWidth * newHeight);
+                var dots = new BitArray(newWidth * newHeight);
 
                 for (var y = 0; y < newHeight; y++)
                 {
@@ -1483,14 +1483,14 @@ namespace velsaTor.Controllers
                         var oldY = (int)(y / ratio);
                         var color = bitmap.GetPixel(oldX, oldY);
                         var luminance = (int)(color.R * 0.3 + color.G * 0.59 + color.B * 0.11);
-                        dimensions[index] = luminance < threshold;
+                        dots[index] = luminance < threshold;
                         index++;
                     }
                 }
 
                 return new BitmapData
                 {
-                    Dots = dimensions,
+                    Dots = dots,
                     Height = (int)(bitmap.Height * ratio),
                     Width = (int)(bitmap.Width * ratio)
                 };
