@@ -1473,7 +1473,7 @@ namespace velsaTor.Controllers
                 var ratio = (double)width / bitmap.Width;
                 var newHeight = (int)(bitmap.Height * ratio);
                 var newWidth = (int)(bitmap.Width * ratio);
-                var dimensions = new BitArray(newWidth * newHeight);
+                var dots = new BitArray(newWidth * newHeight);
 
                 for (var y = 0; y < newHeight; y++)
                 {
@@ -1483,14 +1483,14 @@ namespace velsaTor.Controllers
                         var oldY = (int)(y / ratio);
                         var color = bitmap.GetPixel(oldX, oldY);
                         var luminance = (int)(color.R * 0.3 + color.G * 0.59 + color.B * 0.11);
-                        dimensions[index] = luminance < threshold;
+                        dots[index] = luminance < threshold;
                         index++;
                     }
                 }
 
                 return new BitmapData
                 {
-                    Dots = dimensions,
+                    Dots = dots,
                     Height = (int)(bitmap.Height * ratio),
                     Width = (int)(bitmap.Width * ratio)
                 };
@@ -1726,36 +1726,36 @@ namespace velsaTor.Controllers
 
                     // 1. Construct command
                     byte[] tag = System.Text.Encoding.UTF8.GetBytes("001");
-                    string inputJson = "GPSDATA";
-                    byte[] valueBytes = System.Text.Encoding.UTF8.GetBytes(inputJson);
+                    string command = "GPSDATA";
+                    byte[] valueBytes = System.Text.Encoding.UTF8.GetBytes(command);
                     int lengthValue = valueBytes.Length;
 
                     // Convert length to a fixed-size 5-byte ASCII string
-                    byte[] fiveByteLength = new byte[8 + lengthValue];
+                    byte[] frame = new byte[8 + lengthValue];
                     string lengthString = lengthValue.ToString("D5"); // "D5" = ensures 5 digits, zero-padded
                     byte[] asciiLength = Encoding.ASCII.GetBytes(lengthString);
 
                     // Copy the 3-byte tag into the first 3 bytes
-                    Array.Copy(tag, 0, fiveByteLength, 0, 3);
+                    Array.Copy(tag, 0, frame, 0, 3);
 
                     // Copy the 5-byte ASCII length into the next 5 bytes
-                    Array.Copy(asciiLength, 0, fiveByteLength, 3, 5);
+                    Array.Copy(asciiLength, 0, frame, 3, 5);
 
-                    Array.Copy(valueBytes, 0, fiveByteLength, 8, lengthValue);
+                    Array.Copy(valueBytes, 0, frame, 8, lengthValue);
 
                     // 2. Write command to pipe
-                    pipeClient.Write(fiveByteLength, 0, fiveByteLength.Length);
+                    pipeClient.Write(frame, 0, frame.Length);
                     pipeClient.Flush();
 
-                    System.Console.WriteLine("Sent command:" + inputJson);
+                    System.Console.WriteLine("Sent command:" + command);
 
 
                     // 3.1 Read response
-                    byte[] combined = new byte[8];
+                    byte[] header = new byte[8];
                     int offset = 0;
                     while (offset < 8)
                     {
-                        int read = pipeClient.Read(combined, offset, 8 - offset);
+                        int read = pipeClient.Read(header, offset, 8 - offset);
                         if (read == 0)
                             throw new System.IO.IOException("Pipe closed by server.");
                         offset += read;
@@ -1763,11 +1763,11 @@ namespace velsaTor.Controllers
 
                     // Extract the first 3 bytes (tag)
                     byte[] retTag = new byte[3];
-                    Array.Copy(combined, 0, retTag, 0, 3);
+                    Array.Copy(header, 0, retTag, 0, 3);
 
                     // Extract the next 5 bytes (length) as ASCII
                     byte[] lenBytes = new byte[5];
-                    Array.Copy(combined, 3, lenBytes, 0, 5);
+                    Array.Copy(header, 3, lenBytes, 0, 5);
 
                     // Convert ASCII bytes to a string and then to an integer
                     int length = int.Parse(System.Text.Encoding.ASCII.GetString(lenBytes));
@@ -1828,36 +1828,35 @@ namespace velsaTor.Controllers
 
                     // 1. Construct command
                     byte[] tag = System.Text.Encoding.UTF8.GetBytes("002");
-                    string inputJson = pidxml;
-                    byte[] valueBytes = System.Text.Encoding.UTF8.GetBytes(inputJson);
+                    byte[] valueBytes = System.Text.Encoding.UTF8.GetBytes(pidxml);
                     int lengthValue = valueBytes.Length;
 
                     // Convert length to a fixed-size 5-byte ASCII string
-                    byte[] fiveByteLength = new byte[8 + lengthValue];
+                    byte[] frame = new byte[8 + lengthValue];
                     string lengthString = lengthValue.ToString("D5"); // "D5" = ensures 5 digits, zero-padded
                     byte[] asciiLength = System.Text.Encoding.ASCII.GetBytes(lengthString);
 
                     // Copy the 3-byte tag into the first 3 bytes
-                    Array.Copy(tag, 0, fiveByteLength, 0, 3);
+                    Array.Copy(tag, 0, frame, 0, 3);
 
                     // Copy the 5-byte ASCII length into the next 5 bytes
-                    Array.Copy(asciiLength, 0, fiveByteLength, 3, 5);
+                    Array.Copy(asciiLength, 0, frame, 3, 5);
 
-                    Array.Copy(valueBytes, 0, fiveByteLength, 8, lengthValue);
+                    Array.Copy(valueBytes, 0, frame, 8, lengthValue);
 
                     // 2. Write command to pipe
-                    pipeClient.Write(fiveByteLength, 0, fiveByteLength.Length);
+                    pipeClient.Write(frame, 0, frame.Length);
                     pipeClient.Flush();
 
-                    System.Console.WriteLine("Sent command:" + inputJson);
+                    System.Console.WriteLine("Sent command:" + pidxml);
 
 
                     // 3.1 Read response
-                    byte[] combined = new byte[8];
+                    byte[] header = new byte[8];
                     int offset = 0;
                     while (offset < 8)
                     {
-                        int read = pipeClient.Read(combined, offset, 8 - offset);
+                        int read = pipeClient.Read(header, offset, 8 - offset);
                         if (read == 0)
                             throw new System.IO.IOException("Pipe closed by server.");
                         offset += read;
@@ -1865,11 +1864,11 @@ namespace velsaTor.Controllers
 
                     // Extract the first 3 bytes (tag)
                     byte[] retTag = new byte[3];
-                    Array.Copy(combined, 0, retTag, 0, 3);
+                    Array.Copy(header, 0, retTag, 0, 3);
 
                     // Extract the next 5 bytes (length) as ASCII
                     byte[] lenBytes = new byte[5];
-                    Array.Copy(combined, 3, lenBytes, 0, 5);
+                    Array.Copy(header, 3, lenBytes, 0, 5);
 
                     // Convert ASCII bytes to a string and then to an integer
                     int length = int.Parse(System.Text.Encoding.ASCII.GetString(lenBytes));
