@@ -82,16 +82,16 @@ namespace ftrScanCom.Utils
                         Marshal.FreeHGlobal(pRaw);
                         RawImage = new Byte[IsoBufferLength];
                         string path = System.IO.Path.GetTempPath() + "1.raw";
-                        string nPath = path.Replace(".raw", ".wsq");
+                        string wsqPath = path.Replace(".raw", ".wsq");
 
                         if (System.IO.File.Exists(path))
                         {
                             System.IO.File.Delete(path);
                         }
 
-                        if (System.IO.File.Exists(nPath))
+                        if (System.IO.File.Exists(wsqPath))
                         {
-                            System.IO.File.Delete(nPath);
+                            System.IO.File.Delete(wsqPath);
                         }
 
                         if (RawImage != null)
@@ -100,9 +100,9 @@ namespace ftrScanCom.Utils
                             System.IO.File.WriteAllBytes(path, RawBuff);
                             ConvertRawToWsq(path);
 
-                            if (System.IO.File.Exists(nPath))
+                            if (System.IO.File.Exists(wsqPath))
                             {
-                                WSQImage = System.IO.File.ReadAllBytes(nPath);
+                                WSQImage = System.IO.File.ReadAllBytes(wsqPath);
                             }
                         }
 
@@ -206,8 +206,8 @@ namespace ftrScanCom.Utils
             string exePath = System.IO.Path.Combine(System.IO.Path.Combine(dllDirName, "ReferredDlls"), "cwsq.exe");
             //exec cwsq.exe xxx.raw -raw_in 256,400,8,500  
 
-            string x = string.Format("2.25 wsq \"{0}\" -raw_in {1},{2},8,500", rawfile, (int)(Enum.Parse(typeof(DeviceWidth), Device)), (int)(Enum.Parse(typeof(DeviceHeight), Device)));
-            ProcessStartInfo processStartInfo = new ProcessStartInfo(exePath, x);
+            string arguments = string.Format("2.25 wsq \"{0}\" -raw_in {1},{2},8,500", rawfile, (int)(Enum.Parse(typeof(DeviceWidth), Device)), (int)(Enum.Parse(typeof(DeviceHeight), Device)));
+            ProcessStartInfo processStartInfo = new ProcessStartInfo(exePath, arguments);
             processStartInfo.UseShellExecute = false;
             processStartInfo.CreateNoWindow = true;
             processStartInfo.RedirectStandardError = true;
@@ -215,7 +215,7 @@ namespace ftrScanCom.Utils
             System.Diagnostics.Process p = new System.Diagnostics.Process();
             p.StartInfo = processStartInfo;
             p.Start();
-            string errors = p.StandardOutput.ReadToEnd();
+            p.StandardOutput.ReadToEnd();
             p.WaitForExit();
         }
     }

@@ -120,16 +120,16 @@ namespace ftrScanCom.Utils
                         {
                             Marshal.Copy(pBufferRawImage, RawImage, 0, imageSize.nImageSize);
                             string path = System.IO.Path.GetTempPath() + "1.raw";
-                            string nPath = path.Replace(".raw", ".wsq");
+                            string wsqPath = path.Replace(".raw", ".wsq");
 
                             if (System.IO.File.Exists(path))
                             {
                                 System.IO.File.Delete(path);
                             }
 
-                            if (System.IO.File.Exists(nPath))
+                            if (System.IO.File.Exists(wsqPath))
                             {
-                                System.IO.File.Delete(nPath);
+                                System.IO.File.Delete(wsqPath);
                             }
 
                             if (RawImage != null)
@@ -138,9 +138,9 @@ namespace ftrScanCom.Utils
                                 System.IO.File.WriteAllBytes(path, RawImage);
                                 ConvertRawToWsq(path);
 
-                                if (System.IO.File.Exists(nPath))
+                                if (System.IO.File.Exists(wsqPath))
                                 {
-                                    WSQImage = System.IO.File.ReadAllBytes(nPath);
+                                    WSQImage = System.IO.File.ReadAllBytes(wsqPath);
                                 }
                             }
 
@@ -296,8 +296,8 @@ namespace ftrScanCom.Utils
             string exePath = System.IO.Path.Combine(System.IO.Path.Combine(dllDirName, "ReferredDlls"), "cwsq.exe");
             //exec cwsq.exe xxx.raw -raw_in 256,400,8,500  
 
-            string x = string.Format("2.25 wsq \"{0}\" -raw_in {1},{2},8,500", rawfile, (int)(Enum.Parse(typeof(DeviceWidth), Device)), (int)(Enum.Parse(typeof(DeviceHeight), Device)));
-            ProcessStartInfo processStartInfo = new ProcessStartInfo(exePath, x);
+            string arguments = string.Format("2.25 wsq \"{0}\" -raw_in {1},{2},8,500", rawfile, (int)(Enum.Parse(typeof(DeviceWidth), Device)), (int)(Enum.Parse(typeof(DeviceHeight), Device)));
+            ProcessStartInfo processStartInfo = new ProcessStartInfo(exePath, arguments);
             processStartInfo.UseShellExecute = false;
             processStartInfo.CreateNoWindow = true;
             processStartInfo.RedirectStandardError = true;
@@ -305,7 +305,7 @@ namespace ftrScanCom.Utils
             System.Diagnostics.Process p = new System.Diagnostics.Process();
             p.StartInfo = processStartInfo;
             p.Start();
-            string errors = p.StandardOutput.ReadToEnd();
+            p.StandardOutput.ReadToEnd();
             p.WaitForExit();
         }
 
