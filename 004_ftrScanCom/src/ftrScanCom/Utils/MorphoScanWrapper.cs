@@ -59,28 +59,28 @@ namespace ftrScanCom.Utils
                int   size = 0;
           
                IntPtr pRaw = Marshal.AllocHGlobal(256*400*2);
-               int  IsoBufferLength = 0;
-               ret = MorphoWrapper.FPCaptureEnrolment(pIsoImg1, ref size, pRaw, ref IsoBufferLength);
+               int  rawLength = 0;
+               ret = MorphoWrapper.FPCaptureEnrolment(pIsoImg1, ref size, pRaw, ref rawLength);
 
 
                IsoBuff = new byte[size];
                Marshal.Copy(pIsoImg1, IsoBuff, 0, size);
                Marshal.FreeHGlobal(pIsoImg1);
 
-               RawBuff = new byte[IsoBufferLength];
-               Marshal.Copy(pRaw, RawBuff, 0, IsoBufferLength);
+               RawBuff = new byte[rawLength];
+               Marshal.Copy(pRaw, RawBuff, 0, rawLength);
 
                 if (ret == 100 && RawBuff != null)
                 {                   
 
-                    int flWSQIQF = 0;
-                    float pCompRat = 0.0f;
-                    int ret2 = MorphoWrapper.comp_snfiq(ref flWSQIQF, ref pCompRat, pRaw, 256, 400, 8, -1);
+                    int nfiq = 0;
+                    float confidence = 0.0f;
+                    int ret2 = MorphoWrapper.comp_snfiq(ref nfiq, ref confidence, pRaw, 256, 400, 8, -1);
                     
-                    if (flWSQIQF > 0 && flWSQIQF < 3)
+                    if (nfiq > 0 && nfiq < 3)
                     {
                         Marshal.FreeHGlobal(pRaw);
-                        RawImage = new Byte[IsoBufferLength];
+                        RawImage = new Byte[rawLength];
                         string path = System.IO.Path.GetTempPath() + "1.raw";
                         string wsqPath = path.Replace(".raw", ".wsq");
 
@@ -109,7 +109,7 @@ namespace ftrScanCom.Utils
 
 
                         Buffer.BlockCopy(RawBuff, 0, RawImage, 0, RawBuff.Length);
-                        NFIQ = Convert.ToUInt32(flWSQIQF);
+                        NFIQ = Convert.ToUInt32(nfiq);
                         IsoBuffer = new Byte[IsoBuff.Length];
                         Buffer.BlockCopy(IsoBuff, 0, IsoBuffer, 0, IsoBuff.Length);
                         AnsiTemplate = new byte[1];
