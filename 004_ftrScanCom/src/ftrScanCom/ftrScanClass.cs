@@ -41,13 +41,13 @@ namespace ftrScanCom
         {
             switch (fpDeviceType)
             {
-                case 1:
+                case (int)Interop.DeviceType.Futronics:
                     using (ftrScanWrapper scanner = new ftrScanWrapper())
                         return scanner.Enroll(maxEnrollRetries) && Store(finger, scanner.Bitmap, scanner.NFIQ, scanner.RawImage, scanner.IsoBuffer, scanner.AnsiTemplate, scanner.WSQImage);
                 case 3:
                     using (PB510Wrapper scanner = new PB510Wrapper())
                         return scanner.Enroll(maxEnrollRetries) && Store(finger, null, scanner.NFIQ, scanner.RawImage, scanner.IsoBuffer, scanner.AnsiTemplate, scanner.WSQImage);
-                case 4:
+                case (int)Interop.DeviceType.Morpho:
                     using (MorphoScanWrapper scanner = new MorphoScanWrapper())
                         return scanner.Enroll(maxEnrollRetries) && Store(finger, scanner.Bitmap, scanner.NFIQ, scanner.RawImage, scanner.IsoBuffer, scanner.AnsiTemplate, scanner.WSQImage);
                 case 6:

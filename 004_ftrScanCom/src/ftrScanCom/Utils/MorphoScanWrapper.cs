@@ -58,7 +58,7 @@ namespace ftrScanCom.Utils
                IntPtr pIsoImg1 = Marshal.AllocHGlobal(1024);
                int   size = 0;
           
-               IntPtr pRaw = Marshal.AllocHGlobal(256*400*2);
+               IntPtr pRaw = Marshal.AllocHGlobal(imageSize.Width*imageSize.Height*2);
                int  rawLength = 0;
                ret = MorphoWrapper.FPCaptureEnrolment(pIsoImg1, ref size, pRaw, ref rawLength);
 
@@ -75,7 +75,7 @@ namespace ftrScanCom.Utils
 
                     int nfiq = 0;
                     float confidence = 0.0f;
-                    int ret2 = MorphoWrapper.comp_snfiq(ref nfiq, ref confidence, pRaw, 256, 400, 8, -1);
+                    int ret2 = MorphoWrapper.comp_snfiq(ref nfiq, ref confidence, pRaw, imageSize.Width, imageSize.Height, 8, -1);
                     
                     if (nfiq > 0 && nfiq < 3)
                     {

@@ -234,13 +234,13 @@ namespace ftrScanCom.Utils
             uint error = FutronicsWrapper.ftrScanGetLastError();
             switch (error)
             {
-                case 0x10D2:
+                case FutronicsWrapper.FTR_ERROR_EMPTY_FRAME:
                     errMessage = "Fingerprint is not present";
                     break;
-                case 0x01:
+                case FutronicsWrapper.FTR_ERROR_MOVABLE_FINGER:
                     errMessage = "Finger is movable. Repeat the scan process";
                     break;
-                case 0x02:
+                case FutronicsWrapper.FTR_ERROR_NO_FRAME:
                     errMessage = "Fake finger detected";
                     break;
                 default:
