@@ -271,20 +271,9 @@ namespace ftrScanCom.Utils
             Marshal.Copy(galleryTemplate, 0, galleryTemplatePointer, galleryTemplate.Length);
 
             bool ret = FutronicsWrapper.ftrAnsiSdkMatchTemplates(probTemplatePointer, galleryTemplatePointer, ref falseacceptRate);
- 
-            try
-            {
-               
-            }
-            catch
-            {
-                throw;
-            }
-            finally
-            {
-                Marshal.FreeHGlobal(probTemplatePointer);
-                Marshal.FreeHGlobal(galleryTemplatePointer);
-            }
+
+            Marshal.FreeHGlobal(probTemplatePointer);
+            Marshal.FreeHGlobal(galleryTemplatePointer);
             OnCaptureStatusMessage("Verification Score: " + falseacceptRate);
             return falseacceptRate > 93;
         }
