@@ -264,15 +264,15 @@ namespace ftrScanCom.Utils
         internal bool Verify(byte[] probeTemplate, byte[] galleryTemplate)
         {
             float falseacceptRate = 0;
-            IntPtr probTemplatePointer = Marshal.AllocHGlobal(probeTemplate.Length);
+            IntPtr probeTemplatePointer = Marshal.AllocHGlobal(probeTemplate.Length);
             IntPtr galleryTemplatePointer = Marshal.AllocHGlobal(galleryTemplate.Length);
 
-            Marshal.Copy(probeTemplate, 0, probTemplatePointer, probeTemplate.Length);
+            Marshal.Copy(probeTemplate, 0, probeTemplatePointer, probeTemplate.Length);
             Marshal.Copy(galleryTemplate, 0, galleryTemplatePointer, galleryTemplate.Length);
 
-            bool ret = FutronicsWrapper.ftrAnsiSdkMatchTemplates(probTemplatePointer, galleryTemplatePointer, ref falseacceptRate);
+            bool ret = FutronicsWrapper.ftrAnsiSdkMatchTemplates(probeTemplatePointer, galleryTemplatePointer, ref falseacceptRate);
 
-            Marshal.FreeHGlobal(probTemplatePointer);
+            Marshal.FreeHGlobal(probeTemplatePointer);
             Marshal.FreeHGlobal(galleryTemplatePointer);
             OnCaptureStatusMessage("Verification Score: " + falseacceptRate);
             return falseacceptRate > 93;
