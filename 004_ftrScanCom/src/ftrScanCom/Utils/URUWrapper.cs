@@ -42,31 +42,31 @@ namespace ftrScanCom.Utils
         /// </summary>
         internal bool Enroll(int retries)
         {
-            for (int century = 0; century <= retries; century++)
+            for (int attempt = 0; attempt <= retries; attempt++)
             {
                 OnCaptureStatusMessage("PUT FINGER FOR CAPTURING");
                 Thread.Sleep(2000);//give ui thread time to refresh in case of able to call again
 
-                UInt32 maxFingersDuringCapture = 0;
+                UInt32 nfiq = 0;
                 byte[] tempBuffer = null;
                 OnCaptureStatusMessage("CAPTURING FINGERPRINT");
                 string stringBase64 = string.Empty;
                 // Allocate some unmanaged memory to get returned data.
-                IntPtr structPtr = Marshal.AllocHGlobal(999);
-                int returnint = 0;
-                UInt32 lenInt = 0;
+                IntPtr templatePtr = Marshal.AllocHGlobal(999);
+                int result = 0;
+                UInt32 isoLength = 0;
                 try
                 {
                      // The timeout is in milliseconds, so 30000 means 30 seconds.
-                     returnint = CaptureFinger(30000, structPtr, out lenInt, out maxFingersDuringCapture);
+                     result = CaptureFinger(30000, templatePtr, out isoLength, out nfiq);
 
                     // On a non-zero result nothing is copied, so IsoBuffer keeps whatever it held
                     // before.
-                    if (returnint == 0)
+                    if (result == 0)
                     {
-                         // lenInt bytes are copied out of the 999-byte unmanaged block.
-                         tempBuffer = new Byte[lenInt];
-                         Marshal.Copy(structPtr, tempBuffer, 0, tempBuffer.Length);
+                         // isoLength bytes are copied out of the 999-byte unmanaged block.
+                         tempBuffer = new Byte[isoLength];
+                         Marshal.Copy(templatePtr, tempBuffer, 0, tempBuffer.Length);
 
                         stringBase64 = Convert.ToBase64String(tempBuffer);
                     }
@@ -77,11 +77,11 @@ namespace ftrScanCom.Utils
                 finally
                 {
                     // Freed in finally so the block is released even when the copy throws.
-                    Marshal.FreeHGlobal(structPtr);
+                    Marshal.FreeHGlobal(templatePtr);
                 }
 
                 // This stays 0 when the native call did not set the quality value.
-                this.NFIQ = Convert.ToUInt32(maxFingersDuringCapture);
+                this.NFIQ = Convert.ToUInt32(nfiq);
 
 
                 if (tempBuffer != null)
