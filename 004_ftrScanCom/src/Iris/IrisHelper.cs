@@ -240,7 +240,7 @@ namespace Iris
 
         public List<IddkImage> GetResultImage(IddkImageKind imgKind, IddkImageFormat imgFormat)
         {
-            byte jpegQuality = (byte)100;
+            byte jpegQuality = 100;
 
             List<IddkImage> irisData = new List<IddkImage>();
             IddkResult result = apis.GetResultImage(imgKind, imgFormat, jpegQuality, irisData);

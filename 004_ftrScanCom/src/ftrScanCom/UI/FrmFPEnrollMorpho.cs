@@ -702,8 +702,8 @@ namespace ftrScanCom.UI
                     {
                         string name = ControlName((FingerIndex)i);
                         ftrScanClass = new ftrScanClass();
-                        bool success = ftrScanClass.EnrollFP(Convert.ToInt32(i), captureOption);
-                        int nfiqValue = ftrScanClass.GetNfiq(Convert.ToInt32(i));
+                        bool success = ftrScanClass.EnrollFP(i, captureOption);
+                        int nfiqValue = ftrScanClass.GetNfiq(i);
                         // The captured data is stored only when EnrollFP succeeds. The quality is
                         // read either way.
                         if (success)
@@ -841,8 +841,8 @@ namespace ftrScanCom.UI
         {
             // The unmanaged buffers are allocated before the try block, and the finally block
             // releases them on every path, including when the native call throws.
-            IntPtr pProbeTemplate = Marshal.AllocHGlobal((probeTemplate).Length);
-            IntPtr pGalleryTemplate = Marshal.AllocHGlobal((galleryTemplate).Length);
+            IntPtr pProbeTemplate = Marshal.AllocHGlobal(probeTemplate.Length);
+            IntPtr pGalleryTemplate = Marshal.AllocHGlobal(galleryTemplate.Length);
             int probeSize = probeTemplate.Length;
             int gallerySize = galleryTemplate.Length;
             int ret = -1;

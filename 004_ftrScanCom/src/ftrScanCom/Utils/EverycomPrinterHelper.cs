@@ -35,7 +35,7 @@ namespace ftrScanCom.Utils
         {
             // Splits on '\n' and then trims '\r', so both LF and CRLF text give clean lines. Null
             // content throws here.
-            this.lines = (this._printtext).Split(new char[] { '\n' });
+            this.lines = this._printtext.Split(new char[] { '\n' });
             int key = 0;
             foreach (string str in this.lines)
                 this.lines[key++] = str.TrimEnd(new char[] { '\r' });
@@ -53,13 +53,13 @@ namespace ftrScanCom.Utils
                 y += 80;
             }
             Font font = new Font(FontFamily.GenericMonospace, 12f);
-            Brush brush = (Brush)new SolidBrush(Color.Black);
+            Brush brush = new SolidBrush(Color.Black);
             while (this.linesPrinted < this.lines.Length)
             {
-                e.Graphics.DrawString(this.lines[this.linesPrinted++], font, brush, (float)x, (float)y);
+                e.Graphics.DrawString(this.lines[this.linesPrinted++], font, brush, x, y);
                 y += 15;
                 // When y reaches the bottom margin, the rest of the lines continue on a new page.
-                if ((double)y >= (double)e.MarginBounds.Bottom)
+                if (y >= e.MarginBounds.Bottom)
                 {
                     e.HasMorePages = true;
                     return;

@@ -64,7 +64,7 @@ namespace ftrScanCom.Utils
                 }
                 if (bFlag)
                 {
-                    int Length = (int)ConvertToInt(LEN);
+                    int Length = ConvertToInt(LEN);
                     byte[] DATA = new byte[Length];
                     bFlag = ReadSerialImfast(_serialPort, Length, ref DATA);
                     if (bFlag)

@@ -81,7 +81,7 @@ namespace ftrScanCom.Utils
                 }
 
                 // This stays 0 when the native call did not set the quality value.
-                this.NFIQ = Convert.ToUInt32(nfiq);
+                this.NFIQ = nfiq;
 
 
                 if (tempBuffer != null)
