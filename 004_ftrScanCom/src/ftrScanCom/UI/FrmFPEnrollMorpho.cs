@@ -106,18 +106,18 @@ namespace ftrScanCom.UI
             // Every finger key is added up front with a null value. The indexer assignments and
             // the duplicate scan therefore never meet a missing key, and a null value means the
             // finger is not captured.
-            Array arrArray = Enum.GetValues(typeof(FingerIndex));
-            _fpData = new Dictionary<FingerIndex, FingerPrintData>(arrArray.Length);
-            foreach (FingerIndex _item in arrArray)
+            Array fingers = Enum.GetValues(typeof(FingerIndex));
+            _fpData = new Dictionary<FingerIndex, FingerPrintData>(fingers.Length);
+            foreach (FingerIndex _item in fingers)
                 _fpData.Add(_item, null);
         }
         public FrmFPEnrollMorpho(int option, int fingerIndex)
         {
             InitializeComponent();
 
-            Array arrArray = Enum.GetValues(typeof(FingerIndex));
-            _fpData = new Dictionary<FingerIndex, FingerPrintData>(arrArray.Length);
-            foreach (FingerIndex _item in arrArray)
+            Array fingers = Enum.GetValues(typeof(FingerIndex));
+            _fpData = new Dictionary<FingerIndex, FingerPrintData>(fingers.Length);
+            foreach (FingerIndex _item in fingers)
                 _fpData.Add(_item, null);
 
             captureOption = option;
@@ -718,11 +718,11 @@ namespace ftrScanCom.UI
                             if (chkSetFinger.CheckedButton != null)
                                 ((KryptonCheckButton)(chkSetFinger.CheckedButton)).Values.Image = Properties.Resources.button_ok;
 
-                            Control[] liabl = Controls.Find("lbl" + name, true);
-                            if (liabl != null && liabl.Length > 0)
+                            Control[] labels = Controls.Find("lbl" + name, true);
+                            if (labels != null && labels.Length > 0)
                             {
-                                iLabel jfield = liabl[0] as iLabel;
-                                jfield.Text = jfield.Tag + " " + nfiqValue;
+                                iLabel label = labels[0] as iLabel;
+                                label.Text = label.Tag + " " + nfiqValue;
 
                             }
                         }
@@ -788,8 +788,8 @@ namespace ftrScanCom.UI
                                 foreach (KeyValuePair<FingerIndex, FingerPrintData> _item in _fpData)
                                 {
                                     FingerIndex _fingerIndex = _item.Key;
-                                    FingerPrintData _locidfpItem = _item.Value;
-                                    if(_locidfpItem!=null && _fingerIndex != index)
+                                    FingerPrintData fingerData = _item.Value;
+                                    if(fingerData!=null && _fingerIndex != index)
                                         if (Verify(Convert.FromBase64String(ftrScanClass.GetIsoTemplate(Convert.ToInt32(index))),
                                             Convert.FromBase64String(GetIsoTemplate(Convert.ToInt32(_fingerIndex)))))
                                     {
@@ -845,19 +845,19 @@ namespace ftrScanCom.UI
             IntPtr pGalleryTemplate = Marshal.AllocHGlobal(galleryTemplate.Length);
             int probeSize = probeTemplate.Length;
             int gallerySize = galleryTemplate.Length;
-            int ret = -1;
+            int result = -1;
             Marshal.Copy(probeTemplate, 0, pProbeTemplate, probeTemplate.Length);
             Marshal.Copy(galleryTemplate, 0, pGalleryTemplate, galleryTemplate.Length);
             try
             {
-                // Only a return of 100 with ret equal to 0 counts as "no match". Any other return
-                // code or ret value is treated as a match, and that makes the caller reject the
-                // finger as a duplicate.
-                int _ret = Interop.MorphoWrapper.VerifyWithUser(pProbeTemplate, probeSize, pGalleryTemplate,
-                    gallerySize, ref ret);
-                if (_ret == 100)
+                // Only a return of 100 with result equal to 0 counts as "no match". Any other
+                // return code or result value is treated as a match, and that makes the caller
+                // reject the finger as a duplicate.
+                int returnCode = Interop.MorphoWrapper.VerifyWithUser(pProbeTemplate, probeSize, pGalleryTemplate,
+                    gallerySize, ref result);
+                if (returnCode == 100)
                 {
-                    if (ret == 0)
+                    if (result == 0)
                     {
                         return false;
                     }
@@ -913,7 +913,7 @@ namespace ftrScanCom.UI
         private void ConvertRawToWsq(string rawfile)
         {
 
-            string Filepath = Path.Combine("FPEnroll", "cwsq.exe");
+            string filePath = Path.Combine("FPEnroll", "cwsq.exe");
             // The cwsq arguments are a 2.25 bitrate, wsq output, and the raw input given as the
             // device's width and height, 8 bits per pixel and 500 ppi. Device must be a member
             // name in both the DeviceWidth and DeviceHeight enums, or Enum.Parse throws.
@@ -921,7 +921,7 @@ namespace ftrScanCom.UI
                 ((int)Enum.Parse(typeof(Interop.DeviceWidth), Device)).ToString() + "," +
                 ((int)Enum.Parse(typeof(Interop.DeviceHeight), Device)).ToString() +
                 ",8,500";
-            ProcessStartInfo startInfo = new ProcessStartInfo(Filepath, arguments);
+            ProcessStartInfo startInfo = new ProcessStartInfo(filePath, arguments);
             startInfo.UseShellExecute = false;
             startInfo.CreateNoWindow = true;
             startInfo.RedirectStandardError = true;
@@ -938,19 +938,19 @@ namespace ftrScanCom.UI
         {
 
             FingerIndex index = (FingerIndex)Enum.Parse(typeof(FingerIndex), fingerIndexName);
-            Control[] liabl = Controls.Find("lbl" + ControlName(index), true);
+            Control[] labels = Controls.Find("lbl" + ControlName(index), true);
 
             nfiqFile = GetFilePath(".nfiq", index);
             int nfiq = 0;
             if (File.Exists(nfiqFile))
             {
-                if (liabl != null && liabl.Length > 0)
+                if (labels != null && labels.Length > 0)
                 {
                     // The .nfiq file must hold a plain integer, otherwise Convert.ToInt32 throws.
                     // The method returns 0 when the file or the label is missing.
                     nfiq = Convert.ToInt32(File.ReadAllText(nfiqFile));
-                    iLabel jfield = liabl[0] as iLabel;
-                    jfield.Text = jfield.Tag + " " + nfiq;
+                    iLabel label = labels[0] as iLabel;
+                    label.Text = label.Tag + " " + nfiq;
                 }
             }
             return nfiq;
@@ -1031,8 +1031,8 @@ namespace ftrScanCom.UI
                     {
                         if (File.Exists(newFile.FullName))
                         {
-                            byte[] arybyt = Encryption.BinaryEncrypt(File.ReadAllBytes(newFile.FullName));
-                            File.WriteAllBytes(newFile.FullName, arybyt);
+                            byte[] encrypted = Encryption.BinaryEncrypt(File.ReadAllBytes(newFile.FullName));
+                            File.WriteAllBytes(newFile.FullName, encrypted);
                             rsnFile = newFile.FullName.Replace(newFile.Extension, ".rsn");
                             if (File.Exists(rsnFile) && newFile.Extension != ".rsn")
                                 File.Delete(rsnFile);
@@ -1220,9 +1220,9 @@ namespace ftrScanCom.UI
             // Reset rebuilds _fpData with every finger present and null, clears the button images,
             // restores each label to the caption held in its Tag, and reapplies the starting
             // selection.
-            Array arrArray = Enum.GetValues(typeof(FingerIndex));
-            _fpData = new Dictionary<FingerIndex, FingerPrintData>(arrArray.Length);
-            foreach (FingerIndex _item in arrArray)
+            Array fingers = Enum.GetValues(typeof(FingerIndex));
+            _fpData = new Dictionary<FingerIndex, FingerPrintData>(fingers.Length);
+            foreach (FingerIndex _item in fingers)
                 _fpData.Add(_item, null);
 
             chkBtnLeftThumb.Values.Image = null;
