@@ -535,7 +535,7 @@ namespace ftrScanCom.UI
                     {
                         iCheckButton chkBtn = ctls[0] as iCheckButton;
                         chkBtn.Values.Image = Properties.Resources.button_ok;
-                        SetNIFQ(index.ToString());
+                        SetNfiq(index.ToString());
                     }
                 }
             }
@@ -934,7 +934,7 @@ namespace ftrScanCom.UI
             process.StandardOutput.ReadToEnd();
             process.WaitForExit();
         }
-        private int SetNIFQ(string fingerIndexName)
+        private int SetNfiq(string fingerIndexName)
         {
 
             FingerIndex index = (FingerIndex)Enum.Parse(typeof(FingerIndex), fingerIndexName);
@@ -978,7 +978,7 @@ namespace ftrScanCom.UI
         /// Returns true when wsqFile exists. Otherwise the operator records a reason for the
         /// missing finger in an .rsn file named after that finger.
         /// </summary>
-        private bool iSCaptured(iCheckBox ctrl)
+        private bool IsCaptured(iCheckBox ctrl)
         {
             string name = ctrl.Name.Replace("chk", string.Empty);
             string fpName = GetFpName(name);
