@@ -295,8 +295,7 @@ namespace ftrScanCom.UI
                 // 1 + 1 = 5 and 10 gives 5 + 0 + 1 = 6. A maximum of 0 returns 0.
                 int half = maxFingerToCapture / 2;
                 int rem = (maxFingerToCapture % 2);
-                int newindex = half + rem + 1;
-                return newindex;
+                return half + rem + 1;
             }
             else
                 return 0;
@@ -664,29 +663,28 @@ namespace ftrScanCom.UI
         /// </summary>
         private int GetCheckBoxIndex(Control item)
         {
-            int itemindex = 0;
             if (item.Name == "chkLeftThumb")
-                return itemindex = 1;
+                return 1;
             else if (item.Name == "chkLeftIndex")
-                return itemindex = 2;
+                return 2;
             else if (item.Name == "chkLeftMiddle")
-                return itemindex = 3;
+                return 3;
             else if (item.Name == "chkLeftRing")
-                return itemindex = 4;
+                return 4;
             else if (item.Name == "chkLeftLittle")
-                return itemindex = 5;
+                return 5;
             else if (item.Name == "chkRightThumb")
-                return itemindex = 6;
+                return 6;
             else if (item.Name == "chkRightIndex")
-                return itemindex = 7;
+                return 7;
             else if (item.Name == "chkRightMiddle")
-                return itemindex = 8;
+                return 8;
             else if (item.Name == "chkRightRing")
-                return itemindex = 9;
+                return 9;
             else if (item.Name == "chkRightLittle")
-                return itemindex = 10;
+                return 10;
 
-            return itemindex;
+            return 0;
         }
 
         private void DoCaptureFp(int[] indexes)
