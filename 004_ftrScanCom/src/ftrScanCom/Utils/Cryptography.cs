@@ -50,8 +50,7 @@ namespace ftrScanCom.Utils
             
             byte[] encryptedBytes = Convert.FromBase64String(data2Decrypt);
             
-            string PrivateKeyFromFile = privatekey;
-            rsa.FromXmlString(PrivateKeyFromFile);
+            rsa.FromXmlString(privatekey);
             byte[] plainBytes = rsa.Decrypt(encryptedBytes, false);
             
             string plainText = UTF8Encoding.UTF8.GetString(plainBytes);

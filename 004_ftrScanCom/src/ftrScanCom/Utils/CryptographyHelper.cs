@@ -156,8 +156,7 @@ namespace ftrScanCom.Utils
             CryptoStream cs = new CryptoStream(ms, alg.CreateEncryptor(), CryptoStreamMode.Write);
             cs.Write(clearData, 0, clearData.Length);
             cs.Close();
-            byte[] encryptedData = ms.ToArray();
-            return encryptedData;
+            return ms.ToArray();
         }
 
         /// symmetric encryption
@@ -184,14 +183,12 @@ namespace ftrScanCom.Utils
         {
             Byte[] inputBytes = Encoding.UTF8.GetBytes(input);
 
-            Byte[] hash = algorithm.ComputeHash(inputBytes);
-            return hash;
+            return algorithm.ComputeHash(inputBytes);
         }
 
         static public byte[] ComputeBinaryHash(byte[] inputBytes, HashAlgorithm algorithm)
         {
-            Byte[] hash = algorithm.ComputeHash(inputBytes);
-            return hash;
+            return algorithm.ComputeHash(inputBytes);
         }
     }
 }

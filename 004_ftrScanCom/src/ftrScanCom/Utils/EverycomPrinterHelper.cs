@@ -48,8 +48,7 @@ namespace ftrScanCom.Utils
             // The header logo goes only on the first page, while no line has been printed yet.
             if (this.linesPrinted == 0)
             {
-                Image image = this.logo;
-                e.Graphics.DrawImage(image, x+30, y, 200, 76);
+                e.Graphics.DrawImage(this.logo, x+30, y, 200, 76);
                 y += 80;
             }
             Font font = new Font(FontFamily.GenericMonospace, 12f);
@@ -66,8 +65,7 @@ namespace ftrScanCom.Utils
                 }
             }
             x = x + 25;
-            Image image1 = Resources.ixveren_logo;
-            e.Graphics.DrawImage(image1, x+50, y, 45, 28);
+            e.Graphics.DrawImage(Resources.ixveren_logo, x+50, y, 45, 28);
             // Resetting the counter lets the next Print call start again with the header logo.
             this.linesPrinted = 0;
             e.HasMorePages = false;

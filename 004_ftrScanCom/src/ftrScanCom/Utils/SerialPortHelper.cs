@@ -599,8 +599,7 @@ namespace ftrScanCom.Utils
             KaifaWrapper.sdk_3des_ecb(temp_tm, 24, Kbm, unmanaged_test, 1);//MK encription.
             Marshal.Copy(unmanaged_test, mkd, 0, 24);
 
-            byte[] pin3 = mkd;
-            byte[] enckey =  Get_Des_EncDec_Data(pin3,pin3.Length,1,key,0,port);
+            byte[] enckey =  Get_Des_EncDec_Data(mkd,mkd.Length,1,key,0,port);
 
             //HEADER
             if (key.Length == 8)
@@ -904,9 +903,8 @@ namespace ftrScanCom.Utils
             string ret = string.Empty;  
             int reg = 0x0000; 
             int poly = 0x1021;  
-            byte[] array = S1;  
             
-                foreach (byte by in array)  
+                foreach (byte by in S1)  
                 {  
                     for (int i = 0; i < 8; i++)  
                     {  
@@ -931,8 +929,7 @@ namespace ftrScanCom.Utils
             {
                 int h = dec % 16;
                 dec = dec / 16;
-                int res = h;
-                hexa = res.ToString("X") + hexa;
+                hexa = h.ToString("X") + hexa;
             }
             return hexa;
 
@@ -940,11 +937,10 @@ namespace ftrScanCom.Utils
 
         public static byte[] hexTobyte(string hex)
         {
-            string tohex = hex;
-            int NumberChars = tohex.Length;
+            int NumberChars = hex.Length;
             byte[] bytes = new byte[NumberChars / 2];
             for (int i = 0; i < NumberChars; i += 2)
-                bytes[i / 2] = Convert.ToByte(tohex.Substring(i, 2), 16);
+                bytes[i / 2] = Convert.ToByte(hex.Substring(i, 2), 16);
             return bytes;
         }
 
@@ -976,8 +972,7 @@ namespace ftrScanCom.Utils
             KaifaWrapper.Crc16CCITT(CMD, CMD.Length, crc);
 
             request = Combine(Combine(STX, CMD), crc);
-            byte[] outPut = GetResponseDecKeyKaifa(port, request);
-            return outPut;
+            return GetResponseDecKeyKaifa(port, request);
         }
 
         public static byte[] GetResponseDecKeyKaifa(string portName, byte[] bytes)
