@@ -289,16 +289,16 @@ namespace Iris
         /// </summary>
         public Image Resize(Image originalImage, int w, int h)
         {
-            int originalWedih = originalImage.Width;
+            int originalWidth = originalImage.Width;
             int originalHeight = originalImage.Height;
 
-            double wRatio = ((double)w) / ((double)originalWedih);
+            double wRatio = ((double)w) / ((double)originalWidth);
             double hRatio = ((double)h) / ((double)originalHeight);
 
             double ratio = (wRatio < hRatio) ? wRatio : hRatio;
 
             int newHeight = Convert.ToInt32(originalHeight * ratio);
-            int newWidth = Convert.ToInt32(originalWedih * ratio);
+            int newWidth = Convert.ToInt32(originalWidth * ratio);
 
             Image newImage = new Bitmap(newWidth, newHeight);
             Graphics g = Graphics.FromImage(newImage);

@@ -40,7 +40,7 @@ namespace ftrScanCom.Utils
         /// len is passed separately from the string.
         /// </summary>
         [DllImport(EPSON_PRINTER_DLL)]
-        internal static extern UInt16 PrtWrite(string a, uint len);
+        internal static extern UInt16 PrtWrite(string text, uint len);
 
         [DllImport(EPSON_PRINTER_DLL)]
         internal static extern int PrtSetFont(int font);

@@ -898,13 +898,13 @@ namespace ftrScanCom.Utils
             return toReturn;
         }
 
-        private static string CRC16_0x1021(byte[] S1) 
+        private static string CRC16_0x1021(byte[] data) 
         {  
             string ret = string.Empty;  
             int reg = 0x0000; 
             int poly = 0x1021;  
             
-                foreach (byte by in S1)  
+                foreach (byte by in data)  
                 {  
                     for (int i = 0; i < 8; i++)  
                     {  
