@@ -106,18 +106,18 @@ namespace ftrScanCom.UI
             // Every finger key is added up front with a null value. The indexer assignments and
             // the duplicate scan therefore never meet a missing key, and a null value means the
             // finger is not captured.
-            Array arrArray = Enum.GetValues(typeof(FingerIndex));
-            _fpData = new Dictionary<FingerIndex, FingerPrintData>(arrArray.Length);
-            foreach (FingerIndex _item in arrArray)
+            Array fingers = Enum.GetValues(typeof(FingerIndex));
+            _fpData = new Dictionary<FingerIndex, FingerPrintData>(fingers.Length);
+            foreach (FingerIndex _item in fingers)
                 _fpData.Add(_item, null);
         }
         public FrmFPEnrollMorpho(int option, int fingerIndex)
         {
             InitializeComponent();
 
-            Array arrArray = Enum.GetValues(typeof(FingerIndex));
-            _fpData = new Dictionary<FingerIndex, FingerPrintData>(arrArray.Length);
-            foreach (FingerIndex _item in arrArray)
+            Array fingers = Enum.GetValues(typeof(FingerIndex));
+            _fpData = new Dictionary<FingerIndex, FingerPrintData>(fingers.Length);
+            foreach (FingerIndex _item in fingers)
                 _fpData.Add(_item, null);
 
             captureOption = option;
@@ -295,8 +295,7 @@ namespace ftrScanCom.UI
                 // 1 + 1 = 5 and 10 gives 5 + 0 + 1 = 6. A maximum of 0 returns 0.
                 int half = maxFingerToCapture / 2;
                 int rem = (maxFingerToCapture % 2);
-                int newindex = half + rem + 1;
-                return newindex;
+                return half + rem + 1;
             }
             else
                 return 0;
@@ -535,7 +534,7 @@ namespace ftrScanCom.UI
                     {
                         iCheckButton chkBtn = ctls[0] as iCheckButton;
                         chkBtn.Values.Image = Properties.Resources.button_ok;
-                        SetNIFQ(index.ToString());
+                        SetNfiq(index.ToString());
                     }
                 }
             }
@@ -664,29 +663,28 @@ namespace ftrScanCom.UI
         /// </summary>
         private int GetCheckBoxIndex(Control item)
         {
-            int itemindex = 0;
             if (item.Name == "chkLeftThumb")
-                return itemindex = 1;
+                return 1;
             else if (item.Name == "chkLeftIndex")
-                return itemindex = 2;
+                return 2;
             else if (item.Name == "chkLeftMiddle")
-                return itemindex = 3;
+                return 3;
             else if (item.Name == "chkLeftRing")
-                return itemindex = 4;
+                return 4;
             else if (item.Name == "chkLeftLittle")
-                return itemindex = 5;
+                return 5;
             else if (item.Name == "chkRightThumb")
-                return itemindex = 6;
+                return 6;
             else if (item.Name == "chkRightIndex")
-                return itemindex = 7;
+                return 7;
             else if (item.Name == "chkRightMiddle")
-                return itemindex = 8;
+                return 8;
             else if (item.Name == "chkRightRing")
-                return itemindex = 9;
+                return 9;
             else if (item.Name == "chkRightLittle")
-                return itemindex = 10;
+                return 10;
 
-            return itemindex;
+            return 0;
         }
 
         private void DoCaptureFp(int[] indexes)
@@ -702,8 +700,8 @@ namespace ftrScanCom.UI
                     {
                         string name = ControlName((FingerIndex)i);
                         ftrScanClass = new ftrScanClass();
-                        bool success = ftrScanClass.EnrollFP(Convert.ToInt32(i), captureOption);
-                        int nfiqValue = ftrScanClass.GetNfiq(Convert.ToInt32(i));
+                        bool success = ftrScanClass.EnrollFP(i, captureOption);
+                        int nfiqValue = ftrScanClass.GetNfiq(i);
                         // The captured data is stored only when EnrollFP succeeds. The quality is
                         // read either way.
                         if (success)
@@ -718,11 +716,11 @@ namespace ftrScanCom.UI
                             if (chkSetFinger.CheckedButton != null)
                                 ((KryptonCheckButton)(chkSetFinger.CheckedButton)).Values.Image = Properties.Resources.button_ok;
 
-                            Control[] liabl = Controls.Find("lbl" + name, true);
-                            if (liabl != null && liabl.Length > 0)
+                            Control[] labels = Controls.Find("lbl" + name, true);
+                            if (labels != null && labels.Length > 0)
                             {
-                                iLabel jfield = liabl[0] as iLabel;
-                                jfield.Text = jfield.Tag + " " + nfiqValue;
+                                iLabel label = labels[0] as iLabel;
+                                label.Text = label.Tag + " " + nfiqValue;
 
                             }
                         }
@@ -788,8 +786,8 @@ namespace ftrScanCom.UI
                                 foreach (KeyValuePair<FingerIndex, FingerPrintData> _item in _fpData)
                                 {
                                     FingerIndex _fingerIndex = _item.Key;
-                                    FingerPrintData _locidfpItem = _item.Value;
-                                    if(_locidfpItem!=null && _fingerIndex != index)
+                                    FingerPrintData fingerData = _item.Value;
+                                    if(fingerData!=null && _fingerIndex != index)
                                         if (Verify(Convert.FromBase64String(ftrScanClass.GetIsoTemplate(Convert.ToInt32(index))),
                                             Convert.FromBase64String(GetIsoTemplate(Convert.ToInt32(_fingerIndex)))))
                                     {
@@ -841,23 +839,23 @@ namespace ftrScanCom.UI
         {
             // The unmanaged buffers are allocated before the try block, and the finally block
             // releases them on every path, including when the native call throws.
-            IntPtr pProbeTemplate = Marshal.AllocHGlobal((probeTemplate).Length);
-            IntPtr pGalleryTemplate = Marshal.AllocHGlobal((galleryTemplate).Length);
+            IntPtr pProbeTemplate = Marshal.AllocHGlobal(probeTemplate.Length);
+            IntPtr pGalleryTemplate = Marshal.AllocHGlobal(galleryTemplate.Length);
             int probeSize = probeTemplate.Length;
             int gallerySize = galleryTemplate.Length;
-            int ret = -1;
+            int result = -1;
             Marshal.Copy(probeTemplate, 0, pProbeTemplate, probeTemplate.Length);
             Marshal.Copy(galleryTemplate, 0, pGalleryTemplate, galleryTemplate.Length);
             try
             {
-                // Only a return of 100 with ret equal to 0 counts as "no match". Any other return
-                // code or ret value is treated as a match, and that makes the caller reject the
-                // finger as a duplicate.
-                int _ret = Interop.MorphoWrapper.VerifyWithUser(pProbeTemplate, probeSize, pGalleryTemplate,
-                    gallerySize, ref ret);
-                if (_ret == 100)
+                // Only a return of 100 with result equal to 0 counts as "no match". Any other
+                // return code or result value is treated as a match, and that makes the caller
+                // reject the finger as a duplicate.
+                int returnCode = Interop.MorphoWrapper.VerifyWithUser(pProbeTemplate, probeSize, pGalleryTemplate,
+                    gallerySize, ref result);
+                if (returnCode == 100)
                 {
-                    if (ret == 0)
+                    if (result == 0)
                     {
                         return false;
                     }
@@ -913,7 +911,7 @@ namespace ftrScanCom.UI
         private void ConvertRawToWsq(string rawfile)
         {
 
-            string Filepath = Path.Combine("FPEnroll", "cwsq.exe");
+            string filePath = Path.Combine("FPEnroll", "cwsq.exe");
             // The cwsq arguments are a 2.25 bitrate, wsq output, and the raw input given as the
             // device's width and height, 8 bits per pixel and 500 ppi. Device must be a member
             // name in both the DeviceWidth and DeviceHeight enums, or Enum.Parse throws.
@@ -921,7 +919,7 @@ namespace ftrScanCom.UI
                 ((int)Enum.Parse(typeof(Interop.DeviceWidth), Device)).ToString() + "," +
                 ((int)Enum.Parse(typeof(Interop.DeviceHeight), Device)).ToString() +
                 ",8,500";
-            ProcessStartInfo startInfo = new ProcessStartInfo(Filepath, arguments);
+            ProcessStartInfo startInfo = new ProcessStartInfo(filePath, arguments);
             startInfo.UseShellExecute = false;
             startInfo.CreateNoWindow = true;
             startInfo.RedirectStandardError = true;
@@ -934,23 +932,23 @@ namespace ftrScanCom.UI
             process.StandardOutput.ReadToEnd();
             process.WaitForExit();
         }
-        private int SetNIFQ(string fingerIndexName)
+        private int SetNfiq(string fingerIndexName)
         {
 
             FingerIndex index = (FingerIndex)Enum.Parse(typeof(FingerIndex), fingerIndexName);
-            Control[] liabl = Controls.Find("lbl" + ControlName(index), true);
+            Control[] labels = Controls.Find("lbl" + ControlName(index), true);
 
             nfiqFile = GetFilePath(".nfiq", index);
             int nfiq = 0;
             if (File.Exists(nfiqFile))
             {
-                if (liabl != null && liabl.Length > 0)
+                if (labels != null && labels.Length > 0)
                 {
                     // The .nfiq file must hold a plain integer, otherwise Convert.ToInt32 throws.
                     // The method returns 0 when the file or the label is missing.
                     nfiq = Convert.ToInt32(File.ReadAllText(nfiqFile));
-                    iLabel jfield = liabl[0] as iLabel;
-                    jfield.Text = jfield.Tag + " " + nfiq;
+                    iLabel label = labels[0] as iLabel;
+                    label.Text = label.Tag + " " + nfiq;
                 }
             }
             return nfiq;
@@ -978,7 +976,7 @@ namespace ftrScanCom.UI
         /// Returns true when wsqFile exists. Otherwise the operator records a reason for the
         /// missing finger in an .rsn file named after that finger.
         /// </summary>
-        private bool iSCaptured(iCheckBox ctrl)
+        private bool IsCaptured(iCheckBox ctrl)
         {
             string name = ctrl.Name.Replace("chk", string.Empty);
             string fpName = GetFpName(name);
@@ -1031,8 +1029,8 @@ namespace ftrScanCom.UI
                     {
                         if (File.Exists(newFile.FullName))
                         {
-                            byte[] arybyt = Encryption.BinaryEncrypt(File.ReadAllBytes(newFile.FullName));
-                            File.WriteAllBytes(newFile.FullName, arybyt);
+                            byte[] encrypted = Encryption.BinaryEncrypt(File.ReadAllBytes(newFile.FullName));
+                            File.WriteAllBytes(newFile.FullName, encrypted);
                             rsnFile = newFile.FullName.Replace(newFile.Extension, ".rsn");
                             if (File.Exists(rsnFile) && newFile.Extension != ".rsn")
                                 File.Delete(rsnFile);
@@ -1220,9 +1218,9 @@ namespace ftrScanCom.UI
             // Reset rebuilds _fpData with every finger present and null, clears the button images,
             // restores each label to the caption held in its Tag, and reapplies the starting
             // selection.
-            Array arrArray = Enum.GetValues(typeof(FingerIndex));
-            _fpData = new Dictionary<FingerIndex, FingerPrintData>(arrArray.Length);
-            foreach (FingerIndex _item in arrArray)
+            Array fingers = Enum.GetValues(typeof(FingerIndex));
+            _fpData = new Dictionary<FingerIndex, FingerPrintData>(fingers.Length);
+            foreach (FingerIndex _item in fingers)
                 _fpData.Add(_item, null);
 
             chkBtnLeftThumb.Values.Image = null;

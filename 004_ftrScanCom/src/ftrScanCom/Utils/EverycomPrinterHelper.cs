@@ -35,7 +35,7 @@ namespace ftrScanCom.Utils
         {
             // Splits on '\n' and then trims '\r', so both LF and CRLF text give clean lines. Null
             // content throws here.
-            this.lines = (this._printtext).Split(new char[] { '\n' });
+            this.lines = this._printtext.Split(new char[] { '\n' });
             int key = 0;
             foreach (string str in this.lines)
                 this.lines[key++] = str.TrimEnd(new char[] { '\r' });
@@ -48,26 +48,24 @@ namespace ftrScanCom.Utils
             // The header logo goes only on the first page, while no line has been printed yet.
             if (this.linesPrinted == 0)
             {
-                Image image = this.logo;
-                e.Graphics.DrawImage(image, x+30, y, 200, 76);
+                e.Graphics.DrawImage(this.logo, x+30, y, 200, 76);
                 y += 80;
             }
             Font font = new Font(FontFamily.GenericMonospace, 12f);
-            Brush brush = (Brush)new SolidBrush(Color.Black);
+            Brush brush = new SolidBrush(Color.Black);
             while (this.linesPrinted < this.lines.Length)
             {
-                e.Graphics.DrawString(this.lines[this.linesPrinted++], font, brush, (float)x, (float)y);
+                e.Graphics.DrawString(this.lines[this.linesPrinted++], font, brush, x, y);
                 y += 15;
                 // When y reaches the bottom margin, the rest of the lines continue on a new page.
-                if ((double)y >= (double)e.MarginBounds.Bottom)
+                if (y >= e.MarginBounds.Bottom)
                 {
                     e.HasMorePages = true;
                     return;
                 }
             }
             x = x + 25;
-            Image image1 = Resources.ixveren_logo;
-            e.Graphics.DrawImage(image1, x+50, y, 45, 28);
+            e.Graphics.DrawImage(Resources.ixveren_logo, x+50, y, 45, 28);
             // Resetting the counter lets the next Print call start again with the header logo.
             this.linesPrinted = 0;
             e.HasMorePages = false;

@@ -58,40 +58,40 @@ namespace ftrScanCom.Utils
                IntPtr pIsoImg1 = Marshal.AllocHGlobal(1024);
                int   size = 0;
           
-               IntPtr pRaw = Marshal.AllocHGlobal(256*400*2);
-               int  IsoBufferLength = 0;
-               ret = MorphoWrapper.FPCaptureEnrolment(pIsoImg1, ref size, pRaw, ref IsoBufferLength);
+               IntPtr pRaw = Marshal.AllocHGlobal(imageSize.Width*imageSize.Height*2);
+               int  rawLength = 0;
+               ret = MorphoWrapper.FPCaptureEnrolment(pIsoImg1, ref size, pRaw, ref rawLength);
 
 
                IsoBuff = new byte[size];
                Marshal.Copy(pIsoImg1, IsoBuff, 0, size);
                Marshal.FreeHGlobal(pIsoImg1);
 
-               RawBuff = new byte[IsoBufferLength];
-               Marshal.Copy(pRaw, RawBuff, 0, IsoBufferLength);
+               RawBuff = new byte[rawLength];
+               Marshal.Copy(pRaw, RawBuff, 0, rawLength);
 
                 if (ret == 100 && RawBuff != null)
                 {                   
 
-                    int flWSQIQF = 0;
-                    float pCompRat = 0.0f;
-                    int ret2 = MorphoWrapper.comp_snfiq(ref flWSQIQF, ref pCompRat, pRaw, 256, 400, 8, -1);
+                    int nfiq = 0;
+                    float confidence = 0.0f;
+                    int ret2 = MorphoWrapper.comp_snfiq(ref nfiq, ref confidence, pRaw, imageSize.Width, imageSize.Height, 8, -1);
                     
-                    if (flWSQIQF > 0 && flWSQIQF < 3)
+                    if (nfiq > 0 && nfiq < 3)
                     {
                         Marshal.FreeHGlobal(pRaw);
-                        RawImage = new Byte[IsoBufferLength];
+                        RawImage = new Byte[rawLength];
                         string path = System.IO.Path.GetTempPath() + "1.raw";
-                        string nPath = path.Replace(".raw", ".wsq");
+                        string wsqPath = path.Replace(".raw", ".wsq");
 
                         if (System.IO.File.Exists(path))
                         {
                             System.IO.File.Delete(path);
                         }
 
-                        if (System.IO.File.Exists(nPath))
+                        if (System.IO.File.Exists(wsqPath))
                         {
-                            System.IO.File.Delete(nPath);
+                            System.IO.File.Delete(wsqPath);
                         }
 
                         if (RawImage != null)
@@ -100,16 +100,16 @@ namespace ftrScanCom.Utils
                             System.IO.File.WriteAllBytes(path, RawBuff);
                             ConvertRawToWsq(path);
 
-                            if (System.IO.File.Exists(nPath))
+                            if (System.IO.File.Exists(wsqPath))
                             {
-                                WSQImage = System.IO.File.ReadAllBytes(nPath);
+                                WSQImage = System.IO.File.ReadAllBytes(wsqPath);
                             }
                         }
 
 
 
                         Buffer.BlockCopy(RawBuff, 0, RawImage, 0, RawBuff.Length);
-                        NFIQ = Convert.ToUInt32(flWSQIQF);
+                        NFIQ = Convert.ToUInt32(nfiq);
                         IsoBuffer = new Byte[IsoBuff.Length];
                         Buffer.BlockCopy(IsoBuff, 0, IsoBuffer, 0, IsoBuff.Length);
                         AnsiTemplate = new byte[1];
@@ -206,8 +206,8 @@ namespace ftrScanCom.Utils
             string exePath = System.IO.Path.Combine(System.IO.Path.Combine(dllDirName, "ReferredDlls"), "cwsq.exe");
             //exec cwsq.exe xxx.raw -raw_in 256,400,8,500  
 
-            string x = string.Format("2.25 wsq \"{0}\" -raw_in {1},{2},8,500", rawfile, (int)(Enum.Parse(typeof(DeviceWidth), Device)), (int)(Enum.Parse(typeof(DeviceHeight), Device)));
-            ProcessStartInfo processStartInfo = new ProcessStartInfo(exePath, x);
+            string arguments = string.Format("2.25 wsq \"{0}\" -raw_in {1},{2},8,500", rawfile, (int)(Enum.Parse(typeof(DeviceWidth), Device)), (int)(Enum.Parse(typeof(DeviceHeight), Device)));
+            ProcessStartInfo processStartInfo = new ProcessStartInfo(exePath, arguments);
             processStartInfo.UseShellExecute = false;
             processStartInfo.CreateNoWindow = true;
             processStartInfo.RedirectStandardError = true;
@@ -215,7 +215,7 @@ namespace ftrScanCom.Utils
             System.Diagnostics.Process p = new System.Diagnostics.Process();
             p.StartInfo = processStartInfo;
             p.Start();
-            string errors = p.StandardOutput.ReadToEnd();
+            p.StandardOutput.ReadToEnd();
             p.WaitForExit();
         }
     }

@@ -120,16 +120,16 @@ namespace ftrScanCom.Utils
                         {
                             Marshal.Copy(pBufferRawImage, RawImage, 0, imageSize.nImageSize);
                             string path = System.IO.Path.GetTempPath() + "1.raw";
-                            string nPath = path.Replace(".raw", ".wsq");
+                            string wsqPath = path.Replace(".raw", ".wsq");
 
                             if (System.IO.File.Exists(path))
                             {
                                 System.IO.File.Delete(path);
                             }
 
-                            if (System.IO.File.Exists(nPath))
+                            if (System.IO.File.Exists(wsqPath))
                             {
-                                System.IO.File.Delete(nPath);
+                                System.IO.File.Delete(wsqPath);
                             }
 
                             if (RawImage != null)
@@ -138,9 +138,9 @@ namespace ftrScanCom.Utils
                                 System.IO.File.WriteAllBytes(path, RawImage);
                                 ConvertRawToWsq(path);
 
-                                if (System.IO.File.Exists(nPath))
+                                if (System.IO.File.Exists(wsqPath))
                                 {
-                                    WSQImage = System.IO.File.ReadAllBytes(nPath);
+                                    WSQImage = System.IO.File.ReadAllBytes(wsqPath);
                                 }
                             }
 
@@ -234,13 +234,13 @@ namespace ftrScanCom.Utils
             uint error = FutronicsWrapper.ftrScanGetLastError();
             switch (error)
             {
-                case 0x10D2:
+                case FutronicsWrapper.FTR_ERROR_EMPTY_FRAME:
                     errMessage = "Fingerprint is not present";
                     break;
-                case 0x01:
+                case FutronicsWrapper.FTR_ERROR_MOVABLE_FINGER:
                     errMessage = "Finger is movable. Repeat the scan process";
                     break;
-                case 0x02:
+                case FutronicsWrapper.FTR_ERROR_NO_FRAME:
                     errMessage = "Fake finger detected";
                     break;
                 default:
@@ -264,27 +264,16 @@ namespace ftrScanCom.Utils
         internal bool Verify(byte[] probeTemplate, byte[] galleryTemplate)
         {
             float falseacceptRate = 0;
-            IntPtr probTemplatePointer = Marshal.AllocHGlobal(probeTemplate.Length);
+            IntPtr probeTemplatePointer = Marshal.AllocHGlobal(probeTemplate.Length);
             IntPtr galleryTemplatePointer = Marshal.AllocHGlobal(galleryTemplate.Length);
 
-            Marshal.Copy(probeTemplate, 0, probTemplatePointer, probeTemplate.Length);
+            Marshal.Copy(probeTemplate, 0, probeTemplatePointer, probeTemplate.Length);
             Marshal.Copy(galleryTemplate, 0, galleryTemplatePointer, galleryTemplate.Length);
 
-            bool ret = FutronicsWrapper.ftrAnsiSdkMatchTemplates(probTemplatePointer, galleryTemplatePointer, ref falseacceptRate);
- 
-            try
-            {
-               
-            }
-            catch
-            {
-                throw;
-            }
-            finally
-            {
-                Marshal.FreeHGlobal(probTemplatePointer);
-                Marshal.FreeHGlobal(galleryTemplatePointer);
-            }
+            bool ret = FutronicsWrapper.ftrAnsiSdkMatchTemplates(probeTemplatePointer, galleryTemplatePointer, ref falseacceptRate);
+
+            Marshal.FreeHGlobal(probeTemplatePointer);
+            Marshal.FreeHGlobal(galleryTemplatePointer);
             OnCaptureStatusMessage("Verification Score: " + falseacceptRate);
             return falseacceptRate > 93;
         }
@@ -296,8 +285,8 @@ namespace ftrScanCom.Utils
             string exePath = System.IO.Path.Combine(System.IO.Path.Combine(dllDirName, "ReferredDlls"), "cwsq.exe");
             //exec cwsq.exe xxx.raw -raw_in 256,400,8,500  
 
-            string x = string.Format("2.25 wsq \"{0}\" -raw_in {1},{2},8,500", rawfile, (int)(Enum.Parse(typeof(DeviceWidth), Device)), (int)(Enum.Parse(typeof(DeviceHeight), Device)));
-            ProcessStartInfo processStartInfo = new ProcessStartInfo(exePath, x);
+            string arguments = string.Format("2.25 wsq \"{0}\" -raw_in {1},{2},8,500", rawfile, (int)(Enum.Parse(typeof(DeviceWidth), Device)), (int)(Enum.Parse(typeof(DeviceHeight), Device)));
+            ProcessStartInfo processStartInfo = new ProcessStartInfo(exePath, arguments);
             processStartInfo.UseShellExecute = false;
             processStartInfo.CreateNoWindow = true;
             processStartInfo.RedirectStandardError = true;
@@ -305,7 +294,7 @@ namespace ftrScanCom.Utils
             System.Diagnostics.Process p = new System.Diagnostics.Process();
             p.StartInfo = processStartInfo;
             p.Start();
-            string errors = p.StandardOutput.ReadToEnd();
+            p.StandardOutput.ReadToEnd();
             p.WaitForExit();
         }
 
