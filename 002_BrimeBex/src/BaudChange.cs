@@ -202,7 +202,7 @@ namespace BrimeBex
                 4
             };
             toWaitCommStopRecv = false;
-            int num;
+            int idResponse;
             try
             {
                 if (BaudChange.help)
@@ -225,16 +225,14 @@ namespace BrimeBex
                 }
                 return -1;
             }
-            var num2 = 0;
-            var s = (ushort)num2;
-            // Only the low 8 bits are kept, so num is between 0 and 255 and is never negative on
-            // this path.
-            num = ((int)s | (int)(0xff & @by[4]));
+            // Only the low 8 bits are kept, so idResponse is between 0 and 255 and is never
+            // negative on this path.
+            idResponse = (0xff & @by[4]);
             if (BaudChange.help)
             {
-                Console.WriteLine(TAG + tag + "Response of identity command : " + Convert.ToInt32(num).ToString());
+                Console.WriteLine(TAG + tag + "Response of identity command : " + idResponse.ToString());
             }
-            return num;
+            return idResponse;
         }
         /// <summary>
         /// Resets the peripherals to 9600 through printer mode. Returns BC_SUCCESS only when the
