@@ -406,23 +406,23 @@ namespace BrimeBex
 
                 // These checks only log presence; the actual switching is driven by the same bits
                 // further down.
-                if (((((int)0x01 & (idResponse >> 5)) == 1) && BaudChange.help))
+                if ((((0x01 & (idResponse >> 5)) == 1) && BaudChange.help))
                 {
                     Console.WriteLine(TAG + tag + "Sam Reader is Present");
                 }
-                if (((((int)0x01 & (idResponse >> 2)) == 1) && BaudChange.help))
+                if ((((0x01 & (idResponse >> 2)) == 1) && BaudChange.help))
                 {
                     Console.WriteLine(TAG + tag + "Secondary Smartcard Reader is Present");
                 }
-                if (((((int)0x01 & (idResponse >> 1)) == 1) && BaudChange.help))
+                if ((((0x01 & (idResponse >> 1)) == 1) && BaudChange.help))
                 {
                     Console.WriteLine(TAG + tag + "Primary Smartcard Reader is Present");
                 }
-                if ((((int)0x01 & (idResponse)) == 1) && BaudChange.help)
+                if (((0x01 & (idResponse)) == 1) && BaudChange.help)
                 {
                     Console.WriteLine(TAG + tag + "FPS is Present");
                 }
-                if ((((int)0x01 & (idResponse >> 1)) == 1))
+                if (((0x01 & (idResponse >> 1)) == 1))
                 {
                     sLogSwitchPeriphral += "Sending PSC Mode Command\n";
                     if (BaudChange.help)
@@ -494,7 +494,7 @@ namespace BrimeBex
                 // Allows two mode-change attempts one second apart: the first with failCount 1,
                 // then one retry with failCount 0.
                 var failCount = 1;
-                if (((((int)0x01 & (idResponse >> 0)) == 1)))
+                if ((((0x01 & (idResponse >> 0)) == 1)))
                 {
                     if (BaudChange.help)
                     {
@@ -551,7 +551,7 @@ namespace BrimeBex
                     Console.WriteLine(TAG + tag + ": " + ++count + " : Secondary Smartcard Mode Change");
                 }
 
-                if (((((int)0x01 & (idResponse >> 2)) == 1)))
+                if ((((0x01 & (idResponse >> 2)) == 1)))
                 {
                     sLogSwitchPeriphral += "Sending SSC Mode Command\n";
                     if (BaudChange.help)
@@ -606,7 +606,7 @@ namespace BrimeBex
                         }
                     }
                 }
-                if ((((int)0x01 & (idResponse >> 5)) == 1))
+                if (((0x01 & (idResponse >> 5)) == 1))
                 {
                     sLogSwitchPeriphral += "Sending SAM Mode Command\n";
                     if (BaudChange.help)
