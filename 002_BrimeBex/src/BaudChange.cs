@@ -89,7 +89,7 @@ namespace BrimeBex
         /// Holds the last step count from iSwitchPeripheral1152 so iSwitchBT1152 continues the
         /// numbering; it is static, so it is shared across instances.
         /// </summary>
-        private static int ok = 0;
+        private static int lastStepCount = 0;
         /// <summary>
         /// Both the Setup and its global stream must exist, or construction throws before any
         /// command can be sent.
@@ -251,10 +251,10 @@ namespace BrimeBex
             }
             // Stops early with the verification code, such as BC_INACTIVE_PERIPHERAL, without
             // sending anything.
-            int K = iDoCommVerification();
-            if (K != BC_SUCCESS)
+            int verifyResult = iDoCommVerification();
+            if (verifyResult != BC_SUCCESS)
             {
-                return K;
+                return verifyResult;
             }
             vFlushStream();
             try
@@ -336,10 +336,10 @@ namespace BrimeBex
             {
                 InitializeBaudStreams();
             }
-            int K = iDoCommVerification();
-            if (K != BC_SUCCESS)
+            int verifyResult = iDoCommVerification();
+            if (verifyResult != BC_SUCCESS)
             {
-                return K;
+                return verifyResult;
             }
             var count = 0;
             this.vFlushStream();
@@ -524,12 +524,12 @@ namespace BrimeBex
                         sLogSwitchPeriphral += "Sending FPS Baud Change\n";
                         // The FPS reply is 10 bytes, so the 15-byte string compared below can
                         // never match and the success log entry does not depend on it.
-                        var dfg = sendrecv("iSwitchPeripheral1152", FpsBaudChange, BC_SUCCESS);
-                        if (dfg != null)
+                        var fpsBaudResp = sendrecv("iSwitchPeripheral1152", FpsBaudChange, BC_SUCCESS);
+                        if (fpsBaudResp != null)
                         {
                             sLogSwitchPeriphral += "FPS Baud Change Success\n";
-                            var df = BitConverter.ToString(dfg);
-                            if (df.Equals("02E20002E100EE010000801B121B03"))
+                            var fpsBaudAck = BitConverter.ToString(fpsBaudResp);
+                            if (fpsBaudAck.Equals("02E20002E100EE010000801B121B03"))
                             {
                                 if (BaudChange.help)
                                 {
@@ -689,7 +689,7 @@ namespace BrimeBex
                 }
 
                 // Saves the step count so the Bluetooth step log continues from this number.
-                ok = count;
+                lastStepCount = count;
                 sLogSwitchPeriphral += "Baud Change PROCESS Complete\n";
                 return BC_SUCCESS;
             }
@@ -713,7 +713,7 @@ namespace BrimeBex
             {
                 Console.WriteLine(TAG + tag + "Doing BAUD Change..........!");
             }
-            int count = ok;
+            int count = lastStepCount;
             try
             {
                 if (help)
