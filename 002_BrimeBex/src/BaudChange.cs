@@ -15,10 +15,6 @@ namespace BrimeBex
         private static readonly string TAG = Setup.SDK + "BaudChange ";
         public static bool help = Setup.help;
         NetworkStream mstream = null;
-        /// <summary>
-        /// BC_SUCCESS also serves as the read length of 10 bytes in several sendrecv calls below,
-        /// so changing its value changes how many bytes are read.
-        /// </summary>
         public const int BC_SUCCESS = 10;
         public const int BC_FAILURE = -1;
         public const int BC_PARAM_ERROR = -2;
@@ -524,7 +520,7 @@ namespace BrimeBex
                         sLogSwitchPeriphral += "Sending FPS Baud Change\n";
                         // The FPS reply is 10 bytes, so the 15-byte string compared below can
                         // never match and the success log entry does not depend on it.
-                        var fpsBaudResp = sendrecv("iSwitchPeripheral1152", FpsBaudChange, BC_SUCCESS);
+                        var fpsBaudResp = sendrecv("iSwitchPeripheral1152", FpsBaudChange, 10);
                         if (fpsBaudResp != null)
                         {
                             sLogSwitchPeriphral += "FPS Baud Change Success\n";
@@ -543,7 +539,7 @@ namespace BrimeBex
                         }
                         sLogSwitchPeriphral += "Sending FPS Ack\n";
                         // The acknowledgement is sent whether or not the baud reply was verified.
-                        sendrecv("iSwitchPeripheral1152", FpsBaudChangeAck, BC_SUCCESS);
+                        sendrecv("iSwitchPeripheral1152", FpsBaudChangeAck, 10);
                     }
                 }
                 if (help)
