@@ -136,7 +136,7 @@ namespace BrimeBex
         private int iInitializeCLSCR()
         {
             byte[] command = new byte[] { 0x8A, 0xC9, 0x98, (byte)4, 0x55 };
-            if (gSetup.iGetCurrentMode() == 7)
+            if (gSetup.iGetCurrentMode() == Setup.CLSCR)
             {
                 return CLSCR_SUCCESS;
             }
@@ -233,7 +233,7 @@ namespace BrimeBex
         /// </summary>
         public int iInitialize()
         {
-            int requested = 7;
+            int requested = Setup.CLSCR;
             if (gSetup.iGetCurrentMode() != requested)
             {
                 int initResult = iInitializeCLSCR();
@@ -316,7 +316,7 @@ namespace BrimeBex
                 InitializeClscrStreams();
             }
 
-            int requested = 7;
+            int requested = Setup.CLSCR;
             if (gSetup.iGetCurrentMode() != requested)
             {
                 if (gSetup.iModeChange(requested) != CLSCR_SUCCESS)
@@ -445,7 +445,7 @@ namespace BrimeBex
                 InitializeClscrStreams();
             }
 
-            int requested = 7;
+            int requested = Setup.CLSCR;
             if (gSetup.iGetCurrentMode() != requested)
             {
                 if (gSetup.iModeChange(requested) != CLSCR_SUCCESS)
@@ -597,7 +597,7 @@ namespace BrimeBex
                 InitializeClscrStreams();
             }
 
-            int requested = 7;
+            int requested = Setup.CLSCR;
             if (gSetup.iGetCurrentMode() != requested)
             {
                 if (gSetup.iModeChange(requested) != CLSCR_SUCCESS)
@@ -742,7 +742,7 @@ namespace BrimeBex
             {
                 InitializeClscrStreams();
             }
-            int requested = 7;
+            int requested = Setup.CLSCR;
             if (gSetup.iGetCurrentMode() != requested)
             {
                 if (gSetup.iModeChange(requested) != CLSCR_SUCCESS)
@@ -966,7 +966,7 @@ namespace BrimeBex
                 InitializeClscrStreams();
             }
 
-            int requested = 7;
+            int requested = Setup.CLSCR;
             if (gSetup.iGetCurrentMode() != requested)
             {
                 if (gSetup.iModeChange(requested) != CLSCR_SUCCESS)
