@@ -135,7 +135,7 @@ namespace BrimeBex
         /// </summary>
         private int iInitializeCLSCR()
         {
-            byte[] command = new byte[] { 0x8A, 0xC9, 0x98, (byte)4, 0x55 };
+            byte[] command = new byte[] { 0x8A, 0xC9, 0x98, 0x04, 0x55 };
             if (gSetup.iGetCurrentMode() == Setup.CLSCR)
             {
                 return CLSCR_SUCCESS;
@@ -166,7 +166,7 @@ namespace BrimeBex
                 Thread.Sleep(100);
                 byte[] resp = new byte[10];
                 mstream.Read(resp, 0, resp.Length);
-                byte ackData = (byte)(resp[0]);
+                byte ackData = resp[0];
                 switch (ackData)
                 {
                     case 0x60:
@@ -176,7 +176,7 @@ namespace BrimeBex
                             Console.WriteLine(TAG + TAG2 + "ERROR! Command Improper\n");
                         }
                         break;
-                    case unchecked((byte)0x80):
+                    case 0x80:
                         if (help)
                         {
                             Console.WriteLine(TAG + TAG2 + "success");
@@ -1221,7 +1221,7 @@ namespace BrimeBex
 
                 if (help)
                 {
-                    Console.WriteLine(TAG + TAG2 + "Reading 3 Rest data Len : " + iOutDataLen + ", +3:" + ((int)iOutDataLen + 3));
+                    Console.WriteLine(TAG + TAG2 + "Reading 3 Rest data Len : " + iOutDataLen + ", +3:" + (iOutDataLen + 3));
                 }
 
                 // The 3 extra bytes are read past the counted length, in addition to the bytes

@@ -769,7 +769,7 @@ namespace BrimeBex
                             }
                         }
                         break;
-                    case (byte)0x80:
+                    case 0x80:
                         {
                             if (help)
                             {
