@@ -844,7 +844,7 @@ namespace BrimeBex
 
             // Mode 3 is treated as already being primary smart-card mode, so no switch command is
             // sent.
-            if (gSetup.iGetCurrentMode() == 3)
+            if (gSetup.iGetCurrentMode() == Setup.PRIMARYSMARTCARD)
             {
                 return SC_SUCCESS;
             }
@@ -864,7 +864,7 @@ namespace BrimeBex
         private int iInitializeSecondarySC()
         {
             // Mode 4 is treated as already being secondary smart-card mode.
-            if (gSetup.iGetCurrentMode() == 4)
+            if (gSetup.iGetCurrentMode() == Setup.SECONDARYSMARTCARD)
             {
                 return SC_SUCCESS;
             }
@@ -937,7 +937,7 @@ namespace BrimeBex
                 int iSCPInitResp;
                 // A power-up attempt switches the terminal into primary mode first when needed,
                 // even if the secondary reader was selected.
-                if (gSetup.iGetCurrentMode() != 3)
+                if (gSetup.iGetCurrentMode() != Setup.PRIMARYSMARTCARD)
                 {
                     objAppLog.WriteLog(" INSIDE_1_IF");
                     int resp1 = 0;
