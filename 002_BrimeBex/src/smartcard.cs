@@ -490,8 +490,7 @@ namespace BrimeBex
             System.Threading.Thread.Sleep(300);
 
             int len = 0;
-            byte[] respBuff = null;
-            respBuff = Getdata(ref len);
+            byte[] respBuff = Getdata(ref len);
             // On a null buffer the code returned is iReturnCode, which Getdata sets to SC_TIME_OUT
             // on timeout and to SC_FAILURE on an exception. On an empty read it keeps whatever
             // value was left from an earlier call.
@@ -940,8 +939,7 @@ namespace BrimeBex
                 if (gSetup.iGetCurrentMode() != Setup.PRIMARYSMARTCARD)
                 {
                     objAppLog.WriteLog(" INSIDE_1_IF");
-                    int resp1 = 0;
-                    resp1 = iInitializePrimarySC();
+                    int resp1 = iInitializePrimarySC();
                     objAppLog.WriteLog(" INSIDE_bSCPowerUp_iInitializePrimarySC return value SCPInitResp = " + resp1.ToString());
                     // The long pause lets the terminal settle after the mode switch before the
                     // first framed command is sent.
@@ -974,8 +972,7 @@ namespace BrimeBex
                 // status is turned into a -2000 series code.
                 if (resp[3] != GBP_SUCCESS)
                 {
-                    int result1 = getResultStat(resp[3]);
-                    iReturnCode = result1;
+                    iReturnCode = getResultStat(resp[3]);
                     return null;
                 }
                 else if (resp[3] == GBP_SUCCESS)
@@ -1224,8 +1221,7 @@ namespace BrimeBex
                     else if (resp[3] != GBP_SUCCESS)
                     {
                         Array.Copy(resp, 4, No_SC_Prot_Resp, 0, rlen - 5 );
-                        int result1 = getResultStat(resp[3]);
-                        iReturnCode = result1;
+                        iReturnCode = getResultStat(resp[3]);
                         return null;
                     }
                 }
