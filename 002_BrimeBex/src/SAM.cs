@@ -286,7 +286,7 @@ namespace BrimeBex
             int iRetVal = -1;
             // Mode 8 is the peripheral mode that the SAM commands need. Any non-zero result from
             // the mode change is reported as -1.
-            if (gSetup.iModeChange((byte)0x08) == 0) //'0x08' - Periperi Mode
+            if (gSetup.iModeChange(Setup.SAM) == 0) //'0x08' - Periperi Mode
                 return 0;//successful
             else
                 return iRetVal;
@@ -341,7 +341,7 @@ namespace BrimeBex
 
             // The mode is switched only when it is not already 8, which saves a round trip on
             // repeated calls.
-            if ((gSetup.iGetCurrentMode() != 8)) //'8' PeriPeri Mode (SAM and SIM)
+            if ((gSetup.iGetCurrentMode() != Setup.SAM)) //'8' PeriPeri Mode (SAM and SIM)
                 if (iResetMode() != 0) //returns zero implies success
                 {
                     returnCode = (SAM_INACTIVE_PERIPHERAL);
@@ -480,7 +480,7 @@ namespace BrimeBex
                 return (SAM_INACTIVE_PERIPHERAL);
             }
 
-            if ((gSetup.iGetCurrentMode() != 8)) //'8' PeriPeri Mode (SAM and SIM)
+            if ((gSetup.iGetCurrentMode() != Setup.SAM)) //'8' PeriPeri Mode (SAM and SIM)
                 if (iResetMode() != 0) //returns zero implies success
                     return (SAM_INACTIVE_PERIPHERAL);
 
@@ -578,7 +578,7 @@ namespace BrimeBex
                 return (SAM_INACTIVE_PERIPHERAL);
             }
 
-            if ((gSetup.iGetCurrentMode() != 8)) //'8' PeriPeri Mode (SAM and SIM)
+            if ((gSetup.iGetCurrentMode() != Setup.SAM)) //'8' PeriPeri Mode (SAM and SIM)
                 if (iResetMode() != 0) //returns zero implies success
                     return (SAM_INACTIVE_PERIPHERAL);
 
@@ -666,7 +666,7 @@ namespace BrimeBex
                 return null;
             }
 
-            if ((gSetup.iGetCurrentMode() != 8)) //'8' PeriPeri Mode (SAM and SIM)
+            if ((gSetup.iGetCurrentMode() != Setup.SAM)) //'8' PeriPeri Mode (SAM and SIM)
             {
                 if (iResetMode() != 0) //returns zero implies success
                 {
