@@ -808,11 +808,11 @@ namespace BrimeBex
         {
 
             String TAG1 = "sendrecv() - ";
-            int res = (int) 0;
+            int res = 0;
             // The wait flags and returnCode are cleared first, so stale values from an earlier
             // exchange cannot end this one or be read as its result.
             toWaitPriSCStopRecv = false;
-            returnCode = (int) 0;
+            returnCode = 0;
 
             try
             {
