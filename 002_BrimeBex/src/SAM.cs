@@ -707,7 +707,7 @@ namespace BrimeBex
         {
             String TAG1 = "bSendReceiveApduCmd() - ";
             byte[] command = new byte[bApduCommand.Length + 1];
-            byte[] response = new byte[0];
+            byte[] framedCommand = new byte[0];
             byte[] response1 = new byte[300];
             int res = 0;
 
@@ -717,8 +717,7 @@ namespace BrimeBex
 
             verifyPcbResetReqd(); //Verifies if reset was done, if yes then reset PCB to inital condition
 
-            // From here, response holds the framed command that is sent, not a reply.
-            response = makeCommandFormatPri(command); //Make command format as needed for Rev 1.0.6
+            framedCommand = makeCommandFormatPri(command); //Make command format as needed for Rev 1.0.6
 
             // A fixed pause before the exchange gives the reader time to settle after the previous
             // command.
@@ -727,7 +726,7 @@ namespace BrimeBex
             try
             {
                 startTimer(1000.0);
-                res = sendrecv(response, (byte)5, response1);
+                res = sendrecv(framedCommand, (byte)5, response1);
                 cancelTimer();
             }
             catch (Exception)
