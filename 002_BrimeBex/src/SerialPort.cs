@@ -276,7 +276,7 @@ namespace BrimeBex
                         returnCode = SP_TIME_OUT;
                         // Every exit tries to put the terminal back into mode 1. If that fails,
                         // SP_INACTIVE_PERIPHERAL replaces whatever code was set just before.
-                        if ((gSetup.iGetCurrentMode() != 1) && (gSetup.iModeChange(1) != 0))
+                        if ((gSetup.iGetCurrentMode() != Setup.PRINTER_MAGCARD) && (gSetup.iModeChange(Setup.PRINTER_MAGCARD) != 0))
                         {
                             returnCode = SP_INACTIVE_PERIPHERAL;
                             return null;
@@ -291,7 +291,7 @@ namespace BrimeBex
                 if ((toWaitSerPortStopRecv == true))
                 {
                     returnCode = SP_TIME_OUT;
-                    if ((gSetup.iGetCurrentMode() != 1) && (gSetup.iModeChange(1) != 0))
+                    if ((gSetup.iGetCurrentMode() != Setup.PRINTER_MAGCARD) && (gSetup.iModeChange(Setup.PRINTER_MAGCARD) != 0))
                     {
                         returnCode = SP_INACTIVE_PERIPHERAL;
                         return null;
@@ -354,7 +354,7 @@ namespace BrimeBex
                     realcounter = bDataReceived.Length;
                 Array.Copy(bTmpDatRcvd, 0, bDataReceived, 0, realcounter);
                 if (help) Console.WriteLine(TAG + T + "> Total Response : " + BitConverter.ToString(bDataReceived, 0, realcounter));
-                if (((gSetup.iGetCurrentMode() != 1)) && (gSetup.iModeChange(1) != 0))
+                if (((gSetup.iGetCurrentMode() != Setup.PRINTER_MAGCARD)) && (gSetup.iModeChange(Setup.PRINTER_MAGCARD) != 0))
                 {
                     returnCode = SP_INACTIVE_PERIPHERAL;
                     return null;
@@ -371,7 +371,7 @@ namespace BrimeBex
                 cancelTimer();
                 // A timeout already recorded wins over the generic failure code.
                 if (returnCode != SP_TIME_OUT) returnCode = SP_FAILED;
-                if (((gSetup.iGetCurrentMode() != 1)) && (gSetup.iModeChange(1) != 0))
+                if (((gSetup.iGetCurrentMode() != Setup.PRINTER_MAGCARD)) && (gSetup.iModeChange(Setup.PRINTER_MAGCARD) != 0))
                 {
                     returnCode = SP_INACTIVE_PERIPHERAL;
                     return null;
@@ -518,7 +518,7 @@ namespace BrimeBex
                     realcounter = bDataReceived.Length;
                 Array.Copy(bTmpDatRcvd, 0, bDataReceived, 0, realcounter);
                 if (help) Console.WriteLine(TAG + T + "> Total Response : " + BitConverter.ToString(bDataReceived, 0, realcounter));
-                if (((gSetup.iGetCurrentMode() != 1)) && (gSetup.iModeChange(1) != 0))
+                if (((gSetup.iGetCurrentMode() != Setup.PRINTER_MAGCARD)) && (gSetup.iModeChange(Setup.PRINTER_MAGCARD) != 0))
                 {
                     returnCode = SP_INACTIVE_PERIPHERAL;
                     return null;
@@ -535,7 +535,7 @@ namespace BrimeBex
                 if (help) Console.WriteLine(TAG + T + " bReadBinary SP1 Exception generated : " + e);
                 cancelTimer();
                 if (returnCode != SP_TIME_OUT) returnCode = SP_FAILED;
-                if (((gSetup.iGetCurrentMode() != 1)) && (gSetup.iModeChange(1) != 0))
+                if (((gSetup.iGetCurrentMode() != Setup.PRINTER_MAGCARD)) && (gSetup.iModeChange(Setup.PRINTER_MAGCARD) != 0))
                 {
                     returnCode = SP_INACTIVE_PERIPHERAL;
                     return null;
@@ -599,7 +599,7 @@ namespace BrimeBex
                     {
                         cancelTimer();
                         returnCode = SP_TIME_OUT;
-                        if (((gSetup.iGetCurrentMode() != 1)) && (gSetup.iModeChange(1) != 0))
+                        if (((gSetup.iGetCurrentMode() != Setup.PRINTER_MAGCARD)) && (gSetup.iModeChange(Setup.PRINTER_MAGCARD) != 0))
                         {
                             returnCode = SP_INACTIVE_PERIPHERAL;
                             return null;
@@ -615,7 +615,7 @@ namespace BrimeBex
                 {
                     cancelTimer();
                     returnCode = SP_TIME_OUT;
-                    if (((gSetup.iGetCurrentMode() != 1)) && (gSetup.iModeChange(1) != 0))
+                    if (((gSetup.iGetCurrentMode() != Setup.PRINTER_MAGCARD)) && (gSetup.iModeChange(Setup.PRINTER_MAGCARD) != 0))
                     {
                         returnCode = SP_INACTIVE_PERIPHERAL;
                         return null;
@@ -631,7 +631,7 @@ namespace BrimeBex
                 // The bytes read are the barcode's text, for example 0x41 0x0D gives "A\r", which
                 // Trim() makes "A".
                 stringData = System.Text.Encoding.ASCII.GetString(bData, 0, count);
-                if (((gSetup.iGetCurrentMode() != 1)) && (gSetup.iModeChange(1) != 0))
+                if (((gSetup.iGetCurrentMode() != Setup.PRINTER_MAGCARD)) && (gSetup.iModeChange(Setup.PRINTER_MAGCARD) != 0))
                 {
                     returnCode = SP_INACTIVE_PERIPHERAL;
                     return null;
@@ -644,7 +644,7 @@ namespace BrimeBex
                 if (help) Console.WriteLine(TAG + T + "SP1 stScanBarcode Exception generated :" + e);
                 // Here the mode restore runs before the failure code is set. A failed restore
                 // returns SP_INACTIVE_PERIPHERAL, and otherwise a recorded timeout is kept.
-                if (((gSetup.iGetCurrentMode() != 1)) && (gSetup.iModeChange(1) != 0))
+                if (((gSetup.iGetCurrentMode() != Setup.PRINTER_MAGCARD)) && (gSetup.iModeChange(Setup.PRINTER_MAGCARD) != 0))
                 {
                     returnCode = SP_INACTIVE_PERIPHERAL;
                     return null;
@@ -695,7 +695,7 @@ namespace BrimeBex
             {
                 if (help) Console.WriteLine(TAG + T + "Exception : " + e);
                 returnCode = SP_PARAM_ERROR;
-                if ((gSetup.iGetCurrentMode() != 1) && (gSetup.iModeChange(1) != 0))
+                if ((gSetup.iGetCurrentMode() != Setup.PRINTER_MAGCARD) && (gSetup.iModeChange(Setup.PRINTER_MAGCARD) != 0))
                 {
                     returnCode = SP_INACTIVE_PERIPHERAL;
                 }
@@ -711,7 +711,7 @@ namespace BrimeBex
 
                 // SP_SUCCESS is set only after the write and the mode 1 restore have both
                 // succeeded.
-                if ((gSetup.iGetCurrentMode() != 1) && (gSetup.iModeChange(1) != 0))
+                if ((gSetup.iGetCurrentMode() != Setup.PRINTER_MAGCARD) && (gSetup.iModeChange(Setup.PRINTER_MAGCARD) != 0))
                 {
                     returnCode = SP_INACTIVE_PERIPHERAL;
                     return;
@@ -722,7 +722,7 @@ namespace BrimeBex
             catch (IOException e)
             {
                 if (help) Console.WriteLine(TAG + T + "Exception : " + e);
-                if ((gSetup.iGetCurrentMode() != 1) && (gSetup.iModeChange(1) != 0))
+                if ((gSetup.iGetCurrentMode() != Setup.PRINTER_MAGCARD) && (gSetup.iModeChange(Setup.PRINTER_MAGCARD) != 0))
                 {
                     returnCode = SP_INACTIVE_PERIPHERAL;
                     return;
@@ -766,7 +766,7 @@ namespace BrimeBex
                 mstream.Flush();
                 //write data in bData
                 mstream.Write(bData, 0, bData.Length);
-                if (((gSetup.iGetCurrentMode() != 1)) && (gSetup.iModeChange(1) != 0))
+                if (((gSetup.iGetCurrentMode() != Setup.PRINTER_MAGCARD)) && (gSetup.iModeChange(Setup.PRINTER_MAGCARD) != 0))
                 {
                     returnCode = SP_INACTIVE_PERIPHERAL;
                     return;
@@ -777,7 +777,7 @@ namespace BrimeBex
             catch (IOException e)
             {
                 if (help) Console.WriteLine(TAG + T + "Exception : " + e);
-                if (((gSetup.iGetCurrentMode() != 1)) && (gSetup.iModeChange(1) != 0))
+                if (((gSetup.iGetCurrentMode() != Setup.PRINTER_MAGCARD)) && (gSetup.iModeChange(Setup.PRINTER_MAGCARD) != 0))
                 {
                     returnCode = SP_INACTIVE_PERIPHERAL;
                     return;
