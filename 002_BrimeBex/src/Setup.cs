@@ -1391,7 +1391,7 @@ namespace BrimeBex
 			bool retVal = false; 
 			if(iPeriphral == SERIALPORT_1 || iPeriphral == SERIALPORT_2)
 			{
-				if(rec[0]==((byte)(0x80 & 0xFF)))
+				if(rec[0]==0x80)
 				{
 					retVal = true;
 				}
@@ -1402,7 +1402,7 @@ namespace BrimeBex
 			}
 			else
 			{
-				if(rec[tCount-1]==((byte)(0x80 & 0xFF)))
+				if(rec[tCount-1]==0x80)
 				{
 					retVal = true;
 				}
