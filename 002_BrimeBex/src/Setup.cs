@@ -164,14 +164,14 @@ namespace BrimeBex
 
 			
 			String[] splittag = new String[]{"V"};
-			// With firmware "AB V1.9" the split gives {"AB ", "1.9"}, so tam is "1.9".
+			// With firmware "AB V1.9" the split gives {"AB ", "1.9"}, so fwVersion is "1.9".
 			String[] strarr = firmware.Split(splittag,StringSplitOptions.None);
-			String tam = strarr[strarr.Length-1];
+			String fwVersion = strarr[strarr.Length-1];
 			
 			CONTROLLER eCurCtrlr = CONTROLLER.Freescale;
 					
 			/*Check for controller made*/
-				if(tam.Contains("R")){
+				if(fwVersion.Contains("R")){
 					eCurCtrlr = CONTROLLER.Renasys; 
 				}else{
 					eCurCtrlr = CONTROLLER.Freescale; 
@@ -182,10 +182,10 @@ namespace BrimeBex
 				switch(edev)
 				{
 					case ESYSDEVICE.Falcon:
-						if(tam.Contains("R")){
-							String fw1= tam.Replace("R","");
-							if(tam.Contains("V")){
-								fw1= tam.Replace("V","").Trim();
+						if(fwVersion.Contains("R")){
+							String fw1= fwVersion.Replace("R","");
+							if(fwVersion.Contains("V")){
+								fw1= fwVersion.Replace("V","").Trim();
 								// The regex splits between a digit and a following non-digit, and
 								// [0] keeps the leading digit run. For example "05R" becomes
 								// {"05", "R"} and the result is "05".
@@ -198,7 +198,7 @@ namespace BrimeBex
 								}	
 							}
 							
-							// In the Falcon branch fw1 still holds tam with "R" removed when tam
+							// In the Falcon branch fw1 still holds fwVersion with "R" removed when fwVersion
 							// has no "V". For example "0.8R" gives "0.8", then "08", then 8, which
 							// is at least 8, so the result is CMP_2200.
 							fw1= fw1.Replace(".","").Trim();
@@ -211,8 +211,8 @@ namespace BrimeBex
 						}
 						break;
 					case ESYSDEVICE.Leopard:
-						if(tam.Contains("R")){
-							String fw1= tam.Replace("R","");
+						if(fwVersion.Contains("R")){
+							String fw1= fwVersion.Replace("R","");
 							
 							// Leopard on Renasys: "R0.5" gives "0.5", then "05", then 5, which is
 							// at least 5, so the result is CMP_2200. "R0.4" stays at CMP_256.
@@ -226,8 +226,8 @@ namespace BrimeBex
 						}
 						break;
 					case ESYSDEVICE.Leopard_Mini:
-						if(tam.Contains("R")){
-							String fw1= tam.Replace("R","");
+						if(fwVersion.Contains("R")){
+							String fw1= fwVersion.Replace("R","");
 							fw1= fw1.Replace(".","").Trim();
 							
 							fw1 = System.Text.RegularExpressions.Regex.Split(fw1, @"(?<=\d)(?=\D)")[0].Trim();
@@ -255,7 +255,7 @@ namespace BrimeBex
 					
 						// Falcon on Freescale: "1.9" becomes "19", which is at least 19, so the
 						// result is CMP_2200. "1.8" gives 18 and stays at CMP_256.
-						String fw1= tam.Replace(".","");
+						String fw1= fwVersion.Replace(".","");
 						fw1 = System.Text.RegularExpressions.Regex.Split(fw1, @"(?<=\d)(?=\D)")[0].Trim();
 						
 						short t= Int16.Parse(fw1);
@@ -269,7 +269,7 @@ namespace BrimeBex
 						// letter whose code is at least 70 ('F'). For example "1.8G" splits to
 						// {"18", "G"}; 'G' is 71, so the result is CMP_2200. "1.8A" stays at
 						// CMP_256, and "1.9" gives CMP_2200.
-						fw1= tam.Replace(".","").Trim();
+						fw1= fwVersion.Replace(".","").Trim();
                        
 						String[] splitVal = System.Text.RegularExpressions.Regex.Split(fw1, @"(?<=\d)(?=\D)");
 						bool alpFlag = false;
