@@ -217,7 +217,7 @@ int i_i_NCol, int i_i_NLin, byte[] i_puc_CompressedImage,
 int i_i_CompressedImageSize	)
 {
     int l_i_Ret;
-    int            l_i_TotalSize;
+    int            l_i_Pass;
     int[]           l_ai_Header=new int[4];
     byte[] l_puc_UncompressedImage;
 
@@ -309,7 +309,7 @@ int i_i_CompressedImageSize	)
         // One pass for each band 0 to Header[0]. Each pass reads a histogram and then its coded
         // bits, and both advance l_i_CompressedIndex. A failing pass stops the loop and its
         // negative code is returned.
-        for (l_i_TotalSize = 0; l_i_TotalSize <= l_ai_Header[0]; l_i_TotalSize++)
+        for (l_i_Pass = 0; l_i_Pass <= l_ai_Header[0]; l_i_Pass++)
         {
 			// Copies the rest of the input for each pass, because the helpers index from zero.
 			byte[] c1 = new byte[i_i_CompressedImageSize - l_i_CompressedIndex];
@@ -324,7 +324,7 @@ int i_i_CompressedImageSize	)
             Array.Copy(i_puc_CompressedImage, l_i_CompressedIndex, c2, 0, i_i_CompressedImageSize - l_i_CompressedIndex);
 		l_i_Ret = COMP_arit_decode(c2
 												, (i_i_CompressedImageSize - l_i_CompressedIndex),
-												 i_i_NCol, l_ai_Nlin[l_i_TotalSize], l_puc_UncompressedImage, l_i_Size[l_i_TotalSize]);	
+												 i_i_NCol, l_ai_Nlin[l_i_Pass], l_puc_UncompressedImage, l_i_Size[l_i_Pass]);	
 		if (l_i_Ret < 0)
             {
                 break;
