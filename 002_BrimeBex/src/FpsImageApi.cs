@@ -570,8 +570,8 @@ int i_i_Param0, int i_i_Param12, int i_i_Param3
 		{
 			// Band 0 stores differences; this running sum restores the absolute values in place.
 			if (l_i_Index > 0)
-				c0[l_i_Index] = (byte) ((int)(c0[l_i_Index] + c0[l_i_Index - 1]) & 0xff);
-			l_uc_V1    = (byte) ((int)(c0[ l_i_Index ] * (int)i_i_Param0) & 0xff);
+				c0[l_i_Index] = (byte) ((c0[l_i_Index] + c0[l_i_Index - 1]) & 0xff);
+			l_uc_V1    = (byte) ((c0[ l_i_Index ] * i_i_Param0) & 0xff);
 			if (i_i_Param12 != 0)
 			{
 				l_uc_Temp    = (byte) (c1[ l_i_Index ] * i_i_Param12);
@@ -592,13 +592,13 @@ int i_i_Param0, int i_i_Param12, int i_i_Param3
 						   : l_uc_V2;
         		o_puc_Image[i_i_NCol * l_i_Lin + l_i_Col + 1]  = (byte) (l_uc_V2 & 0xff);
 
-				l_uc_Temp3   	= (byte) ((int) l_uc_V1 + (int) l_uc_Temp - (int) l_uc_Temp2 - (int) l_uc_Temp1);      
+				l_uc_Temp3   	= (byte) (l_uc_V1 + l_uc_Temp - l_uc_Temp2 - l_uc_Temp1);      
         		l_uc_Temp3    = l_uc_Temp3 < 0 ? (byte) 0
 					       :l_uc_Temp3 > 255 ? (byte) 255
 						   : l_uc_Temp3;
         		o_puc_Image[i_i_NCol * (l_i_Lin+1) + l_i_Col]  = (byte) (l_uc_Temp3 & 0xff);
 
-				l_uc_Temp3         = (byte) ((int) l_uc_V1 - (int) l_uc_Temp - (int) l_uc_Temp2 + (int) l_uc_Temp1);      
+				l_uc_Temp3         = (byte) (l_uc_V1 - l_uc_Temp - l_uc_Temp2 + l_uc_Temp1);      
         		l_uc_Temp3    = l_uc_Temp3 < 0 ? (byte) 0
 					       :l_uc_Temp3 > 255 ? (byte) 255
 						   : l_uc_Temp3;
