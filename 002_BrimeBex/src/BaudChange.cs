@@ -15,10 +15,6 @@ namespace BrimeBex
         private static readonly string TAG = Setup.SDK + "BaudChange ";
         public static bool help = Setup.help;
         NetworkStream mstream = null;
-        /// <summary>
-        /// BC_SUCCESS also serves as the read length of 10 bytes in several sendrecv calls below,
-        /// so changing its value changes how many bytes are read.
-        /// </summary>
         public const int BC_SUCCESS = 10;
         public const int BC_FAILURE = -1;
         public const int BC_PARAM_ERROR = -2;
@@ -89,7 +85,7 @@ namespace BrimeBex
         /// Holds the last step count from iSwitchPeripheral1152 so iSwitchBT1152 continues the
         /// numbering; it is static, so it is shared across instances.
         /// </summary>
-        private static int ok = 0;
+        private static int lastStepCount = 0;
         /// <summary>
         /// Both the Setup and its global stream must exist, or construction throws before any
         /// command can be sent.
@@ -202,7 +198,7 @@ namespace BrimeBex
                 4
             };
             toWaitCommStopRecv = false;
-            int num;
+            int idResponse;
             try
             {
                 if (BaudChange.help)
@@ -225,16 +221,14 @@ namespace BrimeBex
                 }
                 return -1;
             }
-            var num2 = 0;
-            var s = (ushort)num2;
-            // Only the low 8 bits are kept, so num is between 0 and 255 and is never negative on
-            // this path.
-            num = ((int)s | (int)(0xff & @by[4]));
+            // Only the low 8 bits are kept, so idResponse is between 0 and 255 and is never
+            // negative on this path.
+            idResponse = (0xff & @by[4]);
             if (BaudChange.help)
             {
-                Console.WriteLine(TAG + tag + "Response of identity command : " + Convert.ToInt32(num).ToString());
+                Console.WriteLine(TAG + tag + "Response of identity command : " + idResponse.ToString());
             }
-            return num;
+            return idResponse;
         }
         /// <summary>
         /// Resets the peripherals to 9600 through printer mode. Returns BC_SUCCESS only when the
@@ -253,10 +247,10 @@ namespace BrimeBex
             }
             // Stops early with the verification code, such as BC_INACTIVE_PERIPHERAL, without
             // sending anything.
-            int K = iDoCommVerification();
-            if (K != BC_SUCCESS)
+            int verifyResult = iDoCommVerification();
+            if (verifyResult != BC_SUCCESS)
             {
-                return K;
+                return verifyResult;
             }
             vFlushStream();
             try
@@ -338,10 +332,10 @@ namespace BrimeBex
             {
                 InitializeBaudStreams();
             }
-            int K = iDoCommVerification();
-            if (K != BC_SUCCESS)
+            int verifyResult = iDoCommVerification();
+            if (verifyResult != BC_SUCCESS)
             {
-                return K;
+                return verifyResult;
             }
             var count = 0;
             this.vFlushStream();
@@ -408,23 +402,23 @@ namespace BrimeBex
 
                 // These checks only log presence; the actual switching is driven by the same bits
                 // further down.
-                if (((((int)0x01 & (idResponse >> 5)) == 1) && BaudChange.help))
+                if ((((0x01 & (idResponse >> 5)) == 1) && BaudChange.help))
                 {
                     Console.WriteLine(TAG + tag + "Sam Reader is Present");
                 }
-                if (((((int)0x01 & (idResponse >> 2)) == 1) && BaudChange.help))
+                if ((((0x01 & (idResponse >> 2)) == 1) && BaudChange.help))
                 {
                     Console.WriteLine(TAG + tag + "Secondary Smartcard Reader is Present");
                 }
-                if (((((int)0x01 & (idResponse >> 1)) == 1) && BaudChange.help))
+                if ((((0x01 & (idResponse >> 1)) == 1) && BaudChange.help))
                 {
                     Console.WriteLine(TAG + tag + "Primary Smartcard Reader is Present");
                 }
-                if ((((int)0x01 & (idResponse)) == 1) && BaudChange.help)
+                if (((0x01 & (idResponse)) == 1) && BaudChange.help)
                 {
                     Console.WriteLine(TAG + tag + "FPS is Present");
                 }
-                if ((((int)0x01 & (idResponse >> 1)) == 1))
+                if (((0x01 & (idResponse >> 1)) == 1))
                 {
                     sLogSwitchPeriphral += "Sending PSC Mode Command\n";
                     if (BaudChange.help)
@@ -496,7 +490,7 @@ namespace BrimeBex
                 // Allows two mode-change attempts one second apart: the first with failCount 1,
                 // then one retry with failCount 0.
                 var failCount = 1;
-                if (((((int)0x01 & (idResponse >> 0)) == 1)))
+                if ((((0x01 & (idResponse >> 0)) == 1)))
                 {
                     if (BaudChange.help)
                     {
@@ -526,12 +520,12 @@ namespace BrimeBex
                         sLogSwitchPeriphral += "Sending FPS Baud Change\n";
                         // The FPS reply is 10 bytes, so the 15-byte string compared below can
                         // never match and the success log entry does not depend on it.
-                        var dfg = sendrecv("iSwitchPeripheral1152", FpsBaudChange, BC_SUCCESS);
-                        if (dfg != null)
+                        var fpsBaudResp = sendrecv("iSwitchPeripheral1152", FpsBaudChange, 10);
+                        if (fpsBaudResp != null)
                         {
                             sLogSwitchPeriphral += "FPS Baud Change Success\n";
-                            var df = BitConverter.ToString(dfg);
-                            if (df.Equals("02E20002E100EE010000801B121B03"))
+                            var fpsBaudAck = BitConverter.ToString(fpsBaudResp);
+                            if (fpsBaudAck.Equals("02E20002E100EE010000801B121B03"))
                             {
                                 if (BaudChange.help)
                                 {
@@ -545,7 +539,7 @@ namespace BrimeBex
                         }
                         sLogSwitchPeriphral += "Sending FPS Ack\n";
                         // The acknowledgement is sent whether or not the baud reply was verified.
-                        sendrecv("iSwitchPeripheral1152", FpsBaudChangeAck, BC_SUCCESS);
+                        sendrecv("iSwitchPeripheral1152", FpsBaudChangeAck, 10);
                     }
                 }
                 if (help)
@@ -553,7 +547,7 @@ namespace BrimeBex
                     Console.WriteLine(TAG + tag + ": " + ++count + " : Secondary Smartcard Mode Change");
                 }
 
-                if (((((int)0x01 & (idResponse >> 2)) == 1)))
+                if ((((0x01 & (idResponse >> 2)) == 1)))
                 {
                     sLogSwitchPeriphral += "Sending SSC Mode Command\n";
                     if (BaudChange.help)
@@ -608,7 +602,7 @@ namespace BrimeBex
                         }
                     }
                 }
-                if ((((int)0x01 & (idResponse >> 5)) == 1))
+                if (((0x01 & (idResponse >> 5)) == 1))
                 {
                     sLogSwitchPeriphral += "Sending SAM Mode Command\n";
                     if (BaudChange.help)
@@ -691,7 +685,7 @@ namespace BrimeBex
                 }
 
                 // Saves the step count so the Bluetooth step log continues from this number.
-                ok = count;
+                lastStepCount = count;
                 sLogSwitchPeriphral += "Baud Change PROCESS Complete\n";
                 return BC_SUCCESS;
             }
@@ -715,7 +709,7 @@ namespace BrimeBex
             {
                 Console.WriteLine(TAG + tag + "Doing BAUD Change..........!");
             }
-            int count = ok;
+            int count = lastStepCount;
             try
             {
                 if (help)

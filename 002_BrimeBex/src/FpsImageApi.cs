@@ -217,7 +217,7 @@ int i_i_NCol, int i_i_NLin, byte[] i_puc_CompressedImage,
 int i_i_CompressedImageSize	)
 {
     int l_i_Ret;
-    int            l_i_TotalSize;
+    int            l_i_Pass;
     int[]           l_ai_Header=new int[4];
     byte[] l_puc_UncompressedImage;
 
@@ -309,7 +309,7 @@ int i_i_CompressedImageSize	)
         // One pass for each band 0 to Header[0]. Each pass reads a histogram and then its coded
         // bits, and both advance l_i_CompressedIndex. A failing pass stops the loop and its
         // negative code is returned.
-        for (l_i_TotalSize = 0; l_i_TotalSize <= l_ai_Header[0]; l_i_TotalSize++)
+        for (l_i_Pass = 0; l_i_Pass <= l_ai_Header[0]; l_i_Pass++)
         {
 			// Copies the rest of the input for each pass, because the helpers index from zero.
 			byte[] c1 = new byte[i_i_CompressedImageSize - l_i_CompressedIndex];
@@ -324,7 +324,7 @@ int i_i_CompressedImageSize	)
             Array.Copy(i_puc_CompressedImage, l_i_CompressedIndex, c2, 0, i_i_CompressedImageSize - l_i_CompressedIndex);
 		l_i_Ret = COMP_arit_decode(c2
 												, (i_i_CompressedImageSize - l_i_CompressedIndex),
-												 i_i_NCol, l_ai_Nlin[l_i_TotalSize], l_puc_UncompressedImage, l_i_Size[l_i_TotalSize]);	
+												 i_i_NCol, l_ai_Nlin[l_i_Pass], l_puc_UncompressedImage, l_i_Size[l_i_Pass]);	
 		if (l_i_Ret < 0)
             {
                 break;
@@ -570,8 +570,8 @@ int i_i_Param0, int i_i_Param12, int i_i_Param3
 		{
 			// Band 0 stores differences; this running sum restores the absolute values in place.
 			if (l_i_Index > 0)
-				c0[l_i_Index] = (byte) ((int)(c0[l_i_Index] + c0[l_i_Index - 1]) & 0xff);
-			l_uc_V1    = (byte) ((int)(c0[ l_i_Index ] * (int)i_i_Param0) & 0xff);
+				c0[l_i_Index] = (byte) ((c0[l_i_Index] + c0[l_i_Index - 1]) & 0xff);
+			l_uc_V1    = (byte) ((c0[ l_i_Index ] * i_i_Param0) & 0xff);
 			if (i_i_Param12 != 0)
 			{
 				l_uc_Temp    = (byte) (c1[ l_i_Index ] * i_i_Param12);
@@ -592,13 +592,13 @@ int i_i_Param0, int i_i_Param12, int i_i_Param3
 						   : l_uc_V2;
         		o_puc_Image[i_i_NCol * l_i_Lin + l_i_Col + 1]  = (byte) (l_uc_V2 & 0xff);
 
-				l_uc_Temp3   	= (byte) ((int) l_uc_V1 + (int) l_uc_Temp - (int) l_uc_Temp2 - (int) l_uc_Temp1);      
+				l_uc_Temp3   	= (byte) (l_uc_V1 + l_uc_Temp - l_uc_Temp2 - l_uc_Temp1);      
         		l_uc_Temp3    = l_uc_Temp3 < 0 ? (byte) 0
 					       :l_uc_Temp3 > 255 ? (byte) 255
 						   : l_uc_Temp3;
         		o_puc_Image[i_i_NCol * (l_i_Lin+1) + l_i_Col]  = (byte) (l_uc_Temp3 & 0xff);
 
-				l_uc_Temp3         = (byte) ((int) l_uc_V1 - (int) l_uc_Temp - (int) l_uc_Temp2 + (int) l_uc_Temp1);      
+				l_uc_Temp3         = (byte) (l_uc_V1 - l_uc_Temp - l_uc_Temp2 + l_uc_Temp1);      
         		l_uc_Temp3    = l_uc_Temp3 < 0 ? (byte) 0
 					       :l_uc_Temp3 > 255 ? (byte) 255
 						   : l_uc_Temp3;

@@ -286,7 +286,7 @@ namespace BrimeBex
             int iRetVal = -1;
             // Mode 8 is the peripheral mode that the SAM commands need. Any non-zero result from
             // the mode change is reported as -1.
-            if (gSetup.iModeChange((byte)0x08) == 0) //'0x08' - Periperi Mode
+            if (gSetup.iModeChange(Setup.SAM) == 0) //'0x08' - Periperi Mode
                 return 0;//successful
             else
                 return iRetVal;
@@ -341,7 +341,7 @@ namespace BrimeBex
 
             // The mode is switched only when it is not already 8, which saves a round trip on
             // repeated calls.
-            if ((gSetup.iGetCurrentMode() != 8)) //'8' PeriPeri Mode (SAM and SIM)
+            if ((gSetup.iGetCurrentMode() != Setup.SAM)) //'8' PeriPeri Mode (SAM and SIM)
                 if (iResetMode() != 0) //returns zero implies success
                 {
                     returnCode = (SAM_INACTIVE_PERIPHERAL);
@@ -480,7 +480,7 @@ namespace BrimeBex
                 return (SAM_INACTIVE_PERIPHERAL);
             }
 
-            if ((gSetup.iGetCurrentMode() != 8)) //'8' PeriPeri Mode (SAM and SIM)
+            if ((gSetup.iGetCurrentMode() != Setup.SAM)) //'8' PeriPeri Mode (SAM and SIM)
                 if (iResetMode() != 0) //returns zero implies success
                     return (SAM_INACTIVE_PERIPHERAL);
 
@@ -578,7 +578,7 @@ namespace BrimeBex
                 return (SAM_INACTIVE_PERIPHERAL);
             }
 
-            if ((gSetup.iGetCurrentMode() != 8)) //'8' PeriPeri Mode (SAM and SIM)
+            if ((gSetup.iGetCurrentMode() != Setup.SAM)) //'8' PeriPeri Mode (SAM and SIM)
                 if (iResetMode() != 0) //returns zero implies success
                     return (SAM_INACTIVE_PERIPHERAL);
 
@@ -666,7 +666,7 @@ namespace BrimeBex
                 return null;
             }
 
-            if ((gSetup.iGetCurrentMode() != 8)) //'8' PeriPeri Mode (SAM and SIM)
+            if ((gSetup.iGetCurrentMode() != Setup.SAM)) //'8' PeriPeri Mode (SAM and SIM)
             {
                 if (iResetMode() != 0) //returns zero implies success
                 {
@@ -707,7 +707,7 @@ namespace BrimeBex
         {
             String TAG1 = "bSendReceiveApduCmd() - ";
             byte[] command = new byte[bApduCommand.Length + 1];
-            byte[] response = new byte[0];
+            byte[] framedCommand = new byte[0];
             byte[] response1 = new byte[300];
             int res = 0;
 
@@ -717,8 +717,7 @@ namespace BrimeBex
 
             verifyPcbResetReqd(); //Verifies if reset was done, if yes then reset PCB to inital condition
 
-            // From here, response holds the framed command that is sent, not a reply.
-            response = makeCommandFormatPri(command); //Make command format as needed for Rev 1.0.6
+            framedCommand = makeCommandFormatPri(command); //Make command format as needed for Rev 1.0.6
 
             // A fixed pause before the exchange gives the reader time to settle after the previous
             // command.
@@ -727,7 +726,7 @@ namespace BrimeBex
             try
             {
                 startTimer(1000.0);
-                res = sendrecv(response, (byte)5, response1);
+                res = sendrecv(framedCommand, (byte)5, response1);
                 cancelTimer();
             }
             catch (Exception)
@@ -808,11 +807,11 @@ namespace BrimeBex
         {
 
             String TAG1 = "sendrecv() - ";
-            int res = (int) 0;
+            int res = 0;
             // The wait flags and returnCode are cleared first, so stale values from an earlier
             // exchange cannot end this one or be read as its result.
             toWaitPriSCStopRecv = false;
-            returnCode = (int) 0;
+            returnCode = 0;
 
             try
             {

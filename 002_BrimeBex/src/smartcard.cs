@@ -490,8 +490,7 @@ namespace BrimeBex
             System.Threading.Thread.Sleep(300);
 
             int len = 0;
-            byte[] respBuff = null;
-            respBuff = Getdata(ref len);
+            byte[] respBuff = Getdata(ref len);
             // On a null buffer the code returned is iReturnCode, which Getdata sets to SC_TIME_OUT
             // on timeout and to SC_FAILURE on an exception. On an empty read it keeps whatever
             // value was left from an earlier call.
@@ -769,7 +768,7 @@ namespace BrimeBex
                             }
                         }
                         break;
-                    case (byte)0x80:
+                    case 0x80:
                         {
                             if (help)
                             {
@@ -844,7 +843,7 @@ namespace BrimeBex
 
             // Mode 3 is treated as already being primary smart-card mode, so no switch command is
             // sent.
-            if (gSetup.iGetCurrentMode() == 3)
+            if (gSetup.iGetCurrentMode() == Setup.PRIMARYSMARTCARD)
             {
                 return SC_SUCCESS;
             }
@@ -864,7 +863,7 @@ namespace BrimeBex
         private int iInitializeSecondarySC()
         {
             // Mode 4 is treated as already being secondary smart-card mode.
-            if (gSetup.iGetCurrentMode() == 4)
+            if (gSetup.iGetCurrentMode() == Setup.SECONDARYSMARTCARD)
             {
                 return SC_SUCCESS;
             }
@@ -937,11 +936,10 @@ namespace BrimeBex
                 int iSCPInitResp;
                 // A power-up attempt switches the terminal into primary mode first when needed,
                 // even if the secondary reader was selected.
-                if (gSetup.iGetCurrentMode() != 3)
+                if (gSetup.iGetCurrentMode() != Setup.PRIMARYSMARTCARD)
                 {
                     objAppLog.WriteLog(" INSIDE_1_IF");
-                    int resp1 = 0;
-                    resp1 = iInitializePrimarySC();
+                    int resp1 = iInitializePrimarySC();
                     objAppLog.WriteLog(" INSIDE_bSCPowerUp_iInitializePrimarySC return value SCPInitResp = " + resp1.ToString());
                     // The long pause lets the terminal settle after the mode switch before the
                     // first framed command is sent.
@@ -974,8 +972,7 @@ namespace BrimeBex
                 // status is turned into a -2000 series code.
                 if (resp[3] != GBP_SUCCESS)
                 {
-                    int result1 = getResultStat(resp[3]);
-                    iReturnCode = result1;
+                    iReturnCode = getResultStat(resp[3]);
                     return null;
                 }
                 else if (resp[3] == GBP_SUCCESS)
@@ -1224,8 +1221,7 @@ namespace BrimeBex
                     else if (resp[3] != GBP_SUCCESS)
                     {
                         Array.Copy(resp, 4, No_SC_Prot_Resp, 0, rlen - 5 );
-                        int result1 = getResultStat(resp[3]);
-                        iReturnCode = result1;
+                        iReturnCode = getResultStat(resp[3]);
                         return null;
                     }
                 }
