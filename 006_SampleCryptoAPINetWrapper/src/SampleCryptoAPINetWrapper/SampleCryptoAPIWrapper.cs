@@ -260,44 +260,44 @@ namespace SampleCryptoAPINetWrapper
         public static extern IntPtr CreateCryptoInstanceAPI();
 
         [DllImport("SampleCryptoAPI.dll", EntryPoint = "?DeleteCryptoInstanceAPI@@YAXAAPAUSampleCryptoAPI@@@Z", CallingConvention = CallingConvention.Cdecl)]
-        public static extern void DeleteCryptoInstanceAPI(ref IntPtr plassObject);
+        public static extern void DeleteCryptoInstanceAPI(ref IntPtr pclassObject);
 
 
         /// <summary>
         /// Takes the pointer by ref so the library can clear it after freeing.
         /// </summary>
         [DllImport("SampleCryptoAPI.dll", EntryPoint = "?FreeOutputMessageAPI@@YAXPAUSampleCryptoAPI@@AAPAE@Z", CallingConvention = CallingConvention.Cdecl)]
-        public static extern void FreeOutputMessageAPI(IntPtr plassObject, ref IntPtr pOutputMessage);
+        public static extern void FreeOutputMessageAPI(IntPtr pclassObject, ref IntPtr pOutputMessage);
 
 
         [DllImport("SampleCryptoAPI.dll", EntryPoint = "?DecryptAndVerifyAPI@@YA?AW4EErrors@@PAUSampleCryptoAPI@@PAEHAAPAEAAH@Z", CallingConvention = CallingConvention.Cdecl)]
-        public static extern IriCAMM_ERR DecryptAndVerifyAPI(IntPtr plassObject, IntPtr pInputMessage, int nInputMessage, out IntPtr pOutputMessage, out int nOutputMessage);
+        public static extern IriCAMM_ERR DecryptAndVerifyAPI(IntPtr pclassObject, IntPtr pInputMessage, int nInputMessage, out IntPtr pOutputMessage, out int nOutputMessage);
 
         [DllImport("SampleCryptoAPI.dll", EntryPoint = "?EncryptUserNonVolatileInfoAPI@@YA?AW4EErrors@@PAUSampleCryptoAPI@@PAEHAAPAEAAH@Z", CallingConvention = CallingConvention.Cdecl)]
-        public static extern IriCAMM_ERR EncryptUserNonVolatileInfoAPI(IntPtr plassObject, IntPtr pInputMessage, int nInputMessage, out IntPtr pOutputMessage, out int nOutputMessage);
+        public static extern IriCAMM_ERR EncryptUserNonVolatileInfoAPI(IntPtr pclassObject, IntPtr pInputMessage, int nInputMessage, out IntPtr pOutputMessage, out int nOutputMessage);
 
         [DllImport("SampleCryptoAPI.dll", EntryPoint = "?ImportCRCustPKCS8API@@YA?AW4EErrors@@PAUSampleCryptoAPI@@PAEH@Z", CallingConvention = CallingConvention.Cdecl)]
-        public static extern IriCAMM_ERR ImportCRCustPKCS8API(IntPtr plassObject, IntPtr pCertificate, int nCertificate);
+        public static extern IriCAMM_ERR ImportCRCustPKCS8API(IntPtr pclassObject, IntPtr pCertificate, int nCertificate);
 
 
         [DllImport("SampleCryptoAPI.dll", EntryPoint = "?ImportCUCamX509API@@YA?AW4EErrors@@PAUSampleCryptoAPI@@PAEH@Z", CallingConvention = CallingConvention.Cdecl)]
-        public static extern IriCAMM_ERR ImportCUCamX509API(IntPtr plassObject, IntPtr pCertificate, int nCertificate);
+        public static extern IriCAMM_ERR ImportCUCamX509API(IntPtr pclassObject, IntPtr pCertificate, int nCertificate);
 
 
         [DllImport("SampleCryptoAPI.dll", EntryPoint = "?ImportPKCS12CertificateAPI@@YA?AW4EErrors@@PAUSampleCryptoAPI@@PAEH1H@Z", CallingConvention = CallingConvention.Cdecl)]
-        public static extern IriCAMM_ERR ImportPKCS12CertificateAPI(IntPtr plassObject, IntPtr szPassword, int nPassword, IntPtr pCertificate, int nCertificate);
+        public static extern IriCAMM_ERR ImportPKCS12CertificateAPI(IntPtr pclassObject, IntPtr szPassword, int nPassword, IntPtr pCertificate, int nCertificate);
 
         [DllImport("SampleCryptoAPI.dll", EntryPoint = "?ImportX509CertificateAPI@@YA?AW4EErrors@@PAUSampleCryptoAPI@@PAEH@Z", CallingConvention = CallingConvention.Cdecl)]
-        public static extern IriCAMM_ERR ImportX509CertificateAPI(IntPtr plassObject, IntPtr pCertificate, int nCertificate);
+        public static extern IriCAMM_ERR ImportX509CertificateAPI(IntPtr pclassObject, IntPtr pCertificate, int nCertificate);
 
         [DllImport("SampleCryptoAPI.dll", EntryPoint = "?SignAPI@@YA?AW4EErrors@@PAUSampleCryptoAPI@@PAEHAAPAEAAH@Z", CallingConvention = CallingConvention.Cdecl)]
-        public static extern IriCAMM_ERR SignAPI(IntPtr plassObject, IntPtr pInputMessage, int nInputMessage, out IntPtr pOutputMessage, out int nOutputMessage);
+        public static extern IriCAMM_ERR SignAPI(IntPtr pclassObject, IntPtr pInputMessage, int nInputMessage, out IntPtr pOutputMessage, out int nOutputMessage);
 
         [DllImport("SampleCryptoAPI.dll", EntryPoint = "?SignAndEncryptAPI@@YA?AW4EErrors@@PAUSampleCryptoAPI@@PAEHAAPAEAAH@Z", CallingConvention = CallingConvention.Cdecl)]
-        public static extern IriCAMM_ERR SignAndEncryptAPI(IntPtr plassObject, IntPtr pInputMessage, int nInputMessage, out IntPtr pOutputMessage, out int nOutputMessage);
+        public static extern IriCAMM_ERR SignAndEncryptAPI(IntPtr pclassObject, IntPtr pInputMessage, int nInputMessage, out IntPtr pOutputMessage, out int nOutputMessage);
 
 
         [DllImport("SampleCryptoAPI.dll", EntryPoint = "?VerifyAPI@@YA?AW4EErrors@@PAUSampleCryptoAPI@@PAEH@Z", CallingConvention = CallingConvention.Cdecl)]
-        public static extern IriCAMM_ERR VerifyAPI(IntPtr plassObject, IntPtr pInputMessage, int nInputMessage);
+        public static extern IriCAMM_ERR VerifyAPI(IntPtr pclassObject, IntPtr pInputMessage, int nInputMessage);
     }
 }
