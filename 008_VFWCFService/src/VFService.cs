@@ -280,11 +280,9 @@ namespace VFWCFService
                     String CardNumber1 = resp.Split(new String[] { "." }, StringSplitOptions.None)[1].Split(new Char[] { '=' })[0].Trim();
                     ExpiryDate = resp.Substring(resp.IndexOf('=') + 1, 4);
                     String[] DataSplit = Regex.Split(resp.Substring(resp.IndexOf('.') + 1), "\x1C");
-                    String FullTrackData = DataSplit[1].Substring(20, 48);
-                    Track2Data = FullTrackData;
+                    Track2Data = DataSplit[1].Substring(20, 48);
                     CardNumber = DataSplit[1].Substring(68, 32);
-                    String CardHolderDetails = DataSplit[1].Substring(101);
-                    CardHolderName = CardHolderDetails;
+                    CardHolderName = DataSplit[1].Substring(101);
                     isCardSwiped = 1;
                     resp = null;
                     COMPort.TimeoutPeriod = 120000;
@@ -673,11 +671,9 @@ namespace VFWCFService
                     String CardNumber1 = resp.Split(new String[] { "." }, StringSplitOptions.None)[1].Split(new Char[] { '=' })[0].Trim();
                     ExpiryDate = resp.Substring(resp.IndexOf('=') + 1, 4);
                     String[] DataSplit = Regex.Split(resp.Substring(resp.IndexOf('.') + 1), "\x1C");
-                    String FullTrackData = DataSplit[1].Substring(20, 48);
-                    Track2Data = FullTrackData;
+                    Track2Data = DataSplit[1].Substring(20, 48);
                     CardNumber = DataSplit[1].Substring(68, 32);
-                    String CardHolderDetails = DataSplit[1].Substring(101);
-                    CardHolderName = CardHolderDetails;
+                    CardHolderName = DataSplit[1].Substring(101);
                     Encryption = "1";
                     return new CardInfo()
                     {
