@@ -58,7 +58,7 @@ namespace VFWCFService
                     
                     if (COMPort.OpenConnect() != true)
                     {
-                        jsonMsg.message = IxdaraException.ERROR_IN_CONNECTION.ToString();
+                        jsonMsg.message = IxdaraException.ERROR_IN_CONNECTION;
                         jsonMsg.Status = "0";
                         return jsonMsg;
                     }
@@ -85,7 +85,7 @@ namespace VFWCFService
                     COMPort.Close();
                 }
 
-                jsonMsg.message = IxdaraException.ERROR_IN_CONNECTION.ToString();
+                jsonMsg.message = IxdaraException.ERROR_IN_CONNECTION;
                 jsonMsg.Status = "0";
                 return jsonMsg;
             }
@@ -146,7 +146,7 @@ namespace VFWCFService
             }
             catch (Exception ex)
             {
-                jsonMsg.message = ex.Message.ToString();
+                jsonMsg.message = ex.Message;
                 jsonMsg.Status = "0";
                 return jsonMsg;
             }
@@ -227,7 +227,7 @@ namespace VFWCFService
 
                 vpmedia = "SWIPE_ANIM";
                 COMPort.TimeoutPeriod = 10000;
-                COMPort.Command("" + vpmedia, ref resp);
+                COMPort.Command(vpmedia, ref resp);
                 resp = null;
                 COMPort.TimeoutPeriod = 30000;
 
@@ -331,7 +331,7 @@ namespace VFWCFService
                 }
                 else
                 {
-                    if (resp.ToString().Equals("Z6202"))
+                    if (resp.Equals("Z6202"))
                     {
                         return new CardInfo()
                         {
@@ -339,7 +339,7 @@ namespace VFWCFService
                             message = IxdaraException.INVALID_FORMAT
                         };
                     }
-                    else if (resp.ToString().Equals("Z6299"))
+                    else if (resp.Equals("Z6299"))
                     {
                         return new CardInfo()
                         {
@@ -347,7 +347,7 @@ namespace VFWCFService
                             message = IxdaraException.PIN_BLOCK_GENERATION_FAILED
                         };
                     }
-                    else if (resp.ToString().Equals("Z6208"))
+                    else if (resp.Equals("Z6208"))
                     {
                         return new CardInfo()
                         {
@@ -355,7 +355,7 @@ namespace VFWCFService
                             message = IxdaraException.PIN_CANCELLED
                         };
                     }
-                    else if (resp.ToString().Equals("Z6206"))
+                    else if (resp.Equals("Z6206"))
                     {
                         return new CardInfo()
                         {
@@ -526,27 +526,27 @@ namespace VFWCFService
                                          "Y Enter PIN" +
                                          "\x1C\x1CPlease Wait...", ref resp);
 
-                if (resp.ToString().Equals("Z6202"))
+                if (resp.Equals("Z6202"))
                 {
-                    jsonMsg.message = IxdaraException.INVALID_FORMAT.ToString();
+                    jsonMsg.message = IxdaraException.INVALID_FORMAT;
                     jsonMsg.Status = IxdaraException.INVALID_FORMAT_CODE.ToString();
                     return jsonMsg;
                 }
-                else if (resp.ToString().Equals("Z6299"))
+                else if (resp.Equals("Z6299"))
                 {
-                    jsonMsg.message = IxdaraException.PIN_BLOCK_GENERATION_FAILED.ToString();
+                    jsonMsg.message = IxdaraException.PIN_BLOCK_GENERATION_FAILED;
                     jsonMsg.Status = IxdaraException.PIN_BLOCK_GENERATION_FAILED_CODE.ToString();
                     return jsonMsg;
                 }
-                else if (resp.ToString().Equals("Z6208"))
+                else if (resp.Equals("Z6208"))
                 {
-                    jsonMsg.message = IxdaraException.PIN_CANCELLED.ToString();
+                    jsonMsg.message = IxdaraException.PIN_CANCELLED;
                     jsonMsg.Status = IxdaraException.PIN_CANCELLED_CODE.ToString();
                     return jsonMsg;
                 }
-                else if (resp.ToString().Equals("Z6206"))
+                else if (resp.Equals("Z6206"))
                 {
-                    jsonMsg.message = IxdaraException.ERROR_ENTERING_PIN.ToString();
+                    jsonMsg.message = IxdaraException.ERROR_ENTERING_PIN;
                     jsonMsg.Status = IxdaraException.ERROR_ENTERING_PIN_CODE.ToString();
                     return jsonMsg;
                 }
@@ -563,13 +563,13 @@ namespace VFWCFService
                     return jsonMsg;
                 }
 
-                jsonMsg.message = String.Empty + "PIN has been entered.....! PPAD RESP:" + resp.Substring(8, 16);
+                jsonMsg.message = "PIN has been entered.....! PPAD RESP:" + resp.Substring(8, 16);
                 jsonMsg.Status = "1";
                 return jsonMsg;
             }
             catch (Exception ex)
             {
-                jsonMsg.message = ex.Message.ToString();
+                jsonMsg.message = ex.Message;
                 jsonMsg.Status = "0";
                 return jsonMsg;
             }
@@ -602,7 +602,7 @@ namespace VFWCFService
                     }
                 }
                 COMPort.TimeoutPeriod = 10000;
-                COMPort.Command("" + vpmedia, ref resp);
+                COMPort.Command(vpmedia, ref resp);
                 resp = null;
                 COMPort.TimeoutPeriod = 30000;
 
@@ -616,20 +616,20 @@ namespace VFWCFService
                 {
                     evtLog.WriteEntry("Before Q4002");
                     COMPort.Command("Q4002", ref resp);
-                    if (resp.ToString().Equals("Q403"))
+                    if (resp.Equals("Q403"))
                     {
                         return new CardInfo()
                         {
                             status = IxdaraException.ENCRYPTION_NOT_ENABLED_CODE.ToString(),
-                            message = IxdaraException.ENCRYPTION_NOT_ENABLED.ToString()
+                            message = IxdaraException.ENCRYPTION_NOT_ENABLED
                         };
                     }
-                    else if (resp.ToString().Equals("Q499"))
+                    else if (resp.Equals("Q499"))
                     {
                         return new CardInfo()
                         {
                             status = IxdaraException.ENCRYPTION_FAILED_CODE.ToString(),
-                            message = IxdaraException.ENCRYPTION_FAILED.ToString()
+                            message = IxdaraException.ENCRYPTION_FAILED
                         };
                     }
                     evtLog.WriteEntry("After Q4002");
